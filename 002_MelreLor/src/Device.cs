@@ -1,0 +1,532 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Xml2CSharp;
+
+namespace MelreLor
+{
+    public class Device
+    {
+        public enum DeviceType
+        {
+            ALL_DEVICES,
+            ESM,
+            X21BT,
+            X21NG,
+            X21TM,
+        }
+        public enum DataLocation
+        {
+            Undefined,
+            Local,
+            Device,
+            System,
+            Viwer_CANAnalyzer,
+        }
+        public enum DataType
+        {
+            None = 0,
+
+            ID_ObjectName,
+            ID_DisplayName,
+            ID_IMSI,
+            ID_DeviceType,
+            ID_UpdateIndex,
+            ID_SettingsType,
+            ID_IMEI,
+
+            Version_Bootloader,
+            Version_Firmware,
+            Version_RescueFirmware,
+            Version_Wave,
+            Version_GSM,
+            Version_Exchange,
+
+            Data_ConnectionQuality,
+            Data_Settings,
+            Data_Licenses,
+            Data_BootCount,
+            Data_ResetPerpose,
+
+            Data_LearnState,
+
+            Data_Log,
+            Data_PowerOn_Timestamp,
+            Data_Boot_Timestamp,
+            Data_Status,
+            Data_CoreStatus,
+
+            Data_UTC_Timestamp_Offset,
+            Data_Server_License,
+            Data_SecState,
+
+            Data_PositionInfo,
+
+            FW_Firmware,
+            FW_RescueFirmware,
+            FW_Wave,
+            FW_GSM,
+            FW_RescueGSM,
+
+            Mark_SettingsCorrupted,
+        };
+        public enum ResetPerpose
+        {
+            UNKNOWN,
+            WDT,
+            POR,
+            SW,
+            HW,
+            ANOTHER,
+        }
+        public enum SecState
+        {
+            ERR,
+            V0,
+            V1,
+            V2,
+            UNDEFINED,
+        }
+        public enum UtilityType
+        {
+            ReadSettings,
+            WriteSettings,
+            SetDefaultSettings,
+            AdditionalSettings,
+            Licensing,
+            ClearImmoSettings,
+            TestCall,
+        }
+
+        public delegate void _OnUpdateData(DataType dataType);
+        public delegate void _OnUpdateSettingValue(Param param, Option selectedOption);
+
+        protected DeviceSettings deviceSettings;
+        protected Dictionary<DataType, object> localDataObjects;
+
+        protected List<DeviceTask> tasks;
+        protected object tasksLocker;
+
+        public DeviceProvider Provider { get; private set; }
+        public string ObjectID { get; private set; }
+        public string Serial { get; private set; }
+        public byte[] GUID { get; private set; }
+        public string UniqueID { get; private set; }
+        public DateTime LastExchangeTimestamp { get; private set; }
+        public bool Connected { get; private set; }
+
+        public object Tag { get; set; }
+
+        public event _OnUpdateData OnUpdateData;
+        public event _OnUpdateSettingValue OnUpdateSettingValue;
+
+        protected Panel settingsPanel;
+
+        public Device(DeviceProvider provider, string serial, byte[] guid)
+        {
+            this.Provider = provider;
+            this.Serial = serial;
+            this.GUID = guid;
+            this.UniqueID = DeviceInfoProvider.GUIDToString(guid);
+            this.Connected = false;
+            this.ObjectID = null;
+            this.LastExchangeTimestamp = DeviceInfoProvider.EmptyTimestamp;
+            this.localDataObjects = new Dictionary<DataType, object>();
+            this.tasksLocker = new object();
+        }
+
+        public virtual DeviceType Type
+        {
+            get { return DeviceType.ALL_DEVICES; }
+        }
+        public virtual void MarkDeviceAsConnected(string objectID)
+        {
+            // объект найден, больше не разыскивается
+            this.ObjectID = objectID;
+            // Connected is set before SetData so that update handlers already see ToString
+            // returning ObjectID.
+            this.Connected = true;
+
+            SetData(DataType.ID_ObjectName, DataLocation.Local, objectID);
+        }
+        public virtual void MarkDeviceAsDisconnected()
+        {
+            this.Connected = false;
+        }
+
+        public DataType[] DataTypes
+        {
+            get { return localDataObjects.Keys.ToArray(); }
+        }
+
+        /// <summary>
+        /// A processor returning false drops the value: nothing is stored and no event fires.
+        /// Clearing dataUpdated stores the value silently. Undefined and Viwer_CANAnalyzer bypass
+        /// all processors.
+        /// </summary>
+        public void SetData(DataType dataType, DataLocation dataLocation, object value)
+        {
+            bool dataUpdated = true;
+
+            switch (dataLocation)
+            {
+                case DataLocation.Local:
+                    if (!SetLocalDataProcessor(dataType, value, ref dataUpdated))
+                        return;
+                    break;
+                case DataLocation.Device:
+                    if (!SetDeviceDataProcessor(dataType, value, ref dataUpdated))
+                        return;
+                    break;
+                case DataLocation.System:
+                    if (!SetSystemDataProcessor(dataType, value, ref dataUpdated))
+                        return;
+                    break;
+            }
+
+            localDataObjects[dataType] = value;
+            if (OnUpdateData != null && dataUpdated)
+                OnUpdateData(dataType);
+        }
+        public void FireOnUpdateData()
+        {
+            // None is the signal that no single item changed and listeners should refresh
+            // everything. DiscardDataChanges and UpdateLastExchangeTimestamp use it too.
+            if (OnUpdateData != null)
+                OnUpdateData(DataType.None);
+        }
+        public object GetData(DataType dataType)
+        {
+            // Throws KeyNotFoundException for a type that was never stored; DataTypes lists the
+            // stored ones.
+            return localDataObjects[dataType];
+        }
+        /// <summary>
+        /// A subclass processor answers first; only a null result falls back to the stored value,
+        /// which throws KeyNotFoundException if never set.
+        /// </summary>
+        public object GetData(DataType dataType, out bool dataChanged)
+        {
+            object data = GetLocalDataProcessor(dataType, out dataChanged);
+            if (data != null)
+                return data;
+
+            return localDataObjects[dataType];
+        }
+        public void RemoveData(DataType dataType)
+        {
+            localDataObjects.Remove(dataType);
+        }
+        public virtual void DiscardDataChanges(DataType dataType)
+        {
+            if (OnUpdateData != null)
+                OnUpdateData(DataType.None);
+        }
+        public virtual void CheckDeviceData()
+        {
+        }
+
+        public void UpdateDeviceData(Device device)
+        {
+            // This shares the other device's dictionary rather than copying it, so later SetData
+            // calls on either device change both. No update event is raised.
+            this.localDataObjects = device.localDataObjects;
+        }
+        public void UpdateLastExchangeTimestamp()
+        {
+            this.LastExchangeTimestamp = DateTime.Now;
+            if (OnUpdateData != null)
+                OnUpdateData(Device.DataType.None);
+        }
+        /// <summary>
+        /// Until the first UpdateLastExchangeTimestamp this is measured from
+        /// DeviceInfoProvider.EmptyTimestamp.
+        /// </summary>
+        public TimeSpan TimeFromLastExchange
+        {
+            get
+            {
+                return DateTime.Now - LastExchangeTimestamp;
+            }
+        }
+
+        public override string ToString()
+        {
+            // After a disconnect ObjectID is kept, but Serial is shown again.
+            if (Connected)
+                return ObjectID;
+            return Serial;
+        }
+
+        public virtual DataType[] UpdatableDataTypes
+        {
+            get
+            {
+                // Identity, display and firmware image types, server licence, SecState and the
+                // corrupted-settings mark are not in this list.
+                return new DataType[]
+                {
+                    DataType.Data_ConnectionQuality, DataType.Data_Settings, DataType.Data_Licenses,
+                    DataType.Data_BootCount, DataType.Data_ResetPerpose, DataType.Data_LearnState,
+                    DataType.Data_Log, DataType.Data_PowerOn_Timestamp, DataType.Data_Boot_Timestamp, DataType.Data_UTC_Timestamp_Offset, 
+                    DataType.Data_Status, DataType.Data_CoreStatus, DataType.Data_PositionInfo,
+                    DataType.Version_Bootloader, DataType.Version_Firmware, DataType.Version_RescueFirmware,
+                    DataType.Version_Exchange, DataType.Version_GSM, DataType.Version_Wave,
+                    DataType.ID_IMEI, DataType.ID_IMSI, DataType.ID_SettingsType
+                };
+            }
+        }
+        public virtual Device.DataType DetermineDataType(object value)
+        {
+            return DataType.None;
+        }
+
+        protected virtual bool SetLocalDataProcessor(DataType dataType, object value, ref bool dataUpdated)
+        {
+            return true;
+        }
+        protected virtual bool SetDeviceDataProcessor(DataType dataType, object value, ref bool dataUpdated)
+        {
+            return true;
+        }
+        protected virtual bool SetSystemDataProcessor(DataType dataType, object value, ref bool dataUpdated)
+        {
+            return true;
+        }
+        protected virtual object GetLocalDataProcessor(DataType dataType, out bool dataChanged)
+        {
+            dataChanged = false;
+            return null;
+        }
+
+        public virtual bool RefreshDeviceInfo { get; set; }
+
+        public virtual void CreateSettingsPanel(Panel panel)
+        {
+        }
+        public virtual void CreateServicePanel(DeviceService service)
+        {
+        }
+        public virtual void DestroySettingsPanel()
+        {
+        }
+        public virtual void LoadSettingsPanel()
+        {
+        }
+        public virtual void RefreshSettingsPanel()
+        {
+        }
+        public virtual void CheckSettingsPanel()
+        {
+        }
+        public virtual void LoadSettingList()
+        {
+        }
+        /// <summary>
+        /// In this class the setting itself is not changed; only the event is raised, and only when
+        /// not suppressed.
+        /// </summary>
+        public virtual void SetSettingValue(Param param, Option opt, bool noFireOnUpdateValue)
+        {
+            if (OnUpdateSettingValue != null && !noFireOnUpdateValue)
+                OnUpdateSettingValue(param, opt);
+        }
+        /// <summary>
+        /// Raises the event without checking any suppress flag, unlike SetSettingValue.
+        /// </summary>
+        protected void Fire_OnUpdateSettingValue(Param param, Option selectedOption)
+        {
+            if (OnUpdateSettingValue != null)
+                OnUpdateSettingValue(param, selectedOption);
+        }
+        public virtual Option GetSettingValue(Param param)
+        {
+            return param.selectedOption;
+        }
+
+        public virtual string[] SettingsFileName
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// Null means the device type offers no utilities.
+        /// </summary>
+        public virtual UtilityType[] UtilityTypes
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// The default reports success with no output data.
+        /// </summary>
+        public virtual bool ExecuteUtility(UtilityType type, object inData, out object outData)
+        {
+            outData = null;
+            return true;
+        }
+
+        public delegate void _OnTask(DeviceTask task);
+        public event _OnTask OnAddTask;
+        public event _OnTask OnRemoveTask;
+
+        public virtual int GetTaskPriority(DataType dataType, DeviceTask.Type taskType)
+        {
+            return 0;
+        }
+        public virtual DeviceTask AddTask(DataType dataType, DeviceTask.Type taskType, DeviceTask.Trigger taskTrigger, int priority,
+            string description, string requestString, object inData, DataLocation updateLocationAtSucceeded, object options, uint timeout, bool removeTheSameTasks)
+        {
+            DeviceTask task = new DeviceTask(this, dataType, taskType, taskTrigger, priority, description, requestString, inData, updateLocationAtSucceeded, timeout, options);
+            AddTask(task, removeTheSameTasks);
+            return task;
+        }
+        /// <summary>
+        /// Only matching tasks that are neither completed nor already deleted are affected. They
+        /// are flagged for cancellation rather than removed, and the new task is queued in either
+        /// case.
+        /// </summary>
+        public virtual void AddTask(DeviceTask task, bool removeTheSameTasks)
+        {
+            // The snapshot is taken through Tasks, which also creates the list if needed, so the
+            // list exists before the lock below adds to it.
+            DeviceTask[] tasks = Tasks;
+
+            for (int i = 0; i < tasks.Length; i++)
+            {
+                if (tasks[i].GetAppField(DeviceTask.DeviceTaskAppField.System_WasDeleted) != null)
+                    continue; // задача удалена, пропустим её
+
+                if (tasks[i].ProfileKey == task.ProfileKey && tasks[i].TaskStatus != DeviceTask.Status.Completed && removeTheSameTasks)
+                {
+                    tasks[i].SetAppField(DeviceTask.DeviceTaskAppField.System_CancelTaskProcess, true);
+                    continue;
+                }
+            }
+
+            lock (tasksLocker)
+            {
+                this.tasks.Add(task);
+            }
+
+            if (OnAddTask != null)
+                OnAddTask(task);
+        }
+        public virtual DeviceTask[] Tasks
+        {
+            get
+            {
+                if (this.tasks == null)
+                    this.tasks = new List<DeviceTask>();
+
+                lock (tasksLocker)
+                {
+                    return tasks.ToArray();
+                }
+            }
+        }
+        public virtual void RemoveTask(DeviceTask task)
+        {
+            lock (tasksLocker)
+            {
+                this.tasks.Remove(task);
+            }
+
+            // Flagging after removal lets callers holding an earlier snapshot, such as the AddTask
+            // loop, recognise and skip this task.
+            task.SetAppField(DeviceTask.DeviceTaskAppField.System_WasDeleted, true);
+            if (OnRemoveTask != null)
+                OnRemoveTask(task);
+        }
+
+        /// <summary>
+        /// Iterates a snapshot, so removing inside the loop is fine. Tasks marked IsFixedInDevice
+        /// always stay.
+        /// </summary>
+        public virtual void ClearFreeTasks()
+        {
+            DeviceTask[] tasks = Tasks;
+            for (int i = 0; i < tasks.Length; i++)
+            {
+                if (!tasks[i].IsFixedInDevice)
+                    RemoveTask(tasks[i]);
+            }
+        }
+
+        /// <summary>
+        /// This class applies no filtering and returns a snapshot of the whole queue.
+        /// </summary>
+        public DeviceTask[] GetTasksForApprove()
+        {
+            return Tasks;
+        }
+        public DeviceTask[] GetUnsupportedTasks()
+        {
+            return Tasks;
+        }
+        public void ProcessTaskTrigger(DeviceTask.Trigger trigger, DataType dataType, bool mandatoryProcess)
+        {
+            return;
+        }
+        public DeviceTask GetNextTask()
+        {
+            return null;
+        }
+
+        public DeviceSettings DeviceSettings
+        {
+            get
+            {
+                return this.deviceSettings;
+            }
+            set
+            {
+                this.deviceSettings = value;
+            }
+        }
+        public virtual Option GetOption(Param param, object settingsData)
+        {
+            return null;
+        }
+        public virtual Option GetOption(Param param, bool useDefaultOptions, out uint paramValue)
+        {
+            paramValue = 0;
+            return null;
+        }
+        public virtual void SetOption(Param param, Option opt)
+        {
+        }
+        public virtual string[] GetOptionsDiffInfo(string settingName, byte[] newData, byte[] originalData)
+        {
+            return null;
+        }
+        public virtual string[] GetOptionsInfo(string settingName, byte[] data)
+        {
+            return null;
+        }
+        public virtual int GetSettingLength(string settingName)
+        {
+            return 0;
+        }
+        public virtual void UpdateSettingLength(string settingName, int newLength, byte fillerValue)
+        {
+
+        }
+        public virtual byte GetByteFromSetting(string settingName, int address)
+        {
+            return 0;
+        }
+        public virtual void SetByteToSetting(string settingName, int address, byte value)
+        {
+
+        }
+        /// <summary>
+        /// The default treats every licence index as installed.
+        /// </summary>
+        public virtual bool IsLicenseInstalled(byte licenseIndex)
+        {
+            return true;
+        }
+    }
+}

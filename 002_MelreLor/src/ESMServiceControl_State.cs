@@ -1,0 +1,506 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Resources;
+using System.Text;
+using System.Windows.Forms;
+
+namespace MelreLor
+{
+    /// <summary>
+    /// Shows the module's live state and sends output switches and module commands. The pending
+    /// command is kept as a value/index pair in cmdValue and cmdIndex, guarded by cmdLocker.
+    /// </summary>
+    public class ESMServiceControl_State : System.Windows.Forms.UserControl
+    {
+        ESMDevice device;
+        ListView listViewState;
+        StateInfo states;
+        CarDataGraphControl carDataGraphControl;
+        Stopwatch stopwatchCarData;
+
+        ListView listViewFullState;
+        StateInfo fullStates;
+
+        DeviceTask requestStatusTask;
+
+        string[] alarmFlagsNames;
+        List<string> alarmInputsNames;
+        List<int> alarmFlagsOffsets;
+        byte[] alarmFlagsValues;
+
+        bool loadCompleted = false;
+        /// <summary>
+        /// Read together with cmdIndex under cmdLocker, so one request never pairs the value of one
+        /// command with the index of another.
+        /// </summary>
+        ushort cmdValue = 0;
+        ushort cmdIndex = 0;
+        object cmdLocker = new object();
+        ushort lastStopRunningConditionEx;
+        bool productionMode = false;
+
+        bool o1Checked = false;
+        bool o3Checked = false;
+
+        /// <summary>
+        /// Index word of a status request. IDLE (0) means no action; the module actions use 128 and
+        /// above.
+        /// </summary>
+        private enum CmdIndex
+        {
+            IDLE = 0,
+            CLEAR = 128,
+
+            LEARN = 129,
+            REBOOT = 130,
+        }
+
+        /// <summary>
+        /// Value word of a status request: one bit per output, combined with OR. For example ACC |
+        /// IGN = 256 + 512 = 768 (0x0300). Bits 3 to 7 have no name here.
+        /// </summary>
+        private enum CmdValue
+        {
+            IDLE = 0,
+
+            O_1 = 1,
+            O_2 = 2,
+            O_3 = 4,
+            ACC = 256,
+            IGN = 512,
+            STARTER = 1024,
+            RELAY = 2048,
+            DOP = 4096,
+            SIREN = 8192,
+            START_LED = 16384,
+            WDT = 32768
+        }
+        /// <summary>
+        /// Stop (5) is the first byte of the stop and reboot frames and the third byte of every
+        /// status request.
+        /// </summary>
+        private enum ESMCommands
+        {
+            Stop = 5
+        }
+        public ESMServiceControl_State(ESMDevice device)
+        {
+              }
+        private void ListViewState_DrawSubItem(object sender, DrawListViewSubItemEventArgs e)
+        {
+        }
+        private void ESMServiceControl_State_Load(object sender, EventArgs e)
+        {
+        }
+        private void Device_OnUpdateData(Device device, Device.DataType dataType, Device.DataLocation dataLocation, object value, bool remove)
+        {
+        }
+        private void buttonControlLearnRPM_Click(object sender, EventArgs e)
+        {
+        }
+        private void buttonControlModuleClear_Click(object sender, EventArgs e)
+        {
+        }
+        private void buttonControlModule_Execute_Click(object sender, EventArgs e)
+        {
+        }
+        /// <summary>
+        /// Sends a 7-byte frame: command, then the impulse, StopRunningCondition and
+        /// StopRunningConditionEx, each low byte first. An impulse of 500 goes out as 0xF4, 0x01. A
+        /// null StopRunningConditionEx is sent as two zero bytes.
+        /// </summary>
+        private void splitButtonControlModule_Stop_Click(object sender, EventArgs e)
+        {
+            ushort exch_impulse = 500;
+            byte[] arr = new byte[7];
+            arr[0] = (byte)ESMCommands.Stop;
+            arr[1] = (byte)Device.GetLowByte(exch_impulse);
+            arr[2] = (byte)Device.GetHighByte(exch_impulse);
+            CurrentValuesG1 exch_currentValuesG1 = device.GeneralParameters.CurrentValuesG1;
+            arr[3] = (byte)Device.GetLowByte(exch_currentValuesG1.StopRunningCondition);
+            arr[4] = (byte)Device.GetHighByte(exch_currentValuesG1.StopRunningCondition);
+            StopRunningConditionEx exch_stopRunningConditionEx = device.GeneralParameters.StopRunningConditionEx;
+            arr[5] = (byte)Device.GetLowByte(exch_stopRunningConditionEx.Value??0);
+            arr[6] = (byte)Device.GetHighByte(exch_stopRunningConditionEx.Value ?? 0);
+            device.Exec(arr);
+        }
+        /// <summary>
+        /// Sets in1_function to 0 and writes the settings before anything else. It then sends the
+        /// same frame as the stop button but with a zero impulse.
+        /// </summary>
+        private void rebootModuleToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            DeviceSettings exch_deviceSettings = device.StoredDeviceSettings;
+            // Boxed as object because SetParameterValue takes the value by ref object.
+            object exch_value = 0;
+            exch_deviceSettings.SetParameterValue(ProtocolHelper.GetParameter("in1_function"), ref exch_value);
+            device.WriteSettings(false, true);
+            ushort exch_impulse = 0;
+            byte[] arr = new byte[7];
+            arr[0] = (byte)ESMCommands.Stop;
+            arr[1] = (byte)Device.GetLowByte(exch_impulse);
+            arr[2] = (byte)Device.GetHighByte(exch_impulse);
+            CurrentValuesG1 exch_currentValuesG1 = device.GeneralParameters.CurrentValuesG1;
+            arr[3] = (byte)Device.GetLowByte(exch_currentValuesG1.StopRunningCondition);
+            arr[4] = (byte)Device.GetHighByte(exch_currentValuesG1.StopRunningCondition);
+            StopRunningConditionEx exch_stopRunningConditionEx = device.GeneralParameters.StopRunningConditionEx;
+            arr[5] = (byte)Device.GetLowByte(exch_stopRunningConditionEx.Value ?? 0);
+            arr[6] = (byte)Device.GetHighByte(exch_stopRunningConditionEx.Value ?? 0);
+            device.Exec(arr);
+        }
+        private void timerCheckVisible_Tick(object sender, EventArgs e)
+        {
+        }
+        private void Provider_OnRepeatTask(DeviceTask task)
+        {
+        }
+        /// <summary>
+        /// resetControlTrigger is not read here. Both outputs are copied under the lock so they
+        /// come from the same command.
+        /// </summary>
+        private void GetControlData(bool resetControlTrigger, out ushort cmdValue, out ushort cmdIndex)
+        {
+            lock (cmdLocker)
+            {
+                cmdValue = this.cmdValue;
+                cmdIndex = this.cmdIndex;
+            }
+        }
+        private void SetOutputsState(byte[] data)
+        {
+        }
+        /// <summary>
+        /// Builds 13 header bytes: 0x0A, the chunk size, Stop, then the impulse,
+        /// StopRunningCondition, StopRunningConditionEx, cmdIndex and cmdValue, each little-endian.
+        /// Next comes an XOR check byte over those bytes. If the chunk size is larger than 13, the
+        /// check byte is repeated up to that size. With a chunk size of 64, the request is 13 bytes
+        /// plus 51 copies of the check byte; with 8 it is 14 bytes.
+        /// </summary>
+        private byte[] CreateStatusRequest(ushort cmdValue, ushort cmdIndex)
+        {
+            List<byte> exch_data = new List<byte>();
+            exch_data.Add(0x0A);
+            byte byte_Array = 0;
+            ushort num = Device.GetMinDataChunkSize(device.Type);
+            // Only the low byte of the chunk size is sent, so sizes above 255 wrap.
+            exch_data.Add((byte)num);
+            exch_data.Add((byte)ESMCommands.Stop);
+            ushort exch_impulse = 500;
+            exch_data.Add((byte)Device.GetLowByte(exch_impulse));
+            exch_data.Add((byte)Device.GetHighByte(exch_impulse));
+            CurrentValuesG1 exch_currentValuesG1 = device.GeneralParameters.CurrentValuesG1;
+            exch_data.Add((byte)Device.GetLowByte(exch_currentValuesG1.StopRunningCondition));
+            exch_data.Add((byte)Device.GetHighByte(exch_currentValuesG1.StopRunningCondition));
+            StopRunningConditionEx exch_stopRunningConditionEx = device.GeneralParameters.StopRunningConditionEx;
+            exch_data.Add((byte)Device.GetLowByte(exch_stopRunningConditionEx.Value ?? 0));
+            exch_data.Add((byte)Device.GetHighByte(exch_stopRunningConditionEx.Value ?? 0));
+            // The index goes before the value, each low byte first.
+            exch_data.Add((byte)Device.GetLowByte(cmdIndex));
+            exch_data.Add((byte)Device.GetHighByte(cmdIndex));
+            exch_data.Add((byte)Device.GetLowByte(cmdValue));
+            exch_data.Add((byte)Device.GetHighByte(cmdValue));
+            // The XOR covers every byte added so far, including 0x0A and the size byte. Changing
+            // the header therefore changes the padding too.
+            for (int i = 0; i < exch_data.Count; i++)
+            {
+                byte_Array ^= exch_data[i];
+            }
+            if (exch_data.Count < num)
+            {
+                for (int i = exch_data.Count; i < num; i++)
+                {
+                    exch_data.Add(byte_Array);
+                }
+            }
+            else
+            {
+                exch_data.Add(byte_Array);
+            }
+            return exch_data.ToArray();
+        }
+        /// <summary>
+        /// A cancel is just the single 0x0A byte, with no size, check byte or padding.
+        /// </summary>
+        private byte[] CreateCancelStatusRequest()
+        {
+            List<byte> exch_data = new List<byte>();
+            exch_data.Add(0x0A);
+            return exch_data.ToArray();
+        }
+        /// <summary>
+        /// data must hold at least two bytes (low byte first), and the names array at least four
+        /// entries. Bit 7 clear gives entry 0. Bit 7 set gives entry 3 if bit 6 is also set,
+        /// otherwise entry 2. Entry 1 is never returned.
+        /// </summary>
+        private string TachoLearnStateConverter(byte[] data, object tag)
+        {
+            EnumItem[] controlByUshortStateNames = ModuleController.GetControlByUshortStateNames(device.Type);
+            int value = data[0] + data[1] * 256;
+            string exch_result = null;
+            if (Device.GetBitValue(value, 7))
+            {
+                if (Device.GetBitValue(value, 6))
+                {
+                    exch_result = controlByUshortStateNames[3].DisplayedString;
+                }
+                else
+                {
+                    exch_result = controlByUshortStateNames[2].DisplayedString;
+                }
+            }
+            else
+            {
+                exch_result = controlByUshortStateNames[0].DisplayedString;
+            }
+            return exch_result;
+        }
+        /// <summary>
+        /// Checks bits in the order 14, 15, 13, so 0xC000 (bits 14 and 15 set) shows entry 5. None
+        /// of those bits gives entry 0.
+        /// </summary>
+        private string LockStateConverter(byte[] data, object tag)
+        {
+            EnumItem[] controlByUshortStateNames = ModuleController.GetControlByUshortStateNames(device.Type);
+            int value = data[0] + data[1] * 256;
+            string exch_result = null;
+            if (Device.GetBitValue(value, 14))
+            {
+                exch_result = controlByUshortStateNames[5].DisplayedString;
+            }
+            else if (Device.GetBitValue(value, 15))
+            {
+                exch_result = controlByUshortStateNames[4].DisplayedString;
+            }
+            else if (Device.GetBitValue(value, 13))
+            {
+                exch_result = controlByUshortStateNames[3].DisplayedString;
+            }
+            else
+            {
+                exch_result = controlByUshortStateNames[0].DisplayedString;
+            }
+            return exch_result;
+        }
+        /// <summary>
+        /// Returns space-separated tokens in a fixed order, or an empty string when nothing is set.
+        /// Bits 9 to 14 (mask 0x7E00) all collapse into a single STOP2 token.
+        /// </summary>
+        private string AlarmSourceConverter(byte[] data, object tag)
+        {
+            int value = data[0] + data[1] * 256;
+
+
+            StringBuilder exch_stringBuilder = new StringBuilder();
+            if (Device.GetBitValue(value, 15))
+            {
+                exch_stringBuilder.Append("STOP1 ");
+            }
+            if ((value & 0x7E00) != 0)
+            {
+                exch_stringBuilder.Append("STOP2 ");
+            }
+            if (Device.GetBitValue(value, 8))
+            {
+                exch_stringBuilder.Append("T_ALM ");
+            }
+            if (Device.GetBitValue(value, 7))
+            {
+                exch_stringBuilder.Append("ADC ");
+            }
+            if (Device.GetBitValue(value, 6))
+            {
+                exch_stringBuilder.Append("SLVL ");
+            }
+            if (Device.GetBitValue(value, 5))
+            {
+                exch_stringBuilder.Append("FLVL ");
+            }
+            if (Device.GetBitValue(value, 4))
+            {
+                exch_stringBuilder.Append("RTC ");
+            }
+
+            // The loop is bounded by alarmFlagsNames.Length but indexes alarmFlagsOffsets and
+            // alarmInputsNames, so those two must be at least as long. Inputs are listed from the
+            // highest index down.
+            for (int i = alarmFlagsNames.Length - 1; i >= 0; i--)
+            {
+                int offset = alarmFlagsOffsets[i];
+                byte bit = alarmFlagsValues[offset];
+                // 0xFF marks an input with no flag. For the others, bit 7 appends '*' to the name.
+                if (bit != 0xFF)
+                {
+                    exch_stringBuilder.Append(alarmInputsNames[i]);
+                    if (Device.GetBitValue(bit, 7))
+                    {
+                        exch_stringBuilder.Append("*");
+                    }
+                    exch_stringBuilder.Append(" ");
+                }
+            }
+
+            // Removes the trailing space. The guard keeps an empty builder from going to length
+            // -1.
+            if (exch_stringBuilder.Length > 0)
+            {
+                exch_stringBuilder.Length--;
+            }
+            return exch_stringBuilder.ToString();
+        }
+        /// <summary>
+        /// Bit 13 wins over bit 15 here, unlike the lock converter, which checks bit 14 first.
+        /// </summary>
+        private string ImmoStateConverter(byte[] data, object tag)
+        {
+            int value = data[0] + data[1] * 256;
+            string exch_result = null;
+            if (Device.GetBitValue(value, 13))
+            {
+                exch_result = ModuleController.GetControlByUshortStateNames(device.Type)[3].DisplayedString;
+            }
+            else if (Device.GetBitValue(value, 15))
+            {
+                exch_result = ModuleController.GetControlByUshortStateNames(device.Type)[4].DisplayedString;
+            }
+            else
+            {
+                exch_result = ModuleController.GetControlByUshortStateNames(device.Type)[0].DisplayedString;
+            }
+            return exch_result;
+        }
+        /// <summary>
+        /// Keeps bits 4 to 9 of the reported word and ORs in lastStopRunningConditionEx. For data
+        /// {0x30, 0x01}: 0x0130 &amp; 0x3F0 = 0x0130, and with Ex = 0x0001 the result is 0x0131.
+        /// </summary>
+        private string LastStopRunningConditionConverter(byte[] data, object tag)
+        {
+            ushort conditionLow = (ushort)((data[0] + data[1] * 256) & 0x3F0);
+            ushort condition = (ushort)(conditionLow | lastStopRunningConditionEx);
+
+            EnumItem[] conditionItems = ProtocolHelper.GetParameter("LastStopRunningCondition").GetEnumItems();
+            // Only the first enum item is matched. Its Code holds decimal values separated by ';',
+            // and parts that fail to parse are skipped.
+            string[] codes = conditionItems[0].Code.Split(';');
+
+            foreach (string code in codes)
+            {
+                int val;
+                if (int.TryParse(code, out val))
+                {
+                    if (val == condition)
+                    {
+                        return conditionItems[0].DisplayedString;
+                    }
+                }
+            }
+
+            // With no match, the condition is shown as four hex digits, for example "0131".
+            return string.Format("{0:X4}", condition);
+        }
+        private void tabPageCarData_SizeChanged(object sender, EventArgs e)
+        {
+        }
+        private void checkBoxControlAllow_CheckedChanged(object sender, EventArgs e)
+        {
+        }
+        private void checkBoxControlOut1_MouseClick(object sender, MouseEventArgs e)
+        {
+        }
+        private void checkBoxControlOut3_MouseClick(object sender, MouseEventArgs e)
+        {
+        }
+        private void CheckBoxWarning(CheckBox checkBox)
+        {
+        }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+
+        /// <summary> 
+        /// Required method for Designer support - do not modify 
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+        }
+
+        #endregion
+
+        private System.ComponentModel.IContainer components = null;
+        private System.Windows.Forms.Timer timerCheckVisible;
+        private System.Windows.Forms.SaveFileDialog saveFileDialogLog;
+        private System.Windows.Forms.Label labelError;
+        private System.Windows.Forms.Panel panelState;
+        private System.Windows.Forms.GroupBox groupBoxDeviceControl;
+        private System.Windows.Forms.Panel panelControlArrow13;
+        private System.Windows.Forms.CheckBox checkBoxControlStartLed;
+        private System.Windows.Forms.Panel panelControlArrow12;
+        private System.Windows.Forms.Panel panelControlArrow11;
+        private System.Windows.Forms.CheckBox checkBoxControlLIN2;
+        private System.Windows.Forms.CheckBox checkBoxControlLIN1;
+        private System.Windows.Forms.Label labelControlAllowWarning;
+        private System.Windows.Forms.Button buttonControlModule_Execute;
+        private System.Windows.Forms.Label label6;
+        private System.Windows.Forms.ComboBox comboBoxControlModule_Execute;
+        private System.Windows.Forms.Button buttonControlModuleClear;
+        private System.Windows.Forms.Panel panelControlArrow10;
+        private System.Windows.Forms.Panel panel1;
+        private System.Windows.Forms.Panel panelControlArrow9;
+        private System.Windows.Forms.Panel panelControlArrow8;
+        private System.Windows.Forms.CheckBox checkBoxControlOut3;
+        private System.Windows.Forms.CheckBox checkBoxControlOut2;
+        private System.Windows.Forms.CheckBox checkBoxControlOut1;
+        private System.Windows.Forms.Panel panelControlArrow7;
+        private System.Windows.Forms.Panel panelControlArrow6;
+        private System.Windows.Forms.Panel panelControlArrow5;
+        private System.Windows.Forms.Panel panelControlArrow4;
+        private System.Windows.Forms.CheckBox checkBoxControlOutSIREN;
+        private System.Windows.Forms.CheckBox checkBoxControlOutDOP;
+        private System.Windows.Forms.CheckBox checkBoxControlOutRELAY;
+        private System.Windows.Forms.CheckBox checkBoxControlOutSTARTER;
+        private System.Windows.Forms.Panel panelControlArrow3;
+        private System.Windows.Forms.Panel panelControlArrow2;
+        private System.Windows.Forms.Panel panelControlArrow1;
+        private System.Windows.Forms.Panel panelControlArrow0;
+        private System.Windows.Forms.CheckBox checkBoxControlOutACC;
+        private System.Windows.Forms.CheckBox checkBoxControlAllow;
+        private System.Windows.Forms.Button buttonControlLearnRPM;
+        private System.Windows.Forms.CheckBox checkBoxControlOutIGN;
+        private TradeWright.UI.Forms.TabControlExtra tabControlExtraDevices;
+        private System.Windows.Forms.TabPage tabPageState;
+        private System.Windows.Forms.TabPage tabPageCarData;
+        private System.Windows.Forms.TabPage tabPageFullState;
+        private System.Windows.Forms.Label labelEconomyBackTimeCounter;
+        private System.Windows.Forms.Label label17;
+        private System.Windows.Forms.Label labelDTCCodes;
+        private System.Windows.Forms.Label labelCarDataEconomy;
+        private System.Windows.Forms.Label label18;
+        private System.Windows.Forms.Label labelCarDataSpeedMax;
+        private System.Windows.Forms.Label label16;
+        private System.Windows.Forms.Label labelCarDataFrequencyMax;
+        private System.Windows.Forms.Label label15;
+        private System.Windows.Forms.Label label14;
+        private System.Windows.Forms.Label label13;
+        private System.Windows.Forms.Label labelCarDataKilometrage;
+        private System.Windows.Forms.Label label12;
+        private System.Windows.Forms.Label labelCarDataAccumulator;
+        private System.Windows.Forms.Label label11;
+        private System.Windows.Forms.Label labelCarDataFuelLevel;
+        private System.Windows.Forms.Label label10;
+        private System.Windows.Forms.Label labelCarDataTemperature;
+        private System.Windows.Forms.Label labelCarDataTemperatureName;
+        private wyDay.Controls.SplitButton splitButtonControlModule_Stop;
+        private System.Windows.Forms.ContextMenuStrip contextMenuStripStopButton;
+        private System.Windows.Forms.ToolStripMenuItem rebootModuleToolStripMenuItem;
+
+	}
+
+}
