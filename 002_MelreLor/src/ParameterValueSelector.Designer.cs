@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Xml2CSharp;
-using Utils;
 
 namespace MelreLor
 {
@@ -446,7 +445,7 @@ namespace MelreLor
                 if (rb1.Checked)
                 {
                     Option opt = rb1.Tag as Option;
-                    if (opt.TextBoxAssociated) opt.Value = Utils.Utils.X2UInt32(opt.SplitListValue);
+                    if (opt.TextBoxAssociated) opt.Value = Utils.X2UInt32(opt.SplitListValue);
                 }
             }
             Visible = false;

@@ -192,7 +192,7 @@ namespace MelreLor
                 hl.Location = pos;
                 hl.ForeColor = Color.Black;
                 hl.BackColor = Color.White;
-                pos.Y += Utils.Utils.GetGraphics(hl).MeasureString(hl.Text, hl.Font).ToSize().Height;
+                pos.Y += Utils.GetGraphics(hl).MeasureString(hl.Text, hl.Font).ToSize().Height;
                 Controls.Add(hl);
                 Size = new Size(Math.Max(Size.Width, hl.Bounds.Width), pos.Y);
             }
@@ -215,7 +215,7 @@ namespace MelreLor
                             l.ForeColor = Color.Black;
                             l.Text = param.Name;
                             l.AutoSize = true;
-                            Size size = Utils.Utils.GetGraphics(l).MeasureString(l.Text, l.Font).ToSize();
+                            Size size = Utils.GetGraphics(l).MeasureString(l.Text, l.Font).ToSize();
                             if (size.Width > maxNameWidth) maxNameWidth = size.Width;
                             pos.Y += size.Height;
                             l.Dispose();
@@ -231,7 +231,7 @@ namespace MelreLor
                         if (param.Visible || !skipInvisible)
                         {
                             l.Text = param.Name;
-                            Size size = Utils.Utils.GetGraphics(l).MeasureString(l.Text, l.Font).ToSize();
+                            Size size = Utils.GetGraphics(l).MeasureString(l.Text, l.Font).ToSize();
                             if (size.Width > minNameWidth) minNameWidth = size.Width;
                             pos.Y += size.Height;
                         }

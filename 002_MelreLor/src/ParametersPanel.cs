@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using Xml2CSharp;
-using Utils;
 
 namespace MelreLor
 {

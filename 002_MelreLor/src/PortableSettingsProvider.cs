@@ -11,10 +11,13 @@ namespace MelreLor {
     /// Keeps every setting in one XML file named after the executable; the name has no directory,
     /// so it resolves against the process's current directory.
     /// </summary>
+    public enum SettingScope { User, Application }
+
     public class PortableSettingsProvider : SettingsProvider, IApplicationSettingsProvider {
         /// <summary>
         /// Loads the settings file. If it is absent, builds one element per setting, each with
-        /// type, roaming, default and scope attributes but no value, then saves and returns it.
+        /// type, roaming, default and scope attributes and the default as its value, then saves
+        /// and returns it.
         /// Reads and writes match on scope, so every element needs it.
         /// </summary>
         private XDocument GetXmlDoc() {
@@ -33,6 +36,7 @@ namespace MelreLor {
                 xmlSetting.SetAttributeValue("roaming", IsRoaming(setting));
                 xmlSetting.SetAttributeValue("default", setting.DefaultValue ?? "");
                 xmlSetting.Add(scopeAttr);
+                xmlSetting.Value = setting.DefaultValue as string ?? "";
 
                 settingsRoot.Add(xmlSetting);
             }
@@ -165,7 +169,7 @@ namespace MelreLor {
                     if (xmlValue == null)
                         throw new SettingsPropertyNotFoundException();
 
-                    setting.PropertyValue = xmlValue;
+                    setting.SerializedValue = xmlValue;
                     setting.IsDirty = false;
 
                     settings.Add(setting);

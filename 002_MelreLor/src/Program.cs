@@ -15,7 +15,7 @@ namespace MelreLor
             Application.SetCompatibleTextRenderingDefault(false);
             // Must run before FormMain is created, so settings read while it is built come from
             // the XML file.
-            Utils.Utils.SetPortableSettingsProvider();
+            Utils.SetPortableSettingsProvider();
             Application.Run(new FormMain());
         }
     }

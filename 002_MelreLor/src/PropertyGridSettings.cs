@@ -25,7 +25,7 @@ namespace MelreLor
                 // "true" and "false" in any case map directly. Otherwise the text is parsed as hex
                 // or decimal and nonzero gives "1". Examples: "0x10" gives "1", "0" gives "0".
                 // Non-numeric decimal text throws.
-                return ((String)value).ToUpper() == "TRUE" ? "1" : ((String)value).ToUpper() == "FALSE" ? "0" : (System.Text.RegularExpressions.Regex.IsMatch((String)value, @"0[xX][0-9a-fA-F]+") ? Utils.Utils.X2UInt32((String)value) : UInt32.Parse((String)value)) != 0 ? "1" : "0";
+                return ((String)value).ToUpper() == "TRUE" ? "1" : ((String)value).ToUpper() == "FALSE" ? "0" : (System.Text.RegularExpressions.Regex.IsMatch((String)value, @"0[xX][0-9a-fA-F]+") ? Utils.X2UInt32((String)value) : UInt32.Parse((String)value)) != 0 ? "1" : "0";
             }
             return null;
         }

@@ -90,6 +90,16 @@ namespace Xml2CSharp
 		public string Inaccessible { get; set; }
 	}
 
+	[XmlRoot(ElementName="ForcedParams")]
+	public class ForcedParams {
+		[XmlElement(ElementName="ForcedParam")]
+		public List<ForcedParam> ForcedParam { get; set; }
+	}
+
+	[XmlRoot(ElementName="ForcedParam")]
+	public class ForcedParam {
+	}
+
 	[XmlRoot(ElementName="AdditionalSettings")]
 	public class AdditionalSettings {
 		[XmlElement(ElementName="Features")]
