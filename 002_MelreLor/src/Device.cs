@@ -16,6 +16,11 @@ namespace MelreLor
             X21NG,
             X21TM,
         }
+        public enum Priority
+        {
+            High,
+            Low,
+        }
         public enum DataLocation
         {
             Undefined,
@@ -70,6 +75,26 @@ namespace MelreLor
             FW_RescueGSM,
 
             Mark_SettingsCorrupted,
+
+            // Names used by the other parts. Each alias stands for the datum above of the same
+            // meaning; aliases come last so the new members keep counting on from the ones above.
+            UID,
+            Battery,
+            SoftwareVersion,
+            PowerSupplyVoltage,
+            BackupBatteryCharge,
+            PartLifeStatus,
+            ScanCounters,
+            InterfaceStatus,
+            Clock,
+            GSMModemTest,
+
+            ANY = None,
+            Name = ID_DisplayName,
+            Firmware = Version_Firmware,
+            Bootloader = Version_Bootloader,
+            Settings = Data_Settings,
+            State = Data_Status,
         };
         public enum ResetPerpose
         {
@@ -99,7 +124,7 @@ namespace MelreLor
             TestCall,
         }
 
-        public delegate void _OnUpdateData(DataType dataType);
+        public delegate void _OnUpdateData(Device device, DataType dataType, DataLocation dataLocation, object value, bool remove);
         public delegate void _OnUpdateSettingValue(Param param, Option selectedOption);
 
         protected DeviceSettings deviceSettings;
@@ -187,14 +212,14 @@ namespace MelreLor
 
             localDataObjects[dataType] = value;
             if (OnUpdateData != null && dataUpdated)
-                OnUpdateData(dataType);
+                OnUpdateData(this, dataType, dataLocation, value, false);
         }
         public void FireOnUpdateData()
         {
             // None is the signal that no single item changed and listeners should refresh
             // everything. DiscardDataChanges and UpdateLastExchangeTimestamp use it too.
             if (OnUpdateData != null)
-                OnUpdateData(DataType.None);
+                OnUpdateData(this, DataType.None, DataLocation.Undefined, null, false);
         }
         public object GetData(DataType dataType)
         {
@@ -216,12 +241,14 @@ namespace MelreLor
         }
         public void RemoveData(DataType dataType)
         {
-            localDataObjects.Remove(dataType);
+            object value;
+            if (localDataObjects.TryGetValue(dataType, out value) && localDataObjects.Remove(dataType) && OnUpdateData != null)
+                OnUpdateData(this, dataType, DataLocation.Undefined, value, true);
         }
         public virtual void DiscardDataChanges(DataType dataType)
         {
             if (OnUpdateData != null)
-                OnUpdateData(DataType.None);
+                OnUpdateData(this, DataType.None, DataLocation.Undefined, null, false);
         }
         public virtual void CheckDeviceData()
         {
@@ -237,7 +264,7 @@ namespace MelreLor
         {
             this.LastExchangeTimestamp = DateTime.Now;
             if (OnUpdateData != null)
-                OnUpdateData(Device.DataType.None);
+                OnUpdateData(this, Device.DataType.None, DataLocation.Undefined, null, false);
         }
         /// <summary>
         /// Until the first UpdateLastExchangeTimestamp this is measured from
@@ -257,6 +284,10 @@ namespace MelreLor
             if (Connected)
                 return ObjectID;
             return Serial;
+        }
+        public string DeviceName
+        {
+            get { return ToString(); }
         }
 
         public virtual DataType[] UpdatableDataTypes
@@ -378,7 +409,7 @@ namespace MelreLor
         public virtual DeviceTask AddTask(DataType dataType, DeviceTask.Type taskType, DeviceTask.Trigger taskTrigger, int priority,
             string description, string requestString, object inData, DataLocation updateLocationAtSucceeded, object options, uint timeout, bool removeTheSameTasks)
         {
-            DeviceTask task = new DeviceTask(this, dataType, taskType, taskTrigger, priority, description, requestString, inData, updateLocationAtSucceeded, timeout, options);
+            DeviceTask task = new DeviceTask(this, dataType, taskType, taskTrigger, priority, description, requestString, inData, updateLocationAtSucceeded, options, timeout);
             AddTask(task, removeTheSameTasks);
             return task;
         }
@@ -430,7 +461,7 @@ namespace MelreLor
         {
             lock (tasksLocker)
             {
-                this.tasks.Remove(task);
+                this.tasks?.Remove(task);
             }
 
             // Flagging after removal lets callers holding an earlier snapshot, such as the AddTask
@@ -467,11 +498,19 @@ namespace MelreLor
         }
         public void ProcessTaskTrigger(DeviceTask.Trigger trigger, DataType dataType, bool mandatoryProcess)
         {
-            return;
+            foreach (DeviceTask task in Tasks)
+                if (task.DataType == dataType)
+                    task.ProcessTrigger(trigger, mandatoryProcess);
         }
+        /// <summary>
+        /// The highest-priority task that may run now: ready, or in progress with its step delay
+        /// over, and not flagged for cancellation. Of equal priorities the first queued wins.
+        /// </summary>
         public DeviceTask GetNextTask()
         {
-            return null;
+            return Tasks.Where(t => (t.State == DeviceTask.TaskState.ReadyToExecution || t.State == DeviceTask.TaskState.InProgress)
+                && t.NextStepDelay == 0 && t.GetAppField(DeviceTask.DeviceTaskAppField.System_CancelTaskProcess) == null)
+                .OrderByDescending(t => t.Priority).FirstOrDefault();
         }
 
         public DeviceSettings DeviceSettings

@@ -56,29 +56,37 @@ namespace MelreLor
             Connecting,
             Searching,
             Connected,
-            Exchange
+            Exchange,
+            Stopped
         };
 
         /// <summary>
         /// Events stay null until something subscribes, so raising any of them needs a null check.
         /// </summary>
         public event _OnChangeProviderState OnChangeProviderState;
-        public delegate void _OnChangeProviderState(ProviderState state, int progress, string description);
+        public delegate void _OnChangeProviderState(DeviceProvider provider, ProviderState state, int progress, string description);
 
         /// <summary>
         /// The setter is private, so a derived channel cannot assign State directly.
         /// </summary>
-        public ProviderState State { [MethodImpl(MethodImplOptions.NoInlining)]get { return new ProviderState();  } [MethodImpl(MethodImplOptions.NoInlining)] private set { } }
+        public ProviderState State { [MethodImpl(MethodImplOptions.NoInlining)]get { return state;  } [MethodImpl(MethodImplOptions.NoInlining)] private set { state = value; } }
+        private ProviderState state;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void PublishProviderState(ProviderState state, int progress, string description)
         {
+            State = state;
+            lastProgress = progress;
+            lastDescription = description;
+            if (OnChangeProviderState != null)
+                OnChangeProviderState(this, state, progress, description);
         }
         private int lastProgress = 0;
         private string lastDescription = null;
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void PublishLastProviderProgress(ProviderState state, string description)
         {
+            PublishProviderState(state, lastProgress, description ?? lastDescription);
         }
         #endregion
 
@@ -86,10 +94,21 @@ namespace MelreLor
         [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void SetData(string objectName, Device.DeviceType[] devicesTypes, Device.DataType dataType, Device.DataLocation location, Object data)
         {
+            foreach (Device device in GetDevicesByObjectID(objectName, devicesTypes))
+                device.SetData(dataType, location, data);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void RemoveData(string objectName, Device.DeviceType[] devicesTypes, Device.DataType dataType)
         {
+            foreach (Device device in GetDevicesByObjectID(objectName, devicesTypes))
+                device.RemoveData(dataType);
+        }
+        /// <summary>
+        /// ALL_DEVICES in the list selects devices of any type.
+        /// </summary>
+        private Device[] GetDevicesByObjectID(string objectID, Device.DeviceType[] devicesTypes)
+        {
+            return GetDevicesByObjectID(objectID).Where(d => devicesTypes.Contains(Device.DeviceType.ALL_DEVICES) || devicesTypes.Contains(d.Type)).ToArray();
         }
         #endregion
 
@@ -97,9 +116,8 @@ namespace MelreLor
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Device[] GetDevicesByObjectID(string objectID)
         {
-            // The base returns null rather than an empty array, so callers must test for null
-            // before enumerating.
-            return null;
+            lock (devicesLocker)
+                return devices.Where(d => d.ObjectID == objectID).ToArray();
         }
 
         #region operate with devices
@@ -151,31 +169,46 @@ namespace MelreLor
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void ProcessTrigger(DeviceTask.Trigger trigger, Device.DataType dataType, bool mandatoryProcess)
         {
+            foreach (Device device in Devices)
+                device.ProcessTaskTrigger(trigger, dataType, mandatoryProcess);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DeviceTask[] GetTasksForApprove(string objectID)
         {
-            return null;
+            return GetDevicesByObjectID(objectID).SelectMany(d => d.GetTasksForApprove()).Where(t => t.State == DeviceTask.TaskState.WaitForApprove).ToArray();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DeviceTask[] GetUnsupportedTasks(string objectID)
         {
-            return null ;
+            return GetDevicesByObjectID(objectID).SelectMany(d => d.GetUnsupportedTasks()).Where(t => !IsTaskSupported(t)).ToArray();
         }
 
         #region Events
         #region Task execution progress change
         public event _OnChangeTaskProgress OnChangeTaskProgress;
-        public delegate void _OnChangeTaskProgress(DeviceTask task, int progress);
+        public delegate void _OnChangeTaskProgress(DeviceTask task, int progress, string message, bool error);
+        /// <summary>
+        /// progress counts from the task's ProgressStartStepPercent; the event is raised only when
+        /// the resulting percent changes.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void NotifyTaskProgress(DeviceTask task, int progress, string message)
         {
+            int percents;
+            if (task.IsProgressPercentsChange(progress, 1, out percents) && OnChangeTaskProgress != null)
+                OnChangeTaskProgress(task, percents, message, false);
         }
+        /// <summary>
+        /// Fails the running task; the error carries the last notified percent as a negative value.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void StopTaskWithError(DeviceTask task, string message)
         {
+            task.Finish(false, null);
+            if (OnChangeTaskProgress != null)
+                OnChangeTaskProgress(task, -task.ProgressLastNotifiedPercents, message, true);
         }
 
         #endregion
@@ -190,19 +223,82 @@ namespace MelreLor
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void ProcessTasks_BeforeExecution()
         {
+            // Immidiatelly-triggered tasks need no outside event; cancelled tasks are dropped.
+            foreach (DeviceTask task in Devices.SelectMany(d => d.Tasks))
+            {
+                if (task.GetAppField(DeviceTask.DeviceTaskAppField.System_CancelTaskProcess) != null)
+                {
+                    task.Terminate();
+                    RemoveTask(task);
+                }
+                else
+                    task.ProcessTrigger(DeviceTask.Trigger.Immidiatelly, false);
+            }
+            if (currentTask != null && currentTask.GetAppField(DeviceTask.DeviceTaskAppField.System_WasDeleted) != null)
+                currentTask = null;
         }
+        /// <summary>
+        /// A running task past its timeout fails. The current task, still running with no step
+        /// delay and a RepeatInterval (seconds), is restarted after that interval. A finished task
+        /// leaves the queue, a completed one stores its OutData first, and its follow-up task for
+        /// that outcome is queued.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void ProcessTasks_AfterExecution()
         {
+            foreach (DeviceTask task in Devices.SelectMany(d => d.Tasks))
+            {
+                if (task.State == DeviceTask.TaskState.InProgress && task.IsTimeout)
+                    StopTaskWithError(task, "Timeout");
+
+                DeviceTask next;
+                switch (task.State)
+                {
+                    case DeviceTask.TaskState.InProgress:
+                        if (task == currentTask && task.RepeatInterval > 0 && task.NextStepDelay == 0)
+                        {
+                            int delay = (int)((task.RepeatInterval + task.AdditionalRepeatInterval) * 1000);
+                            task.AdditionalTimeout += (uint)delay;
+                            task.Restart(delay);
+                            if (OnRepeatTask != null)
+                                OnRepeatTask(task);
+                        }
+                        continue;
+                    case DeviceTask.TaskState.Completed:
+                        if (task.UpdateLocationAtSucceeded != Device.DataLocation.Undefined)
+                            task.Device.SetData(task.DataType, task.UpdateLocationAtSucceeded, task.OutData);
+                        next = task.TaskToAdd_OnCompleted;
+                        break;
+                    case DeviceTask.TaskState.Failed:
+                        next = task.TaskToAdd_OnFailed;
+                        break;
+                    case DeviceTask.TaskState.Terminated:
+                        next = task.TaskToAdd_OnTerminateExecution;
+                        break;
+                    default:
+                        continue;
+                }
+                RemoveTask(task);
+                if (next != null)
+                    next.Device.AddTask(next, false);
+            }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected DeviceTask GetNextTask()
         {
-            return null;
+            currentTask = Devices.Select(d => d.GetNextTask()).Where(t => t != null).OrderByDescending(t => t.Priority).FirstOrDefault();
+            return currentTask;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void RemoveTask(DeviceTask task)
         {
+            task.Device.RemoveTask(task);
+            if (currentTask == task)
+                currentTask = null;
+        }
+        private Device[] Devices
+        {
+            get { lock (devicesLocker) return devices.ToArray(); }
         }
         #endregion operate with tasks
         #endregion operate with devices
@@ -220,29 +316,52 @@ namespace MelreLor
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void UpdateDevices(Device device, out Device updatedDevice)
         {
-            // An out parameter must be assigned on every path, so the base hands back null;
-            // callers must check updatedDevice before using it.
-            updatedDevice = null;
+            // A device already known by its UniqueID takes the new device's data and stays the
+            // live object; an unknown one is added and announced.
+            lock (devicesLocker)
+            {
+                updatedDevice = devices.FirstOrDefault(d => d.UniqueID == device.UniqueID);
+                if (updatedDevice == null)
+                    devices.Add(device);
+            }
+            if (updatedDevice != null)
+            {
+                updatedDevice.UpdateDeviceData(device);
+                return;
+            }
+            updatedDevice = device;
+            if (OnDeviceArrival != null)
+                OnDeviceArrival(device);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void RemoveDevice(Device device)// корректное удаление устройства - вышел из зоны приема
         {
+            device.MarkDeviceAsDisconnected();
+            device.ClearFreeTasks();
+            if (OnDeviceRemoved != null)
+                OnDeviceRemoved(device);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void UpdateLastExchangeTimestamp(string objectID)
         {
+            foreach (Device device in GetDevicesByObjectID(objectID))
+                device.UpdateLastExchangeTimestamp();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void UpdateConnectionQuality(string objectID, byte connectionQuality)
         {
+            foreach (Device device in GetDevicesByObjectID(objectID))
+                device.SetData(Device.DataType.Data_ConnectionQuality, Device.DataLocation.Local, connectionQuality);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DeviceProvider()
         {
+            devices = new List<Device>();
+            devicesLocker = new object();
         }
 
         /// <summary>

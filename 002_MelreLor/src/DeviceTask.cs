@@ -14,11 +14,6 @@ using Newtonsoft.Json;
 using Ionic.Zip;
 using Ionic.Crc;
 using System.Linq.Expressions;
-using MelreLor.Service;
-using MQTTnet.Client.Options;
-using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Server;
 using System.Security.Authentication;
 
 namespace MelreLor
@@ -51,6 +46,43 @@ namespace MelreLor
         public enum Type { Get, Set, Reboot, Exec }
         
         public enum Trigger { Immidiatelly, AtApply}
+
+        /// <summary>
+        /// System flags a device or provider sets on a task; an unset field reads as null.
+        /// </summary>
+        public enum DeviceTaskAppField { System_WasDeleted, System_CancelTaskProcess }
+        private readonly System.Collections.Generic.Dictionary<DeviceTaskAppField, object> appFields = new System.Collections.Generic.Dictionary<DeviceTaskAppField, object>();
+        public object GetAppField(DeviceTaskAppField field)
+        {
+            lock (appFields) return appFields.TryGetValue(field, out object value) ? value : null;
+        }
+        public void SetAppField(DeviceTaskAppField field, object value)
+        {
+            lock (appFields) appFields[field] = value;
+        }
+
+        /// <summary>
+        /// Tasks of one profile do the same work: the same task type on the same data type.
+        /// </summary>
+        public string ProfileKey
+        {
+            get { return TaskType + ":" + DataType; }
+        }
+        /// <summary>
+        /// TaskStatus and Status are the names Device uses for State and TaskState.
+        /// </summary>
+        public TaskState TaskStatus
+        {
+            get { return State; }
+        }
+        public static class Status
+        {
+            public const TaskState Completed = TaskState.Completed;
+        }
+        /// <summary>
+        /// A task fixed in the device stays queued when the device's free tasks are cleared.
+        /// </summary>
+        public bool IsFixedInDevice { get; set; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DeviceTask(Device device, Device.DataType dataType, Type taskType, Trigger taskTrigger, int priority, string description, string requestString, object inData, Device.DataLocation updateLocationAtSucceeded, object options, uint timeout)
