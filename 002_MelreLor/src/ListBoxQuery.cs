@@ -26,32 +26,65 @@ namespace MelreLor
         //---------------------------------------------------------------------------
         public ListBoxQuery(string caption, SupportList supportList, string[] ids, ushort selectedID)
         {
-            
+            InitializeComponent();
+            this.selectedID = selectedID;
+            Text = caption;
+            listViewItems.View = View.Details;
+            listViewItems.FullRowSelect = true;
+            listViewItems.HideSelection = false;
+            listViewItems.MultiSelect = false;
+            listViewItems.HeaderStyle = ColumnHeaderStyle.None;
+            listViewItems.Dock = DockStyle.Fill;
+            listViewItems.Columns.Add(string.Empty, 400);
+
+            // One row per ID, with the text of its SupportList entry when there is one.
+            foreach (string id in ids)
+            {
+                ushort value = (ushort)Utils.X2UInt32(id);
+                Support support = supportList?.Support?.Find(x => x.Id != null && Utils.X2UInt32(x.Id) == value);
+                ListViewItem item = listViewItems.Items.Add(support != null ? $"{id}  {support.Name}" : id);
+                item.Tag = value;
+                if (value == selectedID)
+                {
+                    item.Selected = item.Focused = true;
+                }
+            }
         }
 
         //---------------------------------------------------------------------------
         public ushort ShowDialogSelectModification()
         {
-            
-            return 0;
-            
+            ShowDialog();
+            return selectedID;
         }
 
         //---------------------------------------------------------------------------
         private void listViewItems_Click(object sender, EventArgs e)
         {
-            
+            if (listViewItems.SelectedItems.Count > 0)
+            {
+                selectedID = (ushort)listViewItems.SelectedItems[0].Tag;
+                DialogResult = DialogResult.OK;
+            }
         }
 
         //---------------------------------------------------------------------------
         private void listViewItems_KeyDown(object sender, KeyEventArgs e)
-        {            
+        {
+            if (e.KeyCode == Keys.Enter)
+            {
+                listViewItems_Click(sender, e);
+            }
         }
 
         //---------------------------------------------------------------------------
         protected override void Dispose(bool disposing)
         {
-            
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         #region Component Designer generated code

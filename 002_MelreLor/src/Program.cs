@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace MelreLor
 {
-    static class Program
+    static partial class Program
     {
         /// <summary>
         /// The main entry point for the application.

@@ -121,7 +121,7 @@ namespace MelreLor.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("CarParser")]
         public string CarParserWorkMode {
             get {
                 return ((string)(this["CarParserWorkMode"]));
@@ -133,7 +133,7 @@ namespace MelreLor.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("EVA")]
         public string EVAWorkMode {
             get {
                 return ((string)(this["EVAWorkMode"]));
@@ -169,7 +169,7 @@ namespace MelreLor.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("General")]
         public string GeneralWorkMode {
             get {
                 return ((string)(this["GeneralWorkMode"]));

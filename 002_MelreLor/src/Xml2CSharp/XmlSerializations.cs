@@ -96,8 +96,38 @@ namespace Xml2CSharp
 		public List<ForcedParam> ForcedParam { get; set; }
 	}
 
+	/// <summary>
+	/// The value a Param is forced to on devices whose firmware has this date, a version no
+	/// higher than the device's, and this IOMap set.
+	/// </summary>
 	[XmlRoot(ElementName="ForcedParam")]
 	public class ForcedParam {
+		[XmlAttribute(AttributeName="FirmwareDate")]
+		public string FirmwareDateText { get; set; }
+		[XmlIgnore]
+		public System.DateTime? FirmwareDate { get { return FirmwareDateText == null ? (System.DateTime?)null : System.DateTime.Parse(FirmwareDateText, System.Globalization.CultureInfo.InvariantCulture); } }
+		[XmlAttribute(AttributeName="FirmwareVersion")]
+		public string FirmwareVersionText { get; set; }
+		[XmlIgnore]
+		public ushort? FirmwareVersion { get { return (ushort?)ImmoControl.Number(FirmwareVersionText); } }
+		[XmlAttribute(AttributeName="IOMap_SetID")]
+		public string IOMap_SetIDText { get; set; }
+		[XmlIgnore]
+		public uint? IOMap_SetID { get { return ImmoControl.Number(IOMap_SetIDText); } }
+		[XmlAttribute(AttributeName="ForcedValue")]
+		public string ForcedValueText { get; set; }
+		[XmlIgnore]
+		public uint ForcedValue { get { return ImmoControl.Number(ForcedValueText) ?? 0; } }
+		[XmlAttribute(AttributeName="Address")]
+		public string AddressText { get; set; }
+		[XmlIgnore]
+		public uint Address { get { return ImmoControl.Number(AddressText) ?? 0; } }
+		[XmlAttribute(AttributeName="ForcedValueAfterInit")]
+		public string ForcedValueAfterInitText { get; set; }
+		[XmlIgnore]
+		public uint? ForcedValueAfterInit { get { return ImmoControl.Number(ForcedValueAfterInitText); } }
+		[XmlAttribute(AttributeName="TypeAccess")]
+		public string TypeAccess { get; set; }
 	}
 
 	[XmlRoot(ElementName="AdditionalSettings")]
@@ -114,6 +144,11 @@ namespace Xml2CSharp
 		/// </summary>
 		[XmlElement(ElementName="Firmware")]
 		public string Firmware { get; set; }
+		[XmlArray(ElementName="FirmwareLinks")]
+		[XmlArrayItem(ElementName="FirmwareLink")]
+		public FirmwareLink[] FirmwareLinks { get; set; }
+		[XmlAttribute(AttributeName="Name")]
+		public string Name { get; set; }
 		[XmlAttribute(AttributeName="DeviceID")]
 		public string DeviceID { get; set; }
 		[XmlAttribute(AttributeName="FullFWVersion")]
