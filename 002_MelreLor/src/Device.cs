@@ -524,6 +524,100 @@ namespace MelreLor
                 this.deviceSettings = value;
             }
         }
+        /// <summary>
+        /// The kind of device the catalogue's adapters are named after: the ID_DeviceType datum
+        /// when the device holds one, else its Type.
+        /// </summary>
+        public virtual string Name
+        {
+            get { return localDataObjects.TryGetValue(DataType.ID_DeviceType, out object name) && name != null ? name.ToString() : Type.ToString(); }
+        }
+        /// <summary>A device that reads the car itself, so it has no car ID of its own.</summary>
+        public virtual bool CarParser
+        {
+            get { return false; }
+        }
+        public virtual bool DevourerMI1_V10
+        {
+            get { return false; }
+        }
+        private FWVersion StoredFirmwareVersion
+        {
+            get { return localDataObjects.TryGetValue(DataType.Version_Firmware, out object version) ? version as FWVersion : null; }
+        }
+        /// <summary>The build date of the firmware (Version_Firmware), null when unknown.</summary>
+        public DateTime? FirmwareDate
+        {
+            get
+            {
+                FWVersion version = StoredFirmwareVersion;
+                return version == null || version.month == 0 || version.day == 0 ? (DateTime?)null : new DateTime(2000 + version.year, version.month, version.day);
+            }
+        }
+        /// <summary>The firmware version, major in the high byte; null when unknown.</summary>
+        public ushort? FirmwareVersion
+        {
+            get
+            {
+                FWVersion version = StoredFirmwareVersion;
+                return version == null ? (ushort?)null : (ushort)(version.majorVersion << 8 | version.minorVersion);
+            }
+        }
+        public InternalVersions.Software Software
+        {
+            get { return (InternalVersions.Software)(FirmwareVersion ?? 0); }
+        }
+
+        /// <summary>
+        /// A device value: a setting of bitSize bits from bitIndex of the settings byte at
+        /// address, together with where it is held, so that SetValue can write it back.
+        /// </summary>
+        public static uint PackValue(uint address, byte bitIndex, byte bitSize, uint value)
+        {
+            return address << 16 | (uint)(bitIndex & 0x0F) << 12 | (uint)(bitSize & 0x0F) << 8 | (value & ((1u << bitSize) - 1));
+        }
+        private byte[] SettingsData
+        {
+            get { return localDataObjects.TryGetValue(DataType.Data_Settings, out object data) ? data as byte[] : null; }
+        }
+        /// <summary>The device value held in the settings data (Data_Settings) there.</summary>
+        public uint GetValue(uint address, byte bitIndex, byte bitSize)
+        {
+            byte[] data = SettingsData;
+            uint value = data != null && address < data.Length ? (uint)data[address] >> bitIndex : 0;
+            return PackValue(address, bitIndex, bitSize, value);
+        }
+        /// <summary>
+        /// Writes a device value into the settings data and announces the changed data; a value
+        /// the data cannot hold is ignored.
+        /// </summary>
+        public void SetValue(uint? value)
+        {
+            if (ParameterAvalibility(value) == AvalibilityState.NotAvalible)
+                return;
+            byte[] data = SettingsData;
+            uint address = (uint)value >> 16;
+            int bitIndex = (int)(value >> 12) & 0x0F, mask = ((1 << (int)((value >> 8) & 0x0F)) - 1) << bitIndex;
+            data[address] = (byte)(data[address] & ~mask | ((int)value << bitIndex) & mask);
+            SetData(DataType.Data_Settings, DataLocation.Local, data);
+        }
+        /// <summary>Whether the settings data holds the place of this device value.</summary>
+        public AvalibilityState ParameterAvalibility(uint? value)
+        {
+            byte[] data = SettingsData;
+            return value != null && data != null && ((uint)value >> 16) < data.Length ? AvalibilityState.Avalible : AvalibilityState.NotAvalible;
+        }
+        /// <summary>The car ID (immobiliser type) in the settings data.</summary>
+        public ushort GetImmobType()
+        {
+            byte[] data = SettingsData;
+            return data != null && data.Length >= USBDevice.ImmobTypeAddr + 2 ? Utils.GetUInt16LE(data, USBDevice.ImmobTypeAddr) : PSAEeprom.ZERO_IEEPROMTYPE;
+        }
+        public byte GetImmoKitID()
+        {
+            byte[] data = SettingsData;
+            return data != null && data.Length > USBDevice.ImmoKitIDAddr ? data[USBDevice.ImmoKitIDAddr] : USBDevice.default_KitID;
+        }
         public virtual Option GetOption(Param param, object settingsData)
         {
             return null;

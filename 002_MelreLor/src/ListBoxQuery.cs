@@ -108,6 +108,7 @@ namespace MelreLor
             // 
             // ListBoxQuery
             // 
+            this.Controls.Add(this.listViewItems);
             this.Name = "ListBoxQuery";
             this.ResumeLayout(false);
 

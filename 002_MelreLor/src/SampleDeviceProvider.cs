@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Linq;
+using System.Text;
 using Newtonsoft.Json;
+using Xml2CSharp;
 
 namespace MelreLor
 {
@@ -29,6 +32,7 @@ namespace MelreLor
         /// <param name="data">Value to set</param>
         public override void SetData(string objectName, Device.DeviceType[] devicesTypes, Device.DataType dataType, Device.DataLocation location, Object data)
         {
+            base.SetData(objectName, devicesTypes, dataType, location, data);
         }
 
         /// <summary>States if provider is ready to perform commands</summary>
@@ -38,11 +42,13 @@ namespace MelreLor
         /// <summary>Opens provider</summary>
         public override void OpenProvider()
         {
+            CreateThread();
         }
 
         /// <summary>Closes provider</summary>
         public override void CloseProvider()
         {
+            DestroyThread();
         }
 
         /// <summary>Opens device</summary>
@@ -83,16 +89,89 @@ namespace MelreLor
         /// <summary>Creares a thread</summary>
         private void CreateThread()
         {
+            if (thread != null)
+                return;
+            terminateRequest = false;
+            PublishProviderState(ProviderState.Connecting, 0, null);
+            thread = new Thread(ThreadFunction) { IsBackground = true, Name = "SampleDeviceProvider" };
+            thread.Start();
         }
 
         /// <summary>Destroys the thread</summary>
         private void DestroyThread()
         {
+            if (thread == null)
+                return;
+            terminateRequest = true;
+            thread.Join();
+            thread = null;
         }
 
         /// <summary>Thread execution function</summary>
+        /// <remarks>
+        /// Brings one sample device of the catalogue's first ID settings entry: settings data
+        /// sized for the entry's params, holding the car ID of its first modification that has
+        /// one and the default kit ID. Then runs the device's tasks until the provider closes,
+        /// and removes the device.
+        /// </remarks>
         private void ThreadFunction()
         {
+            Device device;
+            try
+            {
+                ImmoControl catalogue = new ImmoControl();
+                catalogue.Load(Properties.Settings.Default.CommonXmlFileName);
+                idSettingsType = catalogue.IDSettings[0];
+
+                Modification[] modifications = idSettingsType.Models.SelectMany(x => x.Modifications).ToArray();
+                Param[] parameters = modifications.SelectMany(x => x.Adapters).Where(x => x.Modes != null).SelectMany(x => x.Modes)
+                    .Where(x => x.Parameters != null).SelectMany(x => x.Parameters.ParamList).ToArray();
+                byte[] settings = new byte[parameters.Length == 0 ? USBDevice.IOMapDataAddr : parameters.Max(x => x.Address) + 1];
+                Utils.SetUInt16LE(settings, USBDevice.ImmobTypeAddr, modifications.Select(x => x.CarId).FirstOrDefault(x => x != 0));
+                settings[USBDevice.ImmoKitIDAddr] = USBDevice.default_KitID;
+
+                device = new Device(this, "SAMPLE-0001", Encoding.ASCII.GetBytes("SAMPLE-DEVICE-01"));
+                device.SetData(Device.DataType.ID_DeviceType, Device.DataLocation.Local, "SAMPLE");
+                device.SetData(Device.DataType.ID_SettingsType, Device.DataLocation.Local, 0);
+                device.SetData(Device.DataType.Version_Firmware, Device.DataLocation.Local,
+                    new FWVersion { fwID = Encoding.ASCII.GetBytes("SAMPLE_____"), majorVersion = 2, minorVersion = 10, day = 15, month = 3, year = 24 });
+                device.SetData(Device.DataType.Data_Settings, Device.DataLocation.Local, settings);
+                device.MarkDeviceAsConnected(device.Serial);
+            }
+            catch (Exception ex)
+            {
+                PublishProviderState(ProviderState.GeneralError, 0, ex.Message);
+                return;
+            }
+
+            UpdateDevices(device, out device);
+            PublishProviderState(ProviderState.Connected, 100, null);
+
+            while (!terminateRequest)
+            {
+                ProcessTasks_BeforeExecution();
+                DeviceTask task = GetNextTask();
+                if (task != null)
+                {
+                    if (task.State == DeviceTask.TaskState.ReadyToExecution)
+                        task.Start(0);
+                    for (int step = 1; step <= 4 && !terminateRequest; step++)
+                    {
+                        Thread.Sleep(20);
+                        NotifyTaskProgress(task, step * 25, task.Description);
+                    }
+                    // Set stores the new data in the device; Get reads what the device holds.
+                    if (task.TaskType == DeviceTask.Type.Set)
+                        task.Device.SetData(task.DataType, Device.DataLocation.Device, task.InData);
+                    task.Finish(true, task.TaskType == DeviceTask.Type.Set ? task.InData
+                        : task.Device.DataTypes.Contains(task.DataType) ? task.Device.GetData(task.DataType) : null);
+                }
+                ProcessTasks_AfterExecution();
+                Thread.Sleep(10);
+            }
+
+            RemoveDevice(device);
+            PublishProviderState(ProviderState.Stopped, 0, null);
         }
 
         /// <summary>States if specified task is supported</summary>
@@ -109,9 +188,9 @@ namespace MelreLor
         /// <returns>List of active tasks</returns>
         public override DeviceTask[] GetCurrentTasks(Device device)
         {
-            // Returns null rather than an empty array, so callers must check for null before
-            // iterating.
-            return null;
+            // The task the thread is running, when it belongs to this device.
+            DeviceTask task = currentTask;
+            return task != null && task.Device == device ? new DeviceTask[] { task } : new DeviceTask[0];
         }
     }
 }

@@ -494,7 +494,7 @@ namespace MelreLor
                 }
 
                 // The IOMap check runs only when the adapter has a positive IOMap set ID.
-                if ((int)deviceSettings.Adapter.IOMap_SetID > 0)
+                if ((deviceSettings.Adapter.IOMap_SetID ?? 0) > 0)
                 {
                     if (checkIOMap(device, deviceSettings.IOMap))
                     {
@@ -866,7 +866,7 @@ namespace MelreLor
 
             // From here on the caller's kitID is not used. The kit search always runs with
             // Dark_NoKitID.
-            kitID = Dark_NoKitID;
+            kitID = Program.Dark_NoKitID;
 
             if (GetKit(kitID, carID, out manufacturier, out model, out Modification foundModif))
             {
@@ -1415,6 +1415,8 @@ namespace MelreLor
         /// </summary>
         private bool GetSettingsType(Device device, out ushort carID, out byte kitID)
         {
+            // The device's own entry: the index it holds as ID_SettingsType, else the first.
+            IDSettingsType IDSettingsType = this.IDSettingsType ?? database.IDSettings[device.DataTypes.Contains(Device.DataType.ID_SettingsType) ? Convert.ToInt32(device.GetData(Device.DataType.ID_SettingsType)) : 0];
             carID = PSAEeprom.ZERO_IEEPROMTYPE;
             kitID = default_KitID;
 
@@ -1440,7 +1442,7 @@ namespace MelreLor
                         return false;
                     }
 
-                    kitID = Program.ReadLDKDeviceHWIDSettings();
+                    kitID = (byte)Program.ReadLDKDeviceHWIDSettings();
                     break;
                 case DeviceType.IMMO:
                 case DeviceType.RCHARGEABLE:
@@ -1719,7 +1721,7 @@ namespace MelreLor
                         }
                         else if (Properties.Settings.Default.CheckForcedParametersAfterInit2 && param.ForcedValueAfterInit != null)
                         {
-                            paramValue = param.ForcedValueAfterInit;
+                            paramValue = (uint)param.ForcedValueAfterInit;
                             Option defaultOption = null;
                             bool paramMatched = false;
                             // When one list holds both the after-init value and the bit-default
