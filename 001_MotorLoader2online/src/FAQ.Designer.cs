@@ -194,7 +194,6 @@ namespace MotorLoader2_online
             this.faq11.Tag = "0";
             this.faq11.Text = "Частые вопросы";
             this.faq11.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-            this.faq11.Click += new System.EventHandler(this.faq1_Click);
             this.faq11.MouseLeave += new System.EventHandler(this.faq1_MouseLeave);
             this.faq11.MouseMove += new System.Windows.Forms.MouseEventHandler(this.faq1_MouseMove);
             // 

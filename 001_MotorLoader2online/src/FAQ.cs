@@ -77,7 +77,7 @@ namespace MotorLoader2_online
                 send_logs.Click += new EventHandler(Btn_TGsender_Click);
                 send_logs.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
                 send_logs.ForeColor = System.Drawing.Color.FromArgb(0, 73, 156);
-                send_logs.Font = new System.Drawing.Font("Montserat", 10F);
+                send_logs.Font = new System.Drawing.Font("Montserrat", 10F);
                 send_logs.Cursor = System.Windows.Forms.Cursors.Hand;
                 // The Tag holds the 1-based position of the question just added.
                 // Btn_TGsender_Click subtracts 1, so Tag 3 reopens questions[2].
@@ -208,7 +208,7 @@ namespace MotorLoader2_online
         {
             try
             {
-                url_web = @"https://support.example/xml-data";
+                url_web = Properties.Settings.Default.XmlDataUrl;
 
                 result_web = GetUrl(url_web);
 
@@ -343,7 +343,7 @@ namespace MotorLoader2_online
         private void Send_msg()
         {
             // Получение ответа от сервиса
-            string url_web = @"https://support.example/norsavia-api";
+            string url_web = Properties.Settings.Default.AnswerUrl;
             
             using (WebClient wc = new WebClient())
             {
