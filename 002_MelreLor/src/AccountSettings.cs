@@ -3,9 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using RangerStorageAPI;
 using System.Collections.Generic;
-using RangerStorageAPI.Models;
 
 namespace MelreLor
 {
@@ -81,6 +79,7 @@ namespace MelreLor
         public AccountSettings()
         {
             InitializeComponent();
+            LoadSettings();
             // Captured after layout, so it is the full designed height used in admin mode.
             this.adminFormHeight = this.Height;
         }

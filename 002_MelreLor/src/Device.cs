@@ -142,6 +142,68 @@ namespace MelreLor
         public bool Connected { get; private set; }
 
         public object Tag { get; set; }
+        public PropertyTable Properties { get; private set; }
+
+        /// <summary>
+        /// The status text kept as Data_Status; null while the device holds none.
+        /// </summary>
+        public string Status
+        {
+            get { object value; return localDataObjects.TryGetValue(DataType.Data_Status, out value) ? value as string : null; }
+        }
+
+        /// <summary>
+        /// The device's properties by the names a phone reports them under. A name for a datum the
+        /// device already holds reads and writes that datum; other names are kept here. A missing
+        /// name reads as null.
+        /// </summary>
+        public class PropertyTable
+        {
+            static readonly Dictionary<string, DataType> dataTypes = new Dictionary<string, DataType>
+            {
+                { "ESN", DataType.ID_IMEI },
+                { "MSISDN", DataType.ID_IMSI },
+            };
+            readonly Device device;
+            readonly Dictionary<string, object> others = new Dictionary<string, object>();
+
+            public PropertyTable(Device device)
+            {
+                this.device = device;
+            }
+
+            public bool ContainsKey(string key)
+            {
+                DataType dataType;
+                if (key == "Serial Number")
+                    return device.Serial != null;
+                return dataTypes.TryGetValue(key, out dataType) ? device.localDataObjects.ContainsKey(dataType) : others.ContainsKey(key);
+            }
+
+            public object this[string key]
+            {
+                get
+                {
+                    DataType dataType;
+                    object value;
+                    if (key == "Serial Number")
+                        return device.Serial;
+                    if (dataTypes.TryGetValue(key, out dataType))
+                        return device.localDataObjects.TryGetValue(dataType, out value) ? value : null;
+                    return others.TryGetValue(key, out value) ? value : null;
+                }
+                set
+                {
+                    DataType dataType;
+                    if (key == "Serial Number")
+                        device.Serial = (string)value;
+                    else if (dataTypes.TryGetValue(key, out dataType))
+                        device.SetData(dataType, DataLocation.Local, value);
+                    else
+                        others[key] = value;
+                }
+            }
+        }
 
         public event _OnUpdateData OnUpdateData;
         public event _OnUpdateSettingValue OnUpdateSettingValue;
@@ -159,6 +221,7 @@ namespace MelreLor
             this.LastExchangeTimestamp = DeviceInfoProvider.EmptyTimestamp;
             this.localDataObjects = new Dictionary<DataType, object>();
             this.tasksLocker = new object();
+            this.Properties = new PropertyTable(this);
         }
 
         public virtual DeviceType Type

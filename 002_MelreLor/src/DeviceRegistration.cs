@@ -9,10 +9,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
-using System.Management;
 using Newtonsoft.Json;
-using USBHIDDRIVER.USB;
-using USBHIDDRIVER;
 using Seagull.BarTender.Print;
 
 namespace MelreLor
@@ -260,6 +257,8 @@ namespace MelreLor
                             labelFormat = null;
                         }
                     }
+                    else
+                        SetActionType(ActionType.Print);
                 }
 
 
@@ -484,8 +483,6 @@ namespace MelreLor
                 }
 
                 labelFormat.PrintSetup.PrinterName = printerObj.PrinterName;
-
-                Seagull.BarTender.Print.Result result = labelFormat.Print();
             }
 
             return btwPath;

@@ -101,7 +101,16 @@ namespace MelreLor {
             return null;
         }
 
+        /// <summary>
+        /// Puts every setting in the file back to the default it was written with.
+        /// </summary>
         public void Reset(SettingsContext context) {
+            var doc = GetXmlDoc();
+
+            foreach (var node in doc.Root.Elements())
+                node.SetValue((string)node.Attribute("default") ?? "");
+
+            doc.Save(ApplicationSettingsFile);
         }
         /// <summary>
         /// Adds an element only for properties not already in the file, so existing values are
@@ -190,6 +199,10 @@ namespace MelreLor {
 
             foreach (var s in collection) {
                 var value = s as SettingsPropertyValue;
+                // Only changed values are written, so a save that follows Reset (Mono's
+                // ApplicationSettingsBase.Reset saves) keeps the defaults it put back.
+                if (!value.IsDirty)
+                    continue;
 
                 var host = context["CurrentUser"] as string;
                 var user = context["MachineName"] as string;
@@ -202,6 +215,7 @@ namespace MelreLor {
                 var scope = IsUserScoped(prop) ? SettingScope.User : SettingScope.Application;
 
                 setXmlValue(doc, scope.ToString().ToLower(), value);
+                value.IsDirty = false;
             }
 
             doc.Save(ApplicationSettingsFile);

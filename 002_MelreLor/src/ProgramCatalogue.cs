@@ -18,6 +18,12 @@ namespace MelreLor
         public const byte Dark_NoKitID = 0x00;
         public const byte KitMaximum = 0x7F;
 
+        /// <summary>The folder of the program's executable, where its data files ship.</summary>
+        public static string AppPath
+        {
+            get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar); }
+        }
+
         /// <summary>The first car ID of an ID settings entry.</summary>
         public static ushort GetCarID(IDSettingsType idSettings)
         {
