@@ -129,6 +129,7 @@ namespace MelreLor
             else if (actionType == ActionType.None)
             {
                 richTextBoxInfo.Clear();
+                buttonAction.Enabled = false;
             }
         }
 

@@ -29,6 +29,7 @@ namespace MelreLor.Tests
         public void Dispose()
         {
             RemoveProvider();
+            Properties.Settings.Default.Reload();
             Environment.CurrentDirectory = oldDir;
         }
 
@@ -209,6 +210,7 @@ namespace MelreLor.Tests
 
                 window.OnDeviceRemoved(null);
                 Assert.Equal("", info.Text);
+                Assert.False(button.Enabled);
                 window.Close();
             }
         }
@@ -223,9 +225,10 @@ namespace MelreLor.Tests
             Assert.Contains("ไม่เคยลงทะเบียน", info.Text);
             Assert.DoesNotContain("IMEI", info.Text);
 
+            Assert.True(window.OnDeviceSelected(Phone("LBN-100")));
             Assert.False(window.OnDeviceSelected(Phone("LBN-100", "256 MB")));
             Assert.Contains("Clone", info.Text);
-            Assert.NotEqual("5. ลงทะเบียน", Get<Button>(window, "buttonAction").Text);
+            Assert.False(Get<Button>(window, "buttonAction").Enabled);
             window.Close();
         }
 
