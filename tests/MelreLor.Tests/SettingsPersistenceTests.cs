@@ -17,6 +17,8 @@ namespace MelreLor.Tests
             try
             {
                 Utils.SetPortableSettingsProvider();
+                // Values another test class loaded before the provider was set are read again.
+                Properties.Settings.Default.Reload();
                 var settings = Properties.Settings.Default;
                 string file = new PortableSettingsProvider().ApplicationSettingsFile;
 
