@@ -191,7 +191,8 @@ namespace MelreLor.Tests
             try
             {
                 Assert.True(arrived.Wait(5000));
-                Assert.Equal(DeviceProvider.ProviderState.Connected, provider.State);
+                // The provider announces Connected just after the arrival.
+                Assert.True(SpinWait.SpinUntil(() => provider.State == DeviceProvider.ProviderState.Connected, 5000));
                 // A sample device of the catalogue's entry: its first car ID, params in reach.
                 Assert.Equal(0x0101, device.GetImmobType());
                 Assert.Equal(0x13, ((byte[])device.GetData(Device.DataType.Data_Settings)).Length);
