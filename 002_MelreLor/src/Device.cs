@@ -209,6 +209,7 @@ namespace MelreLor
         public event _OnUpdateSettingValue OnUpdateSettingValue;
 
         protected Panel settingsPanel;
+        protected ParametersPanel parametersPanel;
 
         public Device(DeviceProvider provider, string serial, byte[] guid)
         {
@@ -396,23 +397,86 @@ namespace MelreLor
 
         public virtual bool RefreshDeviceInfo { get; set; }
 
+        /// <summary>
+        /// Puts a ParametersPanel for this device's parameters (the DeviceSettings that Settings
+        /// built for it) into panel. The values it shows are read from the device, and a value
+        /// chosen in it is written to the device, through Settings.
+        /// </summary>
         public virtual void CreateSettingsPanel(Panel panel)
         {
+            DestroySettingsPanel();
+            settingsPanel = panel;
+            parametersPanel = new ParametersPanel { Dock = DockStyle.Fill, NameHeight = 20, SeparatorHeight = 2, SeparatorWidth = 1 };
+            parametersPanel.OnGetValue += delegate (EventArgs e, Param param) { string errMsg; ReadSettingValue(param, out errMsg); };
+            parametersPanel.OnQueryValue += delegate (EventArgs e, Param param, uint value, out string errMsg) { ReadSettingValue(param, out errMsg); };
+            parametersPanel.OnUpdateValue += delegate (EventArgs e, Param param) { WriteSettingValue(param); };
+            panel.Controls.Add(parametersPanel);
+            LoadSettingsPanel();
         }
         public virtual void CreateServicePanel(DeviceService service)
         {
         }
         public virtual void DestroySettingsPanel()
         {
+            if (parametersPanel != null)
+            {
+                settingsPanel?.Controls.Remove(parametersPanel);
+                parametersPanel.Dispose();
+                parametersPanel = null;
+            }
+            settingsPanel = null;
         }
+        /// <summary>Shows the parameters Settings holds for this device now, as they stand in the device.</summary>
         public virtual void LoadSettingsPanel()
         {
+            if (parametersPanel == null || deviceSettings == null || deviceSettings.Parameters == null)
+                return;
+            foreach (Param param in deviceSettings.Parameters.ParamList)
+                param.Visible = deviceSettings.Settings.IsParameterVisible(this, param, Settings.ParamVisibleType.InSettingsPanel);
+            parametersPanel.Parameters = deviceSettings.Parameters;
+            parametersPanel.ShowParametersPanel(false, 0, 150, true);
         }
+        /// <summary>Reads every shown value from the device again.</summary>
         public virtual void RefreshSettingsPanel()
         {
+            if (parametersPanel == null || parametersPanel.Parameters == null)
+                return;
+            foreach (Param param in parametersPanel.Parameters.Param)
+            {
+                string errMsg;
+                if (param.Visible && ReadSettingValue(param, out errMsg))
+                    parametersPanel.SetParameterValue(param, param.Option, true);
+            }
         }
+        /// <summary>Loads the panel again when Settings has built other parameters for the device.</summary>
         public virtual void CheckSettingsPanel()
         {
+            if (parametersPanel != null && deviceSettings != null && parametersPanel.Parameters != deviceSettings.Parameters)
+                LoadSettingsPanel();
+        }
+        /// <summary>The param's option as the device holds it; false (and why) when it holds none of them.</summary>
+        private bool ReadSettingValue(Param param, out string errMsg)
+        {
+            uint value;
+            Option option = GetOption(param, false, out value);
+            if (option != null)
+                param.Option = option;
+            errMsg = option != null ? null : $"'{param.Name}': 0x{value:X}";
+            return option != null;
+        }
+        /// <summary>
+        /// Writes the param's current option to the device (a number chosen in the panel stands
+        /// for the option of that value), then shows what the device holds.
+        /// </summary>
+        private void WriteSettingValue(Param param)
+        {
+            uint value = param.Option.OptionValueMap[param.Option.Value];
+            Option option = param.ComboboxOptions?.FirstOrDefault(x => x.Value == value);
+            if (option != null)
+                SetOption(param, option);
+            string errMsg;
+            if (ReadSettingValue(param, out errMsg))
+                parametersPanel.SetParameterValue(param, param.Option, true);
         }
         public virtual void LoadSettingList()
         {
@@ -685,13 +749,16 @@ namespace MelreLor
         {
             return null;
         }
+        /// <summary>Settings' GetOption for this device (null until Settings holds the device).</summary>
         public virtual Option GetOption(Param param, bool useDefaultOptions, out uint paramValue)
         {
             paramValue = 0;
-            return null;
+            return deviceSettings?.Settings.GetOption(this, param, useDefaultOptions, out paramValue);
         }
+        /// <summary>Settings' SetOption for this device: writes the option to its settings data.</summary>
         public virtual void SetOption(Param param, Option opt)
         {
+            deviceSettings?.Settings.SetOption(this, param, opt);
         }
         public virtual string[] GetOptionsDiffInfo(string settingName, byte[] newData, byte[] originalData)
         {

@@ -49,11 +49,11 @@ namespace MelreLor
             // 
             this.groupBoxValueSelector.AutoSize = true;
             this.groupBoxValueSelector.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
-            this.groupBoxValueSelector.Controls.Add(this.panelValues);
             this.groupBoxValueSelector.Controls.Add(this.labelParamIndex);
             this.groupBoxValueSelector.Controls.Add(this.buttonParamPrevious);
             this.groupBoxValueSelector.Controls.Add(this.buttonParamNext);
             this.groupBoxValueSelector.Controls.Add(this.buttonParamOK);
+            this.groupBoxValueSelector.Controls.Add(this.panelValues);
             this.groupBoxValueSelector.Location = new System.Drawing.Point(0, 0);
             this.groupBoxValueSelector.ForeColor = Color.Black;
             this.groupBoxValueSelector.Name = "groupBoxValueSelector";

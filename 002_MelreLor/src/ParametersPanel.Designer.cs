@@ -64,7 +64,7 @@ namespace MelreLor
             public int Index { get { return index; } private set { index = value; } }
             public bool Defined { get { return defined; } private set { defined = value; } }
             public UInt32 Value { get { return value; } private set { this.value = value; } }
-            public Option Option { get { return option; } set { option = value; } }
+            public Option Option { get { return option; } set { option = value; Defined = value != null; } }
             public LabelParameterValueTag(int index) { Index = index; Defined = false; }
         }
 
@@ -97,7 +97,7 @@ namespace MelreLor
                     {
                         forcedParameters.Param[llParamValueTag.Index].Option = newOption;
                     }
-                    else
+                    else if (forcedParameters.Param.Count > llParamValueTag.Index)
                     {
                         forcedParameters.Param[llParamValueTag.Index].Option = newOption;
                     }

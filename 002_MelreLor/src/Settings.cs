@@ -411,6 +411,7 @@ namespace MelreLor
                 foreach (KeyValuePair<Device, DeviceSettings> device_deviceSettings in Devices)
                 {
                     ClearDeviceParameters(device_deviceSettings.Key);
+                    device_deviceSettings.Key.DeviceSettings = null;
                 }
 
                 Devices.Clear();
@@ -425,6 +426,7 @@ namespace MelreLor
                 ClearDeviceParameters(device);
 
                 Devices.Remove(device);
+                device.DeviceSettings = null;
                 DeviceMode.Remove(device);
             }
         }
@@ -695,7 +697,7 @@ namespace MelreLor
                     }
                 }
 
-                Devices[device] = new DeviceSettings(this, supported, null, null, null, null, null, null, null, parameters, null);
+                Devices[device] = device.DeviceSettings = new DeviceSettings(this, supported, null, null, null, null, null, null, null, parameters, null);
             }
         }
 
@@ -1194,7 +1196,7 @@ namespace MelreLor
 
                     lock (devicesLocker)
                     {
-                        Devices[device] = new DeviceSettings(this, true, adapter, mode, generalAdapter, generalMode, ioMap, null, forcedParameters, parameters, additionalParameters);
+                        Devices[device] = device.DeviceSettings = new DeviceSettings(this, true, adapter, mode, generalAdapter, generalMode, ioMap, null, forcedParameters, parameters, additionalParameters);
                     }
 
                     // Returning here skips the after-init check below. That check only runs when
@@ -1205,7 +1207,7 @@ namespace MelreLor
                 // Save and load without forced parameters (support repeated usage LoadParameters)
                 lock (devicesLocker)
                 {
-                    Devices[device] = new DeviceSettings(this, true, adapter, mode, generalAdapter, generalMode, ioMap, null, null, parameters, additionalParameters);
+                    Devices[device] = device.DeviceSettings = new DeviceSettings(this, true, adapter, mode, generalAdapter, generalMode, ioMap, null, null, parameters, additionalParameters);
                 }
 
                 if (Properties.Settings.Default.CheckForcedParametersAfterInit2)

@@ -177,9 +177,18 @@ namespace Xml2CSharp
 		[XmlElement(ElementName="Param")]
 		public Param[] ParamList { get; set; }
 
-		/// <summary>The same params as a list, as the settings panels read them.</summary>
+		/// <summary>
+		/// The same params as a list, as the settings panels read them; each param's Index is
+		/// its place in this list.
+		/// </summary>
 		[XmlIgnore]
-		public List<Param> Param { get { return ParamList.ToList(); } }
+		public List<Param> Param {
+			get {
+				for (int i = 0; i < ParamList.Length; i++)
+					ParamList[i].Index = i;
+				return ParamList.ToList();
+			}
+		}
 
 		/// <summary>
 		/// These (general) params after the main ones; a main param overrides a general one of
@@ -242,22 +251,135 @@ namespace Xml2CSharp
 		public uint? ForcedParamValue { get; set; }
 		[XmlIgnore]
 		public Option ForcedParamOption { get; set; }
-		/// <summary>The option currently chosen for this param.</summary>
+		private Option option;
+
+		/// <summary>
+		/// The option currently chosen for this param (selectedOption is the same datum). It
+		/// answers for the param's choices: its Map is the param's ComboboxOptions.
+		/// </summary>
 		[XmlIgnore]
-		public Option selectedOption { get; set; }
+		public Option Option {
+			get { return option; }
+			set { option = value; if (value != null) value.param = this; }
+		}
+		[XmlIgnore]
+		public Option selectedOption { get { return Option; } set { Option = value; } }
+		[XmlIgnore]
+		public bool Defined { get { return Option != null; } }
+		/// <summary>Its place in the list a settings panel shows (see Params.Param).</summary>
+		[XmlIgnore]
+		public int Index { get; set; }
+		/// <summary>Only a writable param can be changed in a settings panel.</summary>
+		[XmlIgnore]
+		public bool Configurable { get { return TypeAccess == USBDevice.WritableAccess; } }
+		/// <summary>Whether a settings panel shows it (Settings.IsParameterVisible decides).</summary>
+		[XmlIgnore]
+		public bool Visible { get; set; } = true;
+
+		/// <summary>Gives the param its default option (BitDefaultValue, else the first) when it has none.</summary>
+		public void Define() {
+			if (Option == null && ComboboxOptions != null)
+				Option = ComboboxOptions.FirstOrDefault(x => x.Value == BitDefaultValue) ?? ComboboxOptions.FirstOrDefault();
+		}
+
+		/// <summary>A value typed in a settings panel: decimal digits, or hex after "0x".</summary>
+		public static bool IsValidNumericString(string text, ref uint value) {
+			text = text.Trim();
+			bool hex = text.StartsWith("0x", StringComparison.OrdinalIgnoreCase);
+			uint parsed;
+			if (!UInt32.TryParse(hex ? text.Substring(2) : text, hex ? System.Globalization.NumberStyles.AllowHexSpecifier : System.Globalization.NumberStyles.None,
+				System.Globalization.CultureInfo.InvariantCulture, out parsed))
+				return false;
+			value = parsed;
+			return true;
+		}
 
 		internal Param Copy() {
 			return (Param)MemberwiseClone();
 		}
 	}
 
+	/// <summary>
+	/// One choice of a param. As a param's current option (Param.Option) it also answers for the
+	/// param's choices, which the value selector lays out: a list of the options (Map, or by
+	/// group in GroupsMap), a range from ValueMin to ValueMax split at ValueDefault, or a text box.
+	/// The selector makes options of its own for a range or a typed value; OptionValueMap turns
+	/// their numbers into the param's device values.
+	/// </summary>
 	public class Option {
+		public enum OPType { SPLIT, LIST }
+		public enum OptionSubModeType { CUSTOM_SELECTOR, CUSTOM_SELECTOR1 }
+		/// <summary>The digits of the longest value.</summary>
+		public const int MaxStringValueLength = 10;
+
+		internal Param param;
+
+		public Option() { }
+		public Option(OPType type, string text, string value) : this(type, text, UInt32.Parse(value)) { }
+		public Option(OPType type, int value) : this(type, value.ToString(), (uint)value) { }
+		public Option(OPType type, string text, uint value) {
+			Text = text;
+			Value = value;
+		}
+
 		[XmlAttribute(AttributeName="OptionName")]
 		public string OptionName { get; set; }
 		[XmlAttribute(AttributeName="Value")]
 		public string ValueText { get; set; }
 		[XmlIgnore]
 		public uint Value { get { return ImmoControl.Number(ValueText) ?? 0; } set { ValueText = ImmoControl.Text(value); } }
+		/// <summary>An option whose value is typed in a text box (SplitListValue, hex).</summary>
+		[XmlAttribute(AttributeName="TextBoxAssociated")]
+		public bool TextBoxAssociated { get; set; }
+
+		[XmlIgnore]
+		public string Text { get { return OptionName; } set { OptionName = value; } }
+		[XmlIgnore]
+		public string SplitListValue { get; set; }
+		/// <summary>The text after the group name (see GroupsMap).</summary>
+		[XmlIgnore]
+		public string SuffixString { get { return (Text ?? "").Substring((Text ?? "").IndexOf(':') + 1).Trim(); } }
+		[XmlIgnore]
+		public int ValueMin { get; set; }
+		[XmlIgnore]
+		public int ValueMax { get; set; }
+		/// <summary>The value the selector starts on.</summary>
+		[XmlIgnore]
+		public int ValueDefault { get { return (int)Value; } }
+		/// <summary>Up to how many choices the selector offers them as a list.</summary>
+		[XmlIgnore]
+		public int ValueMinMaxOptionsModeThreshold { get; set; } = 16;
+		/// <summary>CUSTOM_SELECTOR (the default) offers the param's own options, not the numbers ValueMin to ValueMax.</summary>
+		[XmlIgnore]
+		public OptionSubModeType OptionSubMode { get; set; }
+		/// <summary>The param's options.</summary>
+		[XmlIgnore]
+		public List<Option> Map { get { return param?.ComboboxOptions?.ToList() ?? new List<Option>(); } }
+		/// <summary>The param's options by the text before a ':' in their names (one group when none has it).</summary>
+		[XmlIgnore]
+		public Dictionary<string, List<Option>> GroupsMap {
+			get { return Map.GroupBy(x => (x.Text ?? "").Contains(':') ? x.Text.Substring(0, x.Text.IndexOf(':')).Trim() : "").ToDictionary(x => x.Key, x => x.ToList()); }
+		}
+		[XmlIgnore]
+		public ValueMap OptionValueMap { get { return new ValueMap(param); } }
+		/// <summary>The param this one's choices depend on, with the values of it that offer them (none in the catalogue).</summary>
+		[XmlIgnore]
+		public Param OptRemap { get; set; }
+		[XmlIgnore]
+		public List<uint> OptRemapValueMap { get; } = new List<uint>();
+
+		public override string ToString() {
+			return Text;
+		}
+
+		/// <summary>A number as the device value of the param that holds it there (a device value stays itself).</summary>
+		public class ValueMap {
+			private readonly Param param;
+			internal ValueMap(Param param) { this.param = param; }
+			public uint this[uint value] {
+				get { return param == null ? value : Device.PackValue(param.Address, param.BitIndex, param.BitSize, value); }
+			}
+		}
 	}
 
 	public class FirmwareLink {
