@@ -317,6 +317,7 @@ namespace Xml2CSharp
 		public Option() { }
 		public Option(OPType type, string text, string value) : this(type, text, UInt32.Parse(value)) { }
 		public Option(OPType type, int value) : this(type, value.ToString(), (uint)value) { }
+		/// <summary>An option the selector makes (type: the form it was made for; the option is the same either way).</summary>
 		public Option(OPType type, string text, uint value) {
 			Text = text;
 			Value = value;
