@@ -212,9 +212,8 @@ namespace MelreLor
                     if (t1.Length >= 5)
                     {
                         Row newRow = new Row();
-                        // Timestamp and channel parse with the current culture and throw on bad
-                        // text, unlike the invariant parsing in Filter and UpdateGraph.
-                        newRow.timestamp = Convert.ToDouble(t1[0]);
+                        // The timestamp parses invariant, as Filter writes it, and throws on bad text.
+                        newRow.timestamp = Convert.ToDouble(t1[0], CultureInfo.InvariantCulture);
                         newRow.chIndex = Convert.ToByte(t1[1]);
                         newRow.id = Convert.ToUInt32(t1[2], 16);
                         newRow.length = Convert.ToInt32(t1[3], 16);
@@ -489,8 +488,10 @@ namespace MelreLor
 
                 if (currentTabIndex != 0)
                 {
+                    // The switch to tab 0 changes currentTabIndex, so the loaded tab is kept here.
+                    var tabIndex = currentTabIndex;
                     tabControlPages.SelectedIndex = 0;
-                    tabControlPages.SelectedIndex = currentTabIndex;
+                    tabControlPages.SelectedIndex = tabIndex;
                 }
             }
         }
@@ -527,14 +528,15 @@ namespace MelreLor
         {
             //update
             var tab = tabControlPages.SelectedTab;
+            // The log shown so far belongs to the tab being left.
+            var leftViewData = currentTabIndex < tabControlPages.TabCount && tabControlPages.TabPages[currentTabIndex] != tab ? (ViewData)tabControlPages.TabPages[currentTabIndex].Tag : null;
+            if ((leftViewData != null) && leftViewData.showLog)
+            {
+                leftViewData.logStr = richTextBoxResult.Text;
+            }
             var viewData = (ViewData)tab.Tag;
             if (viewData != null)
             {
-                if (viewData.showLog)
-                {
-                    viewData.logStr = richTextBoxResult.Text;
-                }
-
                 LoadViewData(viewData, true);
             }
 
@@ -988,7 +990,7 @@ namespace MelreLor
                         var index = comboBoxFilter.Text.LastIndexOf("Change Length / cnt=");
                         if (index != -1)
                         {
-                            uint.TryParse(comboBoxFilter.Text.Substring(index + 19), out count);
+                            uint.TryParse(comboBoxFilter.Text.Substring(index + 20), out count);
                         }
 
                         comboBoxFilter.Text = comboBoxFilter.Text.Substring(0, comboBoxFilter.Text.Length - 4) + " Change Length / cnt=" + (count + 1).ToString();
@@ -1368,7 +1370,7 @@ namespace MelreLor
             //number
             for (int i = 0; i < comboBoxMath.Items.Count; i++)
             {
-                var ss1 = comboBoxMath.Items[i].ToString().Split('.');
+                var ss1 = comboBoxMath.Items[i].ToString().Split(new char[] { '.' }, 2);
                 comboBoxMath.Items[i] = (i + 1).ToString() + ". " + (ss1.Length == 1 ? ss1[0] : ss1[1].Substring(1, ss1[1].Length - 1));
             }
 
@@ -1508,7 +1510,7 @@ namespace MelreLor
 
         /// <summary>
         /// Exports the lines in the log box, so only what the current filter shows is written. The
-        /// ID is replaced by x21ProtocolID as eight hex digits after an "X".
+        /// leading timestamp field is replaced by x21ProtocolID as eight hex digits after an "X".
         /// </summary>
         private void toolStripMenuItemExportToCANHacker3_Click(object sender, EventArgs e)
         {
@@ -1522,7 +1524,7 @@ namespace MelreLor
                     {
                         var t = richTextBoxResult.Lines[i];
                         var id = t.Split(' ')[2];
-                        var toConvert = $"{t[0]}{id}{t.Substring(id.Length + 1, t.Length - id.Length - 1)}".ToUpper();
+                        var toConvert = $"{t[0]}{id}{t.Substring(t.IndexOf(' '))}".ToUpper();
                         fs.WriteLine(toConvert.Replace(t[0] + id, toID));
                     }
                 }
@@ -1576,12 +1578,12 @@ namespace MelreLor
 
             {
                 uint startAddress;
-                // IDs are joined as hex text and fixed substrings are removed. The text is padded
+                // IDs are joined as hex text, fixed substrings and then the spaces are removed. The text is padded
                 // with '0' to a multiple of four characters and read back two hex characters per
                 // entry, so every entry then holds 0..255. Example: a remainder of "ABC" becomes
                 // "ABC0", read as {0xAB, 0xC0}.
                 var deviceIdle_text = Utils.UshortArrayToString(ids);
-                deviceIdle_text = deviceIdle_text.Replace("7A6 23 ", "").Replace("7A6 ", "").Replace("FFFFFFFFFFFFFFF816", "").Replace("FFFFFFFFFFFFFFF8", "");
+                deviceIdle_text = deviceIdle_text.Replace("7A6 23 ", "").Replace("7A6 ", "").Replace("FFFFFFFFFFFFFFF816", "").Replace("FFFFFFFFFFFFFFF8", "").Replace(" ", "");
                 RobokitPatches.ProcessPatched(deviceIdle_text, out startAddress);
                 while (deviceIdle_text.Length % 4 != 0)
                 {

@@ -233,7 +233,7 @@ namespace MelreLor
                     switch (packetType)
                     {
                         case 0:
-                            startAddress = (startAddress == 0 ? GetUInt16LE(bytes, 1) : startAddress);
+                            startAddress = (startAddress == 0 ? SwapBytes(GetUInt16LE(bytes, 1)) : startAddress);
                             stream.Write(bytes, 4, byteCount);
                             break;
                     }
