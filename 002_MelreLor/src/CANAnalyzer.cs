@@ -1171,6 +1171,9 @@ namespace MelreLor
 
         private void comboBoxFilter_KeyDown(object sender, KeyEventArgs e)
         {
+            // The shortcut's control character (Ctrl+I is a tab) must not reach the edit box: under
+            // Mono it clears the selection.
+            e.SuppressKeyPress = (e.KeyData == (Keys.Control | Keys.I)) || (e.KeyData == (Keys.Control | Keys.U));
             if (e.KeyData == (Keys.Control | Keys.I))
             {
                 var currentItems = comboBoxFilter.SelectedItem != null ? ((ViewData)tabControlPages.SelectedTab.Tag).items : null;

@@ -151,8 +151,10 @@ namespace MelreLor.Tests
             var tooltip = Call(form, "zedGraphControlResult_PointValueEvent", null, pane, pane.CurveList[1], 0);
             Assert.Equal("var #2[1]\nX: 0.125\nY: 11", tooltip);
 
-            Call(form, "comboBoxFilter_KeyDown", filter, new KeyEventArgs(Keys.Control | Keys.U));
+            var ctrlU = new KeyEventArgs(Keys.Control | Keys.U);
+            Call(form, "comboBoxFilter_KeyDown", filter, ctrlU);
             Assert.Equal("100 x3", filter.SelectedItem.ToString());
+            Assert.True(ctrlU.SuppressKeyPress);
             Assert.Equal(3, pane.CurveList.Count);
             Call(form, "comboBoxFilter_KeyDown", filter, new KeyEventArgs(Keys.Control | Keys.I));
             Assert.Equal("7E8 x1", filter.SelectedItem.ToString());
