@@ -15,6 +15,7 @@ namespace MelreLor.Tests
         readonly string dir = Path.Combine(Path.GetTempPath(), "melrelor-can-" + Guid.NewGuid().ToString("N"));
         readonly string oldDir = Environment.CurrentDirectory;
         readonly List<CANAnalyzer> forms = new List<CANAnalyzer>();
+        readonly string[] xdg = { Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), Environment.GetEnvironmentVariable("XDG_DATA_HOME") };
 
         public CANAnalyzerTests()
         {
@@ -29,6 +30,9 @@ namespace MelreLor.Tests
         {
             forms.ForEach(x => x.Dispose());
             Environment.CurrentDirectory = oldDir;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg[0]);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdg[1]);
+            Directory.Delete(dir, true);
         }
 
         CANAnalyzer Open()
@@ -252,6 +256,14 @@ namespace MelreLor.Tests
 
             var file = Directory.GetFiles(dir, "trace_certain_id*").Single();
             Assert.Equal(new[] { "X000007E0 0 100 3 01 02 03", "X000007E0 0 100 3 01 05 06", "X000007E0 0 100 3 02 05 06" }, File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void IntelHexRecordsOfAPatchedTextAreReadWithBigEndianAddresses()
+        {
+            var bytes = RobokitPatches.ProcessPatched("7E8 7E8\n:0401000001020304F2\n:00000001FF", out uint startAddress);
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, bytes);
+            Assert.Equal(0x0100u, startAddress);
         }
     }
 }
