@@ -25,6 +25,7 @@ namespace MelreLor
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             this.toolStripDropDownButtonObject = new System.Windows.Forms.ToolStripDropDownButton();
             this.toolStripMenuItemObjectName = new System.Windows.Forms.ToolStripMenuItem();
+            this.toolStripMenuItemCANAnalyzer = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
             this.toolStripButtonStartConnection = new System.Windows.Forms.ToolStripButton();
             this.toolStripLabelConnectionState = new System.Windows.Forms.ToolStripLabel();
@@ -97,15 +98,22 @@ namespace MelreLor
             // toolStripDropDownButtonObject
             // 
             this.toolStripDropDownButtonObject.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripMenuItemObjectName});
+            this.toolStripMenuItemObjectName,
+            this.toolStripMenuItemCANAnalyzer});
             this.toolStripDropDownButtonObject.Name = "toolStripDropDownButtonObject";
             this.toolStripDropDownButtonObject.Text = "Object";
             // 
             // toolStripMenuItemObjectName
             // 
+            this.toolStripMenuItemObjectName.Enabled = false;
             this.toolStripMenuItemObjectName.Name = "toolStripMenuItemObjectName";
-            this.toolStripMenuItemObjectName.Text = "CAN analyzer";
-            this.toolStripMenuItemObjectName.Click += new System.EventHandler(this.toolStripMenuItemObjectName_Click);
+            this.toolStripMenuItemObjectName.Text = "-";
+            // 
+            // toolStripMenuItemCANAnalyzer
+            // 
+            this.toolStripMenuItemCANAnalyzer.Name = "toolStripMenuItemCANAnalyzer";
+            this.toolStripMenuItemCANAnalyzer.Text = "CAN analyzer";
+            this.toolStripMenuItemCANAnalyzer.Click += new System.EventHandler(this.toolStripMenuItemCANAnalyzer_Click);
             // 
             // toolStripButtonStartConnection
             // 
@@ -421,5 +429,7 @@ namespace MelreLor
         }
 
         #endregion
+
+        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItemCANAnalyzer;
     }
 }

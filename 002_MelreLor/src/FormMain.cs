@@ -1,24 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Runtime;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using ESMAPILib;
-using BDCreator;
-using GMap.NET;
-using GMap.NET.MapProviders;
-using GMap.NET.WindowsForms;
-using GMap.NET.WindowsForms.Markers;
-using Gma = GMap.NET.WindowsForms;
-using Geolocation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Seagull.BarTender.Print;
-using NORSAVIA_Bin;
-using ZedGraph;
 using TradeWright.UI.Forms;
 using Xml2CSharp;
 using Timer = System.Windows.Forms.Timer;
@@ -199,6 +189,63 @@ namespace MelreLor
                 Settings_OnUpdateOptions,
                 LearnStateChanged
             }
+
+            public DeviceSelectorEvents()
+            {
+                eventsPreBufLocker = new object();
+                eventsPreBuf = new List<DeviceSelectorEvent>();
+                events = new List<DeviceSelectorEvent>();
+                executionLocker = new Semaphore(1, 1);
+            }
+
+            /// <summary>
+            /// Called from any thread: the event waits in the pre-buffer until the UI thread takes it.
+            /// </summary>
+            public void Add(EventType type, object param, int priority = 0)
+            {
+                lock (eventsPreBufLocker)
+                {
+                    eventsPreBuf.Add(new DeviceSelectorEvent { Type = type, Param = param, Priority = priority });
+                }
+            }
+
+            /// <summary>
+            /// Handles the waiting events on the calling (UI) thread, the highest priority first and
+            /// of equal priorities the oldest first. A device removed before its arrival was handled
+            /// drops both, with whatever else was queued for it. A handler that shows a dialog lets
+            /// the timer tick again: that tick returns at once instead of handling events twice.
+            /// </summary>
+            public void Process(Action<DeviceSelectorEvent> handler)
+            {
+                if (!executionLocker.WaitOne(0))
+                    return;
+                try
+                {
+                    while (true)
+                    {
+                        lock (eventsPreBufLocker)
+                        {
+                            foreach (DeviceSelectorEvent e in eventsPreBuf)
+                            {
+                                if (e.Type == EventType.DeviceRemoved && events.Any(x => x.Type == EventType.DeviceArrival && x.Param == e.Param))
+                                    events.RemoveAll(x => x.Param == e.Param);
+                                else
+                                    events.Add(e);
+                            }
+                            eventsPreBuf.Clear();
+                        }
+                        DeviceSelectorEvent next = events.OrderByDescending(x => x.Priority).FirstOrDefault();
+                        if (next == null)
+                            break;
+                        events.Remove(next);
+                        handler(next);
+                    }
+                }
+                finally
+                {
+                    executionLocker.Release();
+                }
+            }
         }
         #endregion
         #region Static Methods
@@ -221,5 +268,363 @@ namespace MelreLor
         {
             this.InitializeComponent();
         }
+
+        #region Start and vehicle selection
+
+        private void FormMain_Load(object sender, EventArgs e)
+        {
+            selectorEvents = new DeviceSelectorEvents();
+            settings = new Settings();
+            settings.OnUpdateOptions += (s, param) => selectorEvents.Add(DeviceSelectorEvents.EventType.Settings_OnUpdateOptions, param);
+            settings.OnApplySettings += Settings_OnApplySettings;
+
+            sampleProvider = new SampleDeviceProvider();
+            providers = new List<DeviceProvider> { sampleProvider };
+            foreach (DeviceProvider provider in providers)
+            {
+                provider.OnDeviceArrival += device => selectorEvents.Add(DeviceSelectorEvents.EventType.DeviceArrival, device);
+                provider.OnDeviceRemoved += device => selectorEvents.Add(DeviceSelectorEvents.EventType.DeviceRemoved, device);
+                provider.OnChangeProviderState += Provider_OnChangeProviderState;
+                provider.OnChangeTaskProgress += Provider_OnChangeTaskProgress;
+            }
+
+            ShowSelector(null, null);
+            timerDeviceEvents.Start();
+        }
+
+        private void FormMain_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            timerDeviceEvents.Stop();
+            foreach (DeviceProvider provider in providers)
+                provider.CloseProvider();
+        }
+
+        /// <summary>
+        /// Lists the manufacturiers, or the models of one, or the modifications of one model, and
+        /// the breadcrumbs back to them.
+        /// </summary>
+        private void ShowSelector(Manufacturier manufacturier, Model model)
+        {
+            this.manufacturier = manufacturier;
+            this.model = model;
+            this.modification = null;
+
+            FillList(listViewManuf, settings.GetManufacturiers().Select(x => x.Name).Distinct().ToArray(), manufacturier?.Name);
+            FillList(listViewModel, manufacturier != null ? settings.GetModels(manufacturier).Select(x => x.Name).Distinct().ToArray() : new string[0], model?.Name);
+            listViewModif.Items.Clear();
+            if (model != null)
+                foreach (Modification modif in settings.GetModifications(model))
+                    listViewModif.Items.Add(new ListViewItem(modif.Id) { Tag = modif });
+
+            linkLabelManuf.Text = manufacturier?.Name;
+            linkLabelModel.Text = model?.Name;
+            labelToManuf.Visible = linkLabelManuf.Visible = manufacturier != null;
+            labelToModel.Visible = linkLabelModel.Visible = model != null;
+            labelToModif.Visible = linkLabelModif.Visible = false;
+            panelWork.Visible = false;
+            panelSelector.Visible = true;
+        }
+
+        private static void FillList(ListView listView, string[] names, string selected)
+        {
+            listView.Items.Clear();
+            foreach (string name in names)
+                listView.Items.Add(name).Selected = name == selected;
+        }
+
+        private void listViewManuf_ItemActivate(object sender, EventArgs e)
+        {
+            string name = listViewManuf.SelectedItems[0].Text;
+            ShowSelector(settings.GetManufacturiers().First(x => x.Name == name), null);
+        }
+
+        private void listViewModel_ItemActivate(object sender, EventArgs e)
+        {
+            string name = listViewModel.SelectedItems[0].Text;
+            ShowSelector(manufacturier, settings.GetModels(manufacturier).First(x => x.Name == name));
+        }
+
+        private void listViewModif_ItemActivate(object sender, EventArgs e)
+        {
+            Modification modif = (Modification)listViewModif.SelectedItems[0].Tag;
+            settings.SelectModification(modif);
+            ShowWork(manufacturier, model, modif);
+        }
+
+        private void linkLabelAll_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            ShowSelector(null, null);
+        }
+
+        private void linkLabelManuf_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            ShowSelector(manufacturier, null);
+        }
+
+        private void linkLabelModel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            ShowSelector(manufacturier, model);
+        }
+
+        /// <summary>
+        /// The work panel of the chosen modification, with the selected device's settings panel.
+        /// </summary>
+        private void ShowWork(Manufacturier manufacturier, Model model, Modification modification)
+        {
+            this.manufacturier = manufacturier;
+            this.model = model;
+            this.modification = modification;
+            linkLabelManuf.Text = manufacturier?.Name;
+            linkLabelModel.Text = model?.Name;
+            linkLabelModif.Text = modification?.Id;
+            labelToManuf.Visible = linkLabelManuf.Visible = manufacturier != null;
+            labelToModel.Visible = linkLabelModel.Visible = model != null;
+            labelToModif.Visible = linkLabelModif.Visible = modification != null;
+            panelSelector.Visible = false;
+            panelWork.Visible = true;
+            ShowSettingsPanel();
+        }
+
+        #endregion
+        #region Devices
+
+        private Device SelectedDevice
+        {
+            get { return tabControlExtraDevices.SelectedTab?.Tag as Device; }
+        }
+
+        private void toolStripButtonStartConnection_Click(object sender, EventArgs e)
+        {
+            foreach (DeviceProvider provider in providers)
+            {
+                if (toolStripButtonStartConnection.Checked)
+                    provider.OpenProvider();
+                else
+                    provider.CloseProvider();
+            }
+        }
+
+        private void Provider_OnChangeProviderState(DeviceProvider provider, DeviceProvider.ProviderState state, int progress, string description)
+        {
+            BeginInvoke((Action)(() =>
+            {
+                toolStripLabelConnectionState.Text = description == null ? state.ToString() : $"{state}: {description}";
+                toolStripButtonStartConnection.Checked = state != DeviceProvider.ProviderState.Stopped;
+            }));
+        }
+
+        private void timerDeviceEvents_Tick(object sender, EventArgs e)
+        {
+            selectorEvents.Process(HandleSelectorEvent);
+        }
+
+        private void HandleSelectorEvent(DeviceSelectorEvents.DeviceSelectorEvent selectorEvent)
+        {
+            Device device = selectorEvent.Param as Device;
+            switch (selectorEvent.Type)
+            {
+                case DeviceSelectorEvents.EventType.DeviceArrival:
+                    tabControlExtraDevices.TabPages.Remove(tabPage1);
+                    tabControlExtraDevices.TabPages.Add(new TabPage(device.ToString()) { Tag = device });
+                    toolStripDropDownButtonObject.DropDownItems.Add(new ToolStripMenuItem(device.ToString(), null, toolStripMenuItemDevice_Click) { Tag = device });
+                    device.OnUpdateData += Device_OnUpdateData;
+                    selectorEvents.Add(DeviceSelectorEvents.EventType.AddDeviceToSettings, device);
+                    break;
+                case DeviceSelectorEvents.EventType.AddDeviceToSettings:
+                    settings.AddDevice(device);
+                    if (settings.Modification == null)
+                        settings.SelectModificationByDevices();
+                    if (settings.Modification != null)
+                        ShowWork(settings.Manufacturier, settings.Model, settings.Modification);
+                    break;
+                case DeviceSelectorEvents.EventType.DeviceRemoved:
+                    device.OnUpdateData -= Device_OnUpdateData;
+                    device.DestroySettingsPanel();
+                    settings.RemoveDevice(device);
+                    foreach (TabPage page in tabControlExtraDevices.TabPages.Cast<TabPage>().Where(x => x.Tag == device).ToArray())
+                        tabControlExtraDevices.TabPages.Remove(page);
+                    foreach (ToolStripItem item in toolStripDropDownButtonObject.DropDownItems.Cast<ToolStripItem>().Where(x => x.Tag == device).ToArray())
+                        toolStripDropDownButtonObject.DropDownItems.Remove(item);
+                    if (tabControlExtraDevices.TabCount == 0)
+                        tabControlExtraDevices.TabPages.Add(tabPage1);
+                    deviceRegistrationForm?.OnDeviceRemoved(device);
+                    ShowSettingsPanel();
+                    break;
+                case DeviceSelectorEvents.EventType.Settings_OnUpdateOptions:
+                    SelectedDevice?.RefreshSettingsPanel();
+                    break;
+            }
+        }
+
+        private void tabControlExtraDevices_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            ShowSettingsPanel();
+            if (SelectedDevice != null && deviceRegistrationForm != null && !deviceRegistrationForm.IsDisposed)
+                deviceRegistrationForm.OnDeviceSelected(SelectedDevice);
+        }
+
+        private void toolStripMenuItemDevice_Click(object sender, EventArgs e)
+        {
+            tabControlExtraDevices.SelectedTab = tabControlExtraDevices.TabPages.Cast<TabPage>().First(x => x.Tag == ((ToolStripItem)sender).Tag);
+        }
+
+        /// <summary>
+        /// The selected device's settings panel fills panelSettings.
+        /// </summary>
+        private void ShowSettingsPanel()
+        {
+            foreach (TabPage page in tabControlExtraDevices.TabPages)
+                (page.Tag as Device)?.DestroySettingsPanel();
+            panelSettings.Controls.Clear();
+            toolStripMenuItemObjectName.Text = SelectedDevice?.ToString() ?? "-";
+            if (SelectedDevice != null && settings.Devices.ContainsKey(SelectedDevice))
+                SelectedDevice.CreateSettingsPanel(panelSettings);
+        }
+
+        /// <summary>
+        /// Device data put at Viwer_CANAnalyzer is a log for the CAN analyzer.
+        /// </summary>
+        private void Device_OnUpdateData(Device device, Device.DataType dataType, Device.DataLocation dataLocation, object value, bool remove)
+        {
+            if (dataLocation == Device.DataLocation.Viwer_CANAnalyzer && !remove)
+                BeginInvoke((Action)(() => ShowInCANAnalyzer($"{device} {dataType}", value)));
+        }
+
+        private void ShowInCANAnalyzer(string description, object log)
+        {
+            if (canAnalyzer == null || canAnalyzer.IsDisposed)
+                canAnalyzer = new CANAnalyzer();
+            canAnalyzer.Show();
+            if (log is string[])
+                canAnalyzer.LoadData(description, (string[])log);
+            else if (log is LoggerStorage)
+                canAnalyzer.LoadData(description, (LoggerStorage)log);
+            else if (log is byte[])
+                canAnalyzer.LoadData(description, (byte[])log);
+        }
+
+        private void toolStripMenuItemCANAnalyzer_Click(object sender, EventArgs e)
+        {
+            ShowInCANAnalyzer(null, null);
+        }
+
+        private void linkLabelService_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            if (SelectedDevice == null)
+                return;
+            formService = new DeviceService(SelectedDevice);
+            formService.Show(this);
+        }
+
+        #endregion
+        #region Apply and task progress
+
+        private void buttonApplyAll_Click(object sender, EventArgs e)
+        {
+            buttonApplyPressed = true;
+            settings.RequestApplySettings();
+        }
+
+        /// <summary>
+        /// The changed parameters reach the devices: their tasks waiting for Apply run.
+        /// </summary>
+        private void Settings_OnApplySettings(Settings sender)
+        {
+            foreach (Device device in sender.Devices.Keys)
+                device.ProcessTaskTrigger(DeviceTask.Trigger.AtApply, Device.DataType.Data_Settings, true);
+            buttonApplyPressed = false;
+        }
+
+        private object taskProgressLocker = new object();
+        private DeviceTask progressTask;
+        private int progressPercents;
+        private string progressMessage;
+        private bool progressError;
+
+        /// <summary>
+        /// Raised on the provider's thread: the last report is kept for timerTaskProgress.
+        /// </summary>
+        private void Provider_OnChangeTaskProgress(DeviceTask task, int progress, string message, bool error)
+        {
+            lock (taskProgressLocker)
+            {
+                progressTask = task;
+                progressPercents = progress;
+                progressMessage = message;
+                progressError = error;
+            }
+            BeginInvoke((Action)(() => timerTaskProgress.Start()));
+        }
+
+        private void timerTaskProgress_Tick(object sender, EventArgs e)
+        {
+            lock (taskProgressLocker)
+            {
+                if (progressTask == null)
+                    return;
+                statusStripTask.Visible = true;
+                toolStripProgressBarTask.Value = Math.Min(100, Math.Abs(progressPercents));
+                toolStripStatusLabelTask.Text = progressError ? $"{progressTask.Description}: {progressMessage}" : progressMessage ?? progressTask.Description;
+                toolStripStatusLabelDeviceOnlineInfo.Text = progressTask.Device.ToString();
+                if (progressError || progressPercents >= 100)
+                {
+                    progressTask = null;
+                    timerTaskProgress.Stop();
+                    timerHideTaskProgress.Start();
+                }
+                else
+                    timerHideTaskProgress.Stop();
+            }
+        }
+
+        private void timerHideTaskProgress_Tick(object sender, EventArgs e)
+        {
+            timerHideTaskProgress.Stop();
+            statusStripTask.Visible = false;
+        }
+
+        private void toolStripMenuItemCancelTask_Click(object sender, EventArgs e)
+        {
+            lock (taskProgressLocker)
+            {
+                progressTask?.SetAppField(DeviceTask.DeviceTaskAppField.System_CancelTaskProcess, true);
+            }
+        }
+
+        #endregion
+        #region Account settings and registration
+
+        private void toolStripButtonProviderSettings_Click(object sender, EventArgs e)
+        {
+            formAccountSettings = new AccountSettings();
+            formAccountSettings.ShowDialog(this);
+
+            Properties.Settings.Default.Login = formAccountSettings.Login;
+            Properties.Settings.Default.Password = formAccountSettings.Password;
+            Properties.Settings.Default.ID = formAccountSettings.ID;
+            Properties.Settings.Default.AutoConnect = formAccountSettings.AutoConnect;
+            Properties.Settings.Default.ListenOnly = formAccountSettings.ListenOnly;
+            Properties.Settings.Default.NoAutoDisconnect = formAccountSettings.NoAutoDisconnect;
+            Properties.Settings.Default.Save();
+
+            if (formAccountSettings.OperationRequest == AccountSettings.RequestType.DeviceRegistration)
+            {
+                if (deviceRegistrationForm == null || deviceRegistrationForm.IsDisposed)
+                    deviceRegistrationForm = new DeviceRegistration();
+                deviceRegistrationForm.Show(this);
+                if (SelectedDevice != null)
+                    deviceRegistrationForm.OnDeviceSelected(SelectedDevice);
+            }
+        }
+
+        #endregion
+    }
+
+    public interface IUtils
+    {
+    }
+
+    public class GlobalMouseHandler
+    {
     }
 }
