@@ -133,7 +133,7 @@ namespace MelreLor
             this.tabControlExtraDevices.Dock = System.Windows.Forms.DockStyle.Top;
             this.tabControlExtraDevices.Name = "tabControlExtraDevices";
             this.tabControlExtraDevices.SelectedIndex = 0;
-            this.tabControlExtraDevices.Size = new System.Drawing.Size(784, 24);
+            this.tabControlExtraDevices.Size = new System.Drawing.Size(784, 26);
             this.tabControlExtraDevices.TabIndex = 1;
             this.tabControlExtraDevices.SelectedIndexChanged += new System.EventHandler(this.tabControlExtraDevices_SelectedIndexChanged);
             // 
@@ -208,6 +208,8 @@ namespace MelreLor
             this.panelSelector.Controls.Add(this.label2);
             this.panelSelector.Controls.Add(this.label1);
             this.panelSelector.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.panelSelector.Location = new System.Drawing.Point(0, 75);
+            this.panelSelector.Size = new System.Drawing.Size(784, 423);
             this.panelSelector.Name = "panelSelector";
             this.panelSelector.TabIndex = 3;
             // 
@@ -299,6 +301,8 @@ namespace MelreLor
             this.panelWork.Controls.Add(this.buttonApplyAll);
             this.panelWork.Controls.Add(this.linkLabelService);
             this.panelWork.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.panelWork.Location = new System.Drawing.Point(0, 75);
+            this.panelWork.Size = new System.Drawing.Size(784, 423);
             this.panelWork.Name = "panelWork";
             this.panelWork.TabIndex = 4;
             this.panelWork.Visible = false;
