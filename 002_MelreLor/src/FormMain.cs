@@ -347,6 +347,11 @@ namespace MelreLor
         private void listViewModif_ItemActivate(object sender, EventArgs e)
         {
             Modification modif = (Modification)listViewModif.SelectedItems[0].Tag;
+            // A modification of several car IDs: the user says which hardware variant is fitted.
+            string[] ids = modif.CarIdSearch?.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (ids != null && ids.Length > 1)
+                using (ListBoxQuery query = new ListBoxQuery(modif.Id, null, ids, (ushort)Utils.X2UInt32(ids[0])))
+                    modif.CarId = query.ShowDialogSelectModification();
             settings.SelectModification(modif);
             ShowWork(manufacturier, model, modif);
         }
@@ -482,10 +487,14 @@ namespace MelreLor
         }
 
         /// <summary>
-        /// Device data put at Viwer_CANAnalyzer is a log for the CAN analyzer.
+        /// Settings changed here wait in a task for Apply to write them to the device (a newer
+        /// change replaces the waiting one). Device data put at Viwer_CANAnalyzer is a log for
+        /// the CAN analyzer.
         /// </summary>
         private void Device_OnUpdateData(Device device, Device.DataType dataType, Device.DataLocation dataLocation, object value, bool remove)
         {
+            if (dataType == Device.DataType.Data_Settings && dataLocation == Device.DataLocation.Local && !remove)
+                device.AddTask(dataType, DeviceTask.Type.Set, DeviceTask.Trigger.AtApply, 0, "Settings", null, value, Device.DataLocation.Device, null, 10000, true);
             if (dataLocation == Device.DataLocation.Viwer_CANAnalyzer && !remove)
                 BeginInvoke((Action)(() => ShowInCANAnalyzer($"{device} {dataType}", value)));
         }
@@ -531,7 +540,7 @@ namespace MelreLor
         private void Settings_OnApplySettings(Settings sender)
         {
             foreach (Device device in sender.Devices.Keys)
-                device.ProcessTaskTrigger(DeviceTask.Trigger.AtApply, Device.DataType.Data_Settings, true);
+                device.ProcessTaskTrigger(DeviceTask.Trigger.AtApply, Device.DataType.Data_Settings, false);
             buttonApplyPressed = false;
         }
 
