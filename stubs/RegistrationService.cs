@@ -92,5 +92,15 @@ namespace MelreLor.Stubs
         {
             listener.Close();
         }
+
+        /// <summary>Run on its own (see README): prints its address and serves until Enter.</summary>
+        public static void Main()
+        {
+            using (RegistrationService service = new RegistrationService())
+            {
+                Console.WriteLine(service.Url);
+                Console.ReadLine();
+            }
+        }
     }
 }
