@@ -74,15 +74,12 @@ namespace MelreLor
         }
 
         /// <summary>
-        /// Odd lengths get a leading '0', so "ABC" gives {0x0A, 0xBC}. Spaces or non-hex characters
-        /// throw FormatException.
-        /// </summary>
-        /// <summary>
         /// "0x1A" and "1A" are read as hex, so both give 26.
         /// </summary>
         public static uint X2UInt32(string hex)
         {
-            return Convert.ToUInt32(hex.Trim().StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? hex.Trim().Substring(2) : hex.Trim(), 16);
+            hex = hex.Trim();
+            return Convert.ToUInt32(hex.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? hex.Substring(2) : hex, 16);
         }
 
         public static System.Drawing.Graphics GetGraphics(System.Windows.Forms.Control control)
@@ -95,6 +92,10 @@ namespace MelreLor
             PortableSettingsProvider.ApplyProvider(Properties.Settings.Default);
         }
 
+        /// <summary>
+        /// Odd lengths get a leading '0', so "ABC" gives {0x0A, 0xBC}. Spaces or non-hex characters
+        /// throw FormatException.
+        /// </summary>
         public static byte[] StringToByteArray(string hex)
         {
             if (hex.Length % 2 == 1)
