@@ -305,24 +305,32 @@ namespace MelreLor
         /// </summary>
         private void ShowSelector(Manufacturier manufacturier, Model model)
         {
-            this.manufacturier = manufacturier;
-            this.model = model;
-            this.modification = null;
-
+            ShowChoice(manufacturier, model, null);
             FillList(listViewManuf, settings.GetManufacturiers().Select(x => x.Name).Distinct().ToArray(), manufacturier?.Name);
             FillList(listViewModel, manufacturier != null ? settings.GetModels(manufacturier).Select(x => x.Name).Distinct().ToArray() : new string[0], model?.Name);
             listViewModif.Items.Clear();
             if (model != null)
                 foreach (Modification modif in settings.GetModifications(model))
                     listViewModif.Items.Add(new ListViewItem(modif.Id) { Tag = modif });
+        }
 
+        /// <summary>
+        /// Keeps the choice and shows it in the breadcrumbs: the selector while no modification is
+        /// chosen, the work panel once one is.
+        /// </summary>
+        private void ShowChoice(Manufacturier manufacturier, Model model, Modification modification)
+        {
+            this.manufacturier = manufacturier;
+            this.model = model;
+            this.modification = modification;
             linkLabelManuf.Text = manufacturier?.Name;
             linkLabelModel.Text = model?.Name;
+            linkLabelModif.Text = modification?.Id;
             labelToManuf.Visible = linkLabelManuf.Visible = manufacturier != null;
             labelToModel.Visible = linkLabelModel.Visible = model != null;
-            labelToModif.Visible = linkLabelModif.Visible = false;
-            panelWork.Visible = false;
-            panelSelector.Visible = true;
+            labelToModif.Visible = linkLabelModif.Visible = modification != null;
+            panelSelector.Visible = modification == null;
+            panelWork.Visible = modification != null;
         }
 
         private static void FillList(ListView listView, string[] names, string selected)
@@ -376,17 +384,7 @@ namespace MelreLor
         /// </summary>
         private void ShowWork(Manufacturier manufacturier, Model model, Modification modification)
         {
-            this.manufacturier = manufacturier;
-            this.model = model;
-            this.modification = modification;
-            linkLabelManuf.Text = manufacturier?.Name;
-            linkLabelModel.Text = model?.Name;
-            linkLabelModif.Text = modification?.Id;
-            labelToManuf.Visible = linkLabelManuf.Visible = manufacturier != null;
-            labelToModel.Visible = linkLabelModel.Visible = model != null;
-            labelToModif.Visible = linkLabelModif.Visible = modification != null;
-            panelSelector.Visible = false;
-            panelWork.Visible = true;
+            ShowChoice(manufacturier, model, modification);
             ShowSettingsPanel();
         }
 
