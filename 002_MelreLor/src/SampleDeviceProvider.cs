@@ -160,9 +160,8 @@ namespace MelreLor
                         Thread.Sleep(20);
                         NotifyTaskProgress(task, step * 25, task.Description);
                     }
-                    // Set stores the new data in the device; Get reads what the device holds.
-                    if (task.TaskType == DeviceTask.Type.Set)
-                        task.Device.SetData(task.DataType, Device.DataLocation.Device, task.InData);
+                    // Set answers with the data it wrote, Get with what the device holds; the base
+                    // stores the answer in the device at the task's UpdateLocationAtSucceeded.
                     task.Finish(true, task.TaskType == DeviceTask.Type.Set ? task.InData
                         : task.Device.DataTypes.Contains(task.DataType) ? task.Device.GetData(task.DataType) : null);
                 }
