@@ -122,6 +122,7 @@ namespace MelreLor
             // catches shorter IDs, including an empty one.
             if (ID.Length == 7)
             {
+                this.DialogResult = DialogResult.OK;
                 this.Close();
             }
             else

@@ -337,6 +337,9 @@ namespace MelreLor
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void RemoveDevice(Device device)// корректное удаление устройства - вышел из зоны приема
         {
+            // Out of the list, so that the device is announced again when it comes back.
+            lock (devicesLocker)
+                devices.Remove(device);
             device.MarkDeviceAsDisconnected();
             device.ClearFreeTasks();
             if (OnDeviceRemoved != null)

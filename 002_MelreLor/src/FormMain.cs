@@ -604,15 +604,17 @@ namespace MelreLor
         private void toolStripButtonProviderSettings_Click(object sender, EventArgs e)
         {
             formAccountSettings = new AccountSettings();
-            formAccountSettings.ShowDialog(this);
-
-            Properties.Settings.Default.Login = formAccountSettings.Login;
-            Properties.Settings.Default.Password = formAccountSettings.Password;
-            Properties.Settings.Default.ID = formAccountSettings.ID;
-            Properties.Settings.Default.AutoConnect = formAccountSettings.AutoConnect;
-            Properties.Settings.Default.ListenOnly = formAccountSettings.ListenOnly;
-            Properties.Settings.Default.NoAutoDisconnect = formAccountSettings.NoAutoDisconnect;
-            Properties.Settings.Default.Save();
+            // Only Save stores the values: closed otherwise, a reset or a refused ID stays as it is.
+            if (formAccountSettings.ShowDialog(this) == DialogResult.OK)
+            {
+                Properties.Settings.Default.Login = formAccountSettings.Login;
+                Properties.Settings.Default.Password = formAccountSettings.Password;
+                Properties.Settings.Default.ID = formAccountSettings.ID;
+                Properties.Settings.Default.AutoConnect = formAccountSettings.AutoConnect;
+                Properties.Settings.Default.ListenOnly = formAccountSettings.ListenOnly;
+                Properties.Settings.Default.NoAutoDisconnect = formAccountSettings.NoAutoDisconnect;
+                Properties.Settings.Default.Save();
+            }
 
             if (formAccountSettings.OperationRequest == AccountSettings.RequestType.DeviceRegistration)
             {

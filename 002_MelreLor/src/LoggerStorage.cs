@@ -36,9 +36,40 @@ namespace MelreLor
         private int timeShiftCounter;
 
         /// <summary>
-        /// The CAN frames of a log opened by BadLogHead, in the .xmldata layout.
+        /// The CAN frames of the log (timestamps in seconds) in the .xmldata layout; null when its
+        /// blocks can't be read. Read through a cursor of its own, so this log's cursor stays.
         /// </summary>
-        public byte[] Handle { get; private set; }
+        public byte[] Handle
+        {
+            get
+            {
+                try
+                {
+                    var log = new LoggerStorage(storage);
+                    var items = new List<byte[]>();
+                    bool linOverflow = false, canOverflow = false;
+                    double timestampMcs = 0;
+                    long timestampSteps = 0;
+                    byte[] itemData = null;
+                    DATA_ITEM_TYPE type;
+                    while ((type = log.PopDataItem(ref linOverflow, ref canOverflow, ref timestampMcs, ref timestampSteps, ref itemData)) != DATA_ITEM_TYPE.NO_DATA_ITEM)
+                    {
+                        if (type == DATA_ITEM_TYPE.CAN)
+                        {
+                            var item = new SerializedLog.Item { timestamp = timestampMcs / 1000000, id = Utils.GetUInt32LE(itemData, 0), length = (uint)itemData.Length - 4, data = new byte[8] };
+                            Array.Copy(itemData, 4, item.data, 0, item.length);
+                            items.Add(Utils.StructToData(item));
+                        }
+                    }
+                    items.Insert(0, BitConverter.GetBytes((uint)items.Count));
+                    return Utils.ConcatArrays(items.ToArray());
+                }
+                catch
+                {
+                    return null;
+                }
+            }
+        }
 
         //--------------------------------------------------------------------------------
         public LoggerStorage(List<byte[]> storageData)
@@ -159,8 +190,8 @@ namespace MelreLor
 
         //--------------------------------------------------------------------------------
         /// <summary>
-        /// Opens an exported file for the CAN analyzer: Handle gets its CAN frames (timestamps in
-        /// seconds) as a .xmldata buffer. Returns null when the file can't be read.
+        /// Opens an exported file for the CAN analyzer (its frames are in Handle). Returns null
+        /// when the file or its blocks can't be read.
         /// </summary>
         public static LoggerStorage BadLogHead(string filePath)
         {
@@ -168,26 +199,7 @@ namespace MelreLor
             {
                 var log = new LoggerStorage();
                 log.ImportFromFile(filePath);
-
-                var items = new List<byte[]>();
-                bool linOverflow = false, canOverflow = false;
-                double timestampMcs = 0;
-                long timestampSteps = 0;
-                byte[] itemData = null;
-                DATA_ITEM_TYPE type;
-                while ((type = log.PopDataItem(ref linOverflow, ref canOverflow, ref timestampMcs, ref timestampSteps, ref itemData)) != DATA_ITEM_TYPE.NO_DATA_ITEM)
-                {
-                    if (type == DATA_ITEM_TYPE.CAN)
-                    {
-                        var item = new SerializedLog.Item { timestamp = timestampMcs / 1000000, id = Utils.GetUInt32LE(itemData, 0), length = (uint)itemData.Length - 4, data = new byte[8] };
-                        Array.Copy(itemData, 4, item.data, 0, item.length);
-                        items.Add(Utils.StructToData(item));
-                    }
-                }
-                items.Insert(0, BitConverter.GetBytes((uint)items.Count));
-                log.Handle = Utils.ConcatArrays(items.ToArray());
-                log.ResetStack(log.storage);
-                return log;
+                return log.Handle != null ? log : null;
             }
             catch
             {

@@ -149,6 +149,63 @@ namespace MelreLor.Tests
             Assert.True(dialog.IsDisposed);
         }
 
+        /// <summary>Opens the account dialog from the main window and acts on it once it shows.</summary>
+        static void FromMainWindow(FormMain form, Action<AccountSettings> act)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.OfType<AccountSettings>().FirstOrDefault(f => f.Visible);
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                act(dialog);
+            };
+            timer.Start();
+            typeof(FormMain).GetMethod("toolStripButtonProviderSettings_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
+        }
+
+        [Fact]
+        public void MainWindowStoresTheAccountOnlyWhenTheDialogSavedIt()
+        {
+            Properties.Settings.Default.Login = "driver";
+            Properties.Settings.Default.ID = "1234567";
+            Properties.Settings.Default.Save();
+            var form = new FormMain();
+
+            // Closed with the close box after a refused ID: nothing is stored.
+            FromMainWindow(form, dialog =>
+            {
+                Get<TextBox>(dialog, "textBoxLogin").Text = "typed";
+                Get<TextBox>(dialog, "textBoxID").Text = "123";
+                AnswerMessageBoxes(DialogResult.OK);
+                Get<Button>(dialog, "buttonSave").PerformClick();
+                dialog.Close();
+            });
+            Assert.Equal("driver", Properties.Settings.Default.Login);
+            Assert.Equal("1234567", Properties.Settings.Default.ID);
+
+            // "Remove all settings" stays a reset.
+            FromMainWindow(form, dialog =>
+            {
+                AnswerMessageBoxes(DialogResult.Yes, DialogResult.No);
+                Get<ToolStripMenuItem>(dialog, "toolStripMenuItemRemoveAllSettings").PerformClick();
+                dialog.Close();
+            });
+            Assert.Equal("", Properties.Settings.Default.Login);
+            Assert.Equal("", XDocument.Load(new PortableSettingsProvider().ApplicationSettingsFile).Root.Element("ID").Value);
+
+            FromMainWindow(form, dialog =>
+            {
+                Get<TextBox>(dialog, "textBoxLogin").Text = "owner";
+                Get<TextBox>(dialog, "textBoxID").Text = "7654321";
+                Get<Button>(dialog, "buttonSave").PerformClick();
+            });
+            Assert.Equal("7654321", XDocument.Load(new PortableSettingsProvider().ApplicationSettingsFile).Root.Element("ID").Value);
+            Assert.Equal("owner", Properties.Settings.Default.Login);
+            form.Dispose();
+        }
+
         const string Imei = "356938035643809";
 
         static Device Phone(string serial, string totalMemory = "1024 MB")

@@ -116,10 +116,12 @@ namespace MelreLor.Tests
             storage.ExportToFile(file);
 
             var form = Open();
-            form.LoadData(file, LoggerStorage.BadLogHead(file));
-
-            Assert.Equal(new[] { "123 x2" }, Ids(form));
-            Assert.Equal(new[] { "0 0 123 8 AA BB 00 00 00 00 00 00", "6 0 123 8 CC DD 00 00 00 00 00 00" }, LogLines(form));
+            foreach (LoggerStorage log in new[] { storage, LoggerStorage.BadLogHead(file) })
+            {
+                form.LoadData(file, log);
+                Assert.Equal(new[] { "123 x2" }, Ids(form));
+                Assert.Equal(new[] { "0 0 123 8 AA BB 00 00 00 00 00 00", "6 0 123 8 CC DD 00 00 00 00 00 00" }, LogLines(form));
+            }
 
             File.WriteAllText(file, "not a log");
             Assert.Null(LoggerStorage.BadLogHead(file));

@@ -322,6 +322,10 @@ namespace MelreLor.Tests
             Assert.False(first.Connected);
             Assert.Empty(first.Tasks);
             Assert.Equal(new[] { first }, removed);
+
+            // Back after its removal: announced again.
+            provider.Update(again, out live);
+            Assert.Equal(new[] { first, again }, arrived);
         }
 
         [Fact]
