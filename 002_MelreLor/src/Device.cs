@@ -791,5 +791,22 @@ namespace MelreLor
         {
             return true;
         }
+        public static int GetLowByte(int value)
+        {
+            return value & 0xFF;
+        }
+        public static int GetHighByte(int value)
+        {
+            return value >> 8 & 0xFF;
+        }
+        public static bool GetBitValue(int value, int bit)
+        {
+            return (value >> bit & 1) != 0;
+        }
+        /// <summary>The smallest frame a device exchanges: one 64-byte USB packet.</summary>
+        public static ushort GetMinDataChunkSize(DeviceType deviceType)
+        {
+            return 64;
+        }
     }
 }

@@ -145,6 +145,12 @@ namespace MelreLor
         {
             return true;
         }
+        /// <summary>
+        /// A USB device was plugged in or out (the main window's plug notice): a channel looks
+        /// again for its arrived or removed devices. The base has no devices on USB to look for.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void ProcessUSBChanged(USBChangedArgs args) { }
 
         #endregion operate device arriving/relaxing
 
@@ -337,6 +343,9 @@ namespace MelreLor
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void RemoveDevice(Device device)// корректное удаление устройства - вышел из зоны приема
         {
+            // Forgotten, so that it is announced again when it comes back.
+            lock (devicesLocker)
+                devices.Remove(device);
             device.MarkDeviceAsDisconnected();
             device.ClearFreeTasks();
             if (OnDeviceRemoved != null)

@@ -37,37 +37,105 @@ namespace MelreLor
         }
         public override void OpenProvider()
         {
+            CreateThread();
         }
         public override void CloseProvider()
         {
+            DestroyThread();
         }
+        /// <summary>
+        /// The link opens with the provider, so a module is open while it is connected on it.
+        /// </summary>
         public override bool OpenDevice(Device device)
         {
-            return true;
+            return IsDeviceOpened(device);
         }
         public override void CloseDevice(Device device)
         {
+            // The link closes with the provider.
         }
         public override bool IsDeviceOpened(Device device)
         {
-            return true;
+            return siDeviceMonitor != null && device.Connected;
         }
         public override bool UpdateDeviceInfo(Device device, bool checkPresenceInDevices = true)
         {
-            return true;
+            return checkPresenceInDevices ? IsDeviceOpened(device) : UpdateDeviceInfo(device, device.ObjectID);
+        }
+        /// <summary>
+        /// A USB device was plugged in or out: the worker looks at the link again.
+        /// </summary>
+        public override void ProcessUSBChanged(USBChangedArgs args)
+        {
+            siDeviceMonitor?.AddEvent(args.EventType == USBChangedArgs.Event.Insertion ? SiDeviceMonitor.Event.Arrival : SiDeviceMonitor.Event.Removed, 0);
         }
         private void CreateThread()
         {
+            if (thread != null)
+                return;
+            breakRequest = false;
+            siDeviceMonitor = new SiDeviceMonitor(new PortAPILib.CoSiDevice());
+            PublishProviderState(ProviderState.Connecting, 0, null);
+            thread = new Thread(ExecutionThread) { IsBackground = true, Name = "USBDeviceProvider_ESM" };
+            thread.Start();
         }
         private void DestroyThread()
         {
+            if (thread == null)
+                return;
+            CancelRequest();
+            thread.Join();
+            thread = null;
+            siDeviceMonitor.Destroy();
+            siDeviceMonitor = null;
         }
 
+        /// <summary>
+        /// Looks for the module that is on the link when it opens, then handles the plug events
+        /// and runs the tasks until the provider closes, and removes the module.
+        /// </summary>
         private void ExecutionThread()
         {
+            siDeviceMonitor.AddEvent(SiDeviceMonitor.Event.Arrival, 0);
+            while (!breakRequest)
+            {
+                ProcessPortsEvents();
+                ProcessTasks();
+                Thread.Sleep(10);
+            }
+            RemoveDevices();
+            PublishProviderState(ProviderState.Stopped, 0, null);
         }
+        /// <summary>
+        /// On an arrival or a removal the link is looked at again: a module that answers is
+        /// announced (a known one takes the info read now), and when none answers the module
+        /// known so far is removed.
+        /// </summary>
         private void ProcessPortsEvents()
         {
+            if (siDeviceMonitor.GetEvent(new[] { SiDeviceMonitor.Event.Arrival, SiDeviceMonitor.Event.Removed }) == null)
+                return;
+            PortAPILib.CoSiDevice siDevice = siDeviceMonitor.SiDevice;
+            Device info = GetDeviceInfo(siDevice);
+            if (info == null)
+            {
+                RemoveDevices();
+                PublishProviderState(ProviderState.Searching, 0, null);
+                return;
+            }
+            Device device = new ESMDevice(this, siDevice.ObjectID, (byte[])info.GetData(Device.DataType.UID));
+            device.UpdateDeviceData(info);
+            device.MarkDeviceAsConnected(siDevice.ObjectID);
+            UpdateDevices(device, out device);
+            PublishProviderState(ProviderState.Connected, 100, null);
+        }
+        private void RemoveDevices()
+        {
+            Device[] known;
+            lock (devicesLocker)
+                known = devices.ToArray();
+            foreach (Device device in known)
+                RemoveDevice(device);
         }
         /// <summary>
         /// Returns null when the device info cannot be read, so callers must check for null.
@@ -84,9 +152,42 @@ namespace MelreLor
                 return null;
             }
         }
+        /// <summary>
+        /// Reads the firmware version, build index, GUID and settings (the flash) of the module on
+        /// the link into info; false when the module does not answer.
+        /// </summary>
         private bool UpdateDeviceInfo(Device info, string objectID)
         {
+            PortAPILib.CoSiDevice siDevice = siDeviceMonitor.SiDevice;
+            byte[] fwVersion = Request(siDevice, DeviceCmd.CMD_GET_FW_VER, new byte[0]);
+            byte[] buildIndex = Request(siDevice, DeviceCmd.CMD_GET_BUILD_INDEX, new byte[0]);
+            byte[] guid = Request(siDevice, DeviceCmd.CMD_GET_GUID, new byte[0]);
+            byte[] flash = fwVersion != null && buildIndex != null && guid != null ? ReadFullFlash(siDevice) : null;
+            if (flash == null)
+                return false;
+            info.SetData(Device.DataType.Version_Firmware, Device.DataLocation.Device, new FWVersion
+            {
+                fwID = fwVersion.Take(11).ToArray(), majorVersion = fwVersion[11], minorVersion = fwVersion[12],
+                day = fwVersion[13], month = fwVersion[14], year = fwVersion[15], buildIndex = buildIndex[0]
+            });
+            info.SetData(Device.DataType.UID, Device.DataLocation.Device, guid);
+            info.SetData(Device.DataType.Data_Settings, Device.DataLocation.Device, flash);
             return true;
+        }
+        /// <summary>
+        /// Sends a command and reads the module's whole reply, in parts from 0xE05A on; null when
+        /// the module takes no command or gives no reply.
+        /// </summary>
+        private byte[] Request(PortAPILib.CoSiDevice siDevice, DeviceCmd cmd, byte[] data)
+        {
+            if (siDevice.SendData((ushort)cmd, data) != 0)
+                return null;
+            List<byte> reply = new List<byte>();
+            byte[] exch_data = new byte[Device.GetMinDataChunkSize(Device.DeviceType.ESM)];
+            int dataLength;
+            while ((dataLength = siDevice.ReceiveData((ushort)(0xE05Au + reply.Count), exch_data)) > 0)
+                reply.AddRange(exch_data.Take(dataLength));
+            return reply.Count > 0 ? reply.ToArray() : null;
         }
 
         private enum DeviceCmd
@@ -125,25 +226,66 @@ namespace MelreLor
         }
         public override bool IsTaskSupported(DeviceTask task)
         {
-            return true;
+            return task.TaskType == DeviceTask.Type.Reboot || task.TaskType == DeviceTask.Type.Exec || task.DataType == Device.DataType.Data_Settings
+                || task.TaskType == DeviceTask.Type.Get && task.DataType == Device.DataType.Data_Status;
         }
         private void ProcessTasks()
         {
+            ProcessTasks_BeforeExecution();
+            DeviceTask task = GetNextTask();
+            if (task != null)
+            {
+                if (task.State == DeviceTask.TaskState.ReadyToExecution)
+                    task.Start(0);
+                if (!IsTaskSupported(task))
+                    StopTaskWithError(task, "Not supported");
+                else if (task.TaskType == DeviceTask.Type.Reboot)
+                    ProcessTask_Reboot(task);
+                else if (task.TaskType == DeviceTask.Type.Exec)
+                    ProcessTask_Exec(task);
+                else if (task.DataType == Device.DataType.Data_Status)
+                    ProcessTask_GetStatus(task);
+                else if (task.TaskType == DeviceTask.Type.Get)
+                    ProcessTask_GetSettings(task);
+                else
+                    ProcessTask_SetSettings(task);
+            }
+            ProcessTasks_AfterExecution();
         }
         private void ProcessTask_Reboot(DeviceTask task)
         {
+            ProcessTask_Exec(task);
         }
         private void ProcessTask_Exec(DeviceTask task)
         {
+            ProcessTask_GetStatus(task);
         }
+        /// <summary>
+        /// The task's frame (a status request or a command) goes to the module, which answers
+        /// with its status.
+        /// </summary>
         private void ProcessTask_GetStatus(DeviceTask task)
         {
+            byte[] status = ReadFullStatus(siDeviceMonitor.SiDevice, (byte[])task.InData);
+            if (status == null)
+                StopTaskWithError(task, "No reply");
+            else
+                task.Finish(true, status);
         }
         private void ProcessTask_GetSettings(DeviceTask task)
         {
+            byte[] flash = ReadFullFlash(siDeviceMonitor.SiDevice);
+            if (flash == null)
+                StopTaskWithError(task, "No reply");
+            else
+                task.Finish(true, flash);
         }
         private void ProcessTask_SetSettings(DeviceTask task)
         {
+            if (WriteFlash(siDeviceMonitor.SiDevice, (byte[])task.InData))
+                task.Finish(true, task.InData);
+            else
+                StopTaskWithError(task, task.GetAppField(DeviceTask.DeviceTaskAppField.System_CancelTaskProcess) != null ? "Cancelled" : "No reply");
         }
         private void ProcessTask_SetFirmware(DeviceTask task)
         {
@@ -160,13 +302,15 @@ namespace MelreLor
 
         /// <summary>
         /// Walks 32 steps of 128 (0 to 3968). Each step sends 90 zero bytes with command word
-        /// 0xE160 + step, then reads a 256-byte reply. Any failed or empty read returns null at
-        /// once.
+        /// 0xE160 + step, then reads a 256-byte reply, whose first 128 bytes are the flash at step.
+        /// Any failed or empty read returns null at once.
         /// </summary>
         private byte[] ReadFullFlash(PortAPILib.CoSiDevice siDevice)
         {
             byte[] exch_data90 = new byte[90];
             byte[] exch_data256 = new byte[256];
+            byte[] exch_part = new byte[256];
+            byte[] flash = new byte[4096];
 
             for (int step = 0; step < 4096; step += 128)
             {
@@ -185,25 +329,30 @@ namespace MelreLor
                     else
                     {
                         // A reply can arrive in parts. The read command word advances by the
-                        // number of bytes already received, until 256 are in.
+                        // number of bytes already received, and each part goes after them, until
+                        // 256 are in.
                         while (state < 256)
                         {
-                            int dataLength = siDevice.ReceiveData((ushort)(0xE05Au + state), exch_data256);
+                            int dataLength = siDevice.ReceiveData((ushort)(0xE05Au + state), exch_part);
                             if (dataLength <= 0)
                             {
                                 return null;
                             }
+                            Array.Copy(exch_part, 0, exch_data256, state, dataLength);
                             state += dataLength;
                         }
+                        Array.Copy(exch_data256, 0, flash, step, 128);
                     }
                 }
             }
 
-            return new byte[] { 1 };
+            return flash;
         }
         /// <summary>
-        /// Each frame carries 128 bytes from the current address plus the two bytes that follow.
-        /// The command word is address + 0x0100 + 1056, so address 128 uses 0x05A0.
+        /// Each frame carries 128 bytes from the current address plus the two bytes that follow,
+        /// zero after the last block. The command word is address + 0x0100 + 1056, so address 128
+        /// uses 0x05A0. The running task (currentTask) is told the progress after each block, and
+        /// its cancel flag, like closing the provider, stops the write.
         /// </summary>
         private bool WriteFlash(PortAPILib.CoSiDevice siDevice, byte[] data)
         {
@@ -215,8 +364,8 @@ namespace MelreLor
                 Array.Copy(data, address, exch_data128, 0, 128);
                 Array.Copy(data, address, exch_writeData, 0, 128);
 
-                exch_writeData[128] = data[address + 128];
-                exch_writeData[129] = data[address + 129];
+                exch_writeData[128] = address + 128 < data.Length ? data[address + 128] : (byte)0;
+                exch_writeData[129] = address + 129 < data.Length ? data[address + 129] : (byte)0;
 
                 int state = siDevice.SendData((ushort)(address + 0x0100 + 1056), exch_writeData);
                 // Waits 35 ms after each send before polling for the reply.
@@ -239,16 +388,29 @@ namespace MelreLor
                 {
                     return false;
                 }
+                NotifyTaskProgress(currentTask, (address + 128) * 100 / data.Length, currentTask.Description);
+                if (breakRequest || currentTask.GetAppField(DeviceTask.DeviceTaskAppField.System_CancelTaskProcess) != null)
+                {
+                    return false;
+                }
             }
             return true;
         }
 
-        private byte[] ReadFullStatus(PortAPILib.CoSiDevice siDevice, ushort cmdValue, ushort cmdIndex)
+        /// <summary>
+        /// Sends a frame (a status request or a command) to the module's main buffer and reads
+        /// its whole reply, the module's status.
+        /// </summary>
+        private byte[] ReadFullStatus(PortAPILib.CoSiDevice siDevice, byte[] request)
         {
-            return null;
+            return Request(siDevice, DeviceCmd.CMD_WR_BUF_MAIN, request);
         }
+        /// <summary>
+        /// Asks the worker to break off: a running write stops after its block, and the thread ends.
+        /// </summary>
         private void CancelRequest()
         {
+            breakRequest = true;
         }
 
         /// <summary>
@@ -260,6 +422,14 @@ namespace MelreLor
             public List<EventData> Events = new List<EventData>();
             CountDownTimer deviceArrivalTimer = null;
             object eventsLocker = new object();
+
+            public SiDeviceMonitor(PortAPILib.CoSiDevice siDevice)
+            {
+                SiDevice = siDevice;
+                siDevice.OnOpenedDeviceArrival += device_OnOpenedDeviceArrival;
+                siDevice.OnOpenedDeviceRemoved += device_OnOpenedDeviceRemoved;
+                siDevice.OnUploadFirmware += device_OnUploadFirmware;
+            }
 
             public PortAPILib.CoSiDevice SiDevice
             {

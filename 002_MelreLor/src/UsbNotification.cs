@@ -54,6 +54,7 @@ namespace MelreLor
         {
             foreach (string s in ReportDevices.PortNameList)
             {
+                Debug.WriteLine("Port: {0}", s);
             }
         }
 

@@ -1,0 +1,41 @@
+namespace MelreLor
+{
+    /// <summary>
+    /// An ESM module on USB (USBDeviceProvider_ESM). Its settings data is the module's flash, and
+    /// the work on the module goes through the provider's tasks.
+    /// </summary>
+    public class ESMDevice : Device
+    {
+        /// <summary>A device to read a module's info into, before the module's GUID is known.</summary>
+        public ESMDevice() : base(null, null, null)
+        {
+        }
+        public ESMDevice(DeviceProvider provider, string serial, byte[] guid) : base(provider, serial, guid)
+        {
+        }
+
+        public override DeviceType Type
+        {
+            get { return DeviceType.ESM; }
+        }
+
+        /// <summary>The settings that Settings built for the module.</summary>
+        public DeviceSettings StoredDeviceSettings
+        {
+            get { return DeviceSettings; }
+        }
+
+        /// <summary>Writes the settings data to the module's flash, now or when Apply is pressed.</summary>
+        public void WriteSettings(bool atApply, bool removeTheSameTasks)
+        {
+            AddTask(DataType.Data_Settings, DeviceTask.Type.Set, atApply ? DeviceTask.Trigger.AtApply : DeviceTask.Trigger.Immidiatelly, 0, "Settings", null,
+                GetData(DataType.Data_Settings), DataLocation.Device, null, 10000, removeTheSameTasks);
+        }
+
+        /// <summary>Sends a command frame to the module, which answers with its status.</summary>
+        public void Exec(byte[] data)
+        {
+            AddTask(DataType.Data_Status, DeviceTask.Type.Exec, DeviceTask.Trigger.Immidiatelly, 0, "Exec", null, data, DataLocation.Device, null, 10000, false);
+        }
+    }
+}
