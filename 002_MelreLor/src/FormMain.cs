@@ -279,7 +279,7 @@ namespace MelreLor
             settings.OnApplySettings += Settings_OnApplySettings;
 
             sampleProvider = new SampleDeviceProvider();
-            providers = new List<DeviceProvider> { sampleProvider };
+            providers = new List<DeviceProvider> { sampleProvider, new USBDeviceProvider_ESM() };
             foreach (DeviceProvider provider in providers)
             {
                 provider.OnDeviceArrival += device => selectorEvents.Add(DeviceSelectorEvents.EventType.DeviceArrival, device);
@@ -288,6 +288,9 @@ namespace MelreLor
                 provider.OnChangeTaskProgress += Provider_OnChangeTaskProgress;
             }
 
+            UsbNotification.USBChanged += UsbNotification_USBChanged;
+            CallUser32(() => UsbNotification.RegisterUsbDeviceNotification(Handle));
+
             ShowSelector(null, null);
             timerDeviceEvents.Start();
         }
@@ -295,6 +298,8 @@ namespace MelreLor
         private void FormMain_FormClosing(object sender, FormClosingEventArgs e)
         {
             timerDeviceEvents.Stop();
+            UsbNotification.USBChanged -= UsbNotification_USBChanged;
+            CallUser32(UsbNotification.UnregisterUsbDeviceNotification);
             foreach (DeviceProvider provider in providers)
                 provider.CloseProvider();
         }
@@ -405,6 +410,36 @@ namespace MelreLor
                 else
                     provider.CloseProvider();
             }
+        }
+
+        /// <summary>
+        /// USB notices are registered through user32, which only Windows has: elsewhere the window
+        /// goes on without them, and a notice forwarded to WndProc is handled all the same.
+        /// </summary>
+        private static void CallUser32(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (TypeLoadException)
+            {
+            }
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            base.WndProc(ref m);
+            UsbNotification.WndProc(ref m);
+        }
+
+        /// <summary>
+        /// A USB device was plugged in or out: the providers look again for their devices.
+        /// </summary>
+        private void UsbNotification_USBChanged(object sender, USBChangedArgs e)
+        {
+            foreach (DeviceProvider provider in providers)
+                provider.ProcessUSBChanged(e);
         }
 
         private void Provider_OnChangeProviderState(DeviceProvider provider, DeviceProvider.ProviderState state, int progress, string description)

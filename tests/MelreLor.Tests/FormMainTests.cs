@@ -50,7 +50,7 @@ namespace MelreLor.Tests
             typeof(FormMain).GetMethod(list + "_ItemActivate", Private).Invoke(form, new object[] { listView, EventArgs.Empty });
         }
 
-        private static bool Pump(Func<bool> until)
+        internal static bool Pump(Func<bool> until)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!until() && watch.ElapsedMilliseconds < 5000)
@@ -61,7 +61,7 @@ namespace MelreLor.Tests
             return until();
         }
 
-        private static IEnumerable<Control> All(Control control)
+        internal static IEnumerable<Control> All(Control control)
         {
             return control.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
         }
@@ -81,9 +81,11 @@ namespace MelreLor.Tests
 
             Field<ToolStripButton>("toolStripButtonStartConnection").PerformClick();
             Panel panelSettings = Field<Panel>("panelSettings");
+            Assert.True(Pump(() => form.settings.Devices.Count == 2 && Field<ToolStripLabel>("toolStripLabelConnectionState").Text == "Connected"));
+            Device device = form.settings.Devices.Keys.Single(x => x.Provider is SampleDeviceProvider);
+            TabControl tabs = Field<TabControl>("tabControlExtraDevices");
+            tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(x => x.Tag == device);
             Assert.True(Pump(() => All(panelSettings).OfType<LinkLabel>().Any()));
-            Device device = form.settings.Devices.Keys.Single();
-            Assert.Equal("Connected", Field<ToolStripLabel>("toolStripLabelConnectionState").Text);
 
             // Siren volume: Low to High through the panel's selector.
             ParametersPanel panel = All(panelSettings).OfType<ParametersPanel>().Single();
