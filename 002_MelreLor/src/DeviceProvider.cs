@@ -145,6 +145,12 @@ namespace MelreLor
         {
             return true;
         }
+        /// <summary>
+        /// A USB device was plugged in or out (the main window's plug notice): a channel looks
+        /// again for its arrived or removed devices. The base has no devices on USB to look for.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void ProcessUSBChanged(USBChangedArgs args) { }
 
         #endregion operate device arriving/relaxing
 
