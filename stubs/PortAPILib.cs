@@ -5,6 +5,9 @@
 // index, GUID and outputs, and answers the command words the provider sends:
 //   0x000A  firmware version: the 11-byte ID, major, minor, day, month, year
 //   0x000E  build index (1 byte);  0x0025  GUID (16 bytes)
+//   0x00D0  licence info: 0x80 (no signature: the module holds no licence file), the file's
+//           header (16 zero bytes) and the GUID
+//   0x00D1  a licence request (3 bytes, then the file) is refused, never taken (see LicenseRequest)
 //   0xE160 + address  reads 256 bytes of flash from address (the address wraps at 4 KB)
 //   0x0520 + address  writes the frame's bytes to flash from address, as far as the flash goes,
 //                     and answers with the 128 bytes that are there then
@@ -100,6 +103,10 @@ namespace PortAPILib
                     return new[] { BuildIndex };
                 case 0x25:
                     return GUID;
+                case 0xD0:
+                    return new byte[] { 0x80 }.Concat(new byte[16]).Concat(GUID).ToArray();
+                case 0xD1:
+                    return new[] { LicenseRequest(data) };
                 case 0x08:
                     if (data.Length > 13 && data[0] == 0x0A && data.Take(13).Aggregate((a, b) => (byte)(a ^ b)) == data[13])
                     {
@@ -109,6 +116,18 @@ namespace PortAPILib
                     break;
             }
             return new byte[0];
+        }
+
+        /// <summary>
+        /// The refusal of a licence request: a file without the signature mark "PLS" is of the wrong
+        /// type (0xFC), one whose header names another GUID is for another module (0xFA), and any
+        /// other fails on the exchange key (0xF5), which the module does not hold.
+        /// </summary>
+        static byte LicenseRequest(byte[] data)
+        {
+            if (data.Length < 35 || Encoding.ASCII.GetString(data, 3, 3) != "PLS")
+                return 0xFC;
+            return data.Skip(19).Take(16).SequenceEqual(GUID) ? (byte)0xF5 : (byte)0xFA;
         }
 
         static void CheckPlug(object state)

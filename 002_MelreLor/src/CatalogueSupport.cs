@@ -67,6 +67,20 @@ namespace MelreLor
         public static readonly Table Strings = new Table();
     }
 
+    /// <summary>
+    /// Translation of the texts a window shows. The translations are not part of this source, so
+    /// a text stays as it is written.
+    /// </summary>
+    public static class Lang
+    {
+        public const string ApplicationName = "MelreLor";
+
+        public static string tr(string text)
+        {
+            return text;
+        }
+    }
+
     public static class General
     {
         /// <summary>The IOMap set ID in a device value (its low byte); 0 means none.</summary>

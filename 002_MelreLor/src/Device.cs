@@ -791,6 +791,90 @@ namespace MelreLor
         {
             return true;
         }
+
+        public enum OperationType
+        {
+            GetLicenses,
+            SetLicenses,
+        }
+        private DeviceTask operationTask;
+        private byte[] licensesToSet;
+        /// <summary>
+        /// The result of the last licence operation, as the licensing window tells it: 0 when it
+        /// went well, else why it failed; the device's provider sets it.
+        /// </summary>
+        public int ErrorCode { get; set; }
+        /// <summary>The licences the device was last found to hold (its provider sets it); null until read.</summary>
+        public LicensedState lastLicensedState;
+        /// <summary>The params of each licence panel by the panel's name, as the panels were last made.</summary>
+        public Dictionary<string, Params> lastLicensedParameters;
+        public string externalDeviceName
+        {
+            get { return DeviceName; }
+        }
+        public string lastGeneratedGUID
+        {
+            get { return UniqueID; }
+        }
+        /// <summary>A panel for each group of the device's licensed params; none by default.</summary>
+        public virtual LicenseParametersPanel[] LicenseParametersPanels
+        {
+            get { return new LicenseParametersPanel[0]; }
+        }
+        /// <summary>
+        /// The licence info the device holds (read from it when its licences are not known yet);
+        /// false, with the reason in ErrorCode, when the last licence operation failed.
+        /// </summary>
+        public bool GetLicenseInfo(out byte[] data)
+        {
+            if (lastLicensedState == null)
+                QueryLicensedState();
+            data = localDataObjects.TryGetValue(DataType.Data_Licenses, out object info) ? info as byte[] : null;
+            return data != null && ErrorCode == 0;
+        }
+        public void QueryLicensedState()
+        {
+            BeginOperation(OperationType.GetLicenses);
+            WaitForEndOfOperation();
+        }
+        /// <summary>The licence request that the next SetLicenses operation sends to the device.</summary>
+        public void Set_SetLicenses(object options, byte[] data)
+        {
+            licensesToSet = data;
+        }
+        /// <summary>Queues the operation's task for the device's provider; the licence info it gives is stored as Data_Licenses.</summary>
+        public void BeginOperation(OperationType type)
+        {
+            bool set = type == OperationType.SetLicenses;
+            operationTask = AddTask(DataType.Data_Licenses, set ? DeviceTask.Type.Set : DeviceTask.Type.Get, DeviceTask.Trigger.Immidiatelly, 0, "Licenses", null,
+                set ? licensesToSet : null, DataLocation.Device, null, 10000, false);
+        }
+        /// <summary>Waits, at most the task's timeout, until the provider is done with the operation's task.</summary>
+        public void WaitForEndOfOperation()
+        {
+            DeviceTask task = operationTask;
+            System.Threading.SpinWait.SpinUntil(() => task.GetAppField(DeviceTask.DeviceTaskAppField.System_WasDeleted) != null, (int)task.Timeout);
+        }
+        /// <summary>
+        /// The licences a device holds, from its licence info: a licence file whose signature the
+        /// device checked licenses the titles it names, each ended by a zero byte.
+        /// </summary>
+        public class LicensedState
+        {
+            private readonly byte[] info;
+            private readonly bool signatureChecked;
+
+            public LicensedState(byte[] info, bool signatureChecked)
+            {
+                this.info = info;
+                this.signatureChecked = signatureChecked;
+            }
+            public bool IsLicensed(string title, out byte[] result)
+            {
+                result = signatureChecked ? info : null;
+                return result != null && System.Text.Encoding.ASCII.GetString(info).Split('\0').Contains(title);
+            }
+        }
         public static int GetLowByte(int value)
         {
             return value & 0xFF;

@@ -19,6 +19,37 @@ namespace MelreLor
             get { return DeviceType.ESM; }
         }
 
+        public override UtilityType[] UtilityTypes
+        {
+            get { return new[] { UtilityType.Licensing }; }
+        }
+        /// <summary>Licensing opens the module's licensing window (inData: its owner), which reads the module's licences anew.</summary>
+        public override bool ExecuteUtility(UtilityType type, object inData, out object outData)
+        {
+            if (type != UtilityType.Licensing)
+                return base.ExecuteUtility(type, inData, out outData);
+            outData = null;
+            lastLicensedState = null;
+            Licensing licensing = new Licensing(this);
+            licensing.LoadDeviceInfo();
+            licensing.Show(inData as System.Windows.Forms.IWin32Window);
+            return true;
+        }
+        /// <summary>One panel: the params that Settings built for the module, named after their mode.</summary>
+        public override LicenseParametersPanel[] LicenseParametersPanels
+        {
+            get
+            {
+                LicenseParametersPanel panel = new LicenseParametersPanel
+                {
+                    Name = DeviceSettings?.Mode?.ModeName ?? Name, Parameters = DeviceSettings?.Parameters ?? new Xml2CSharp.Params(),
+                    Dock = System.Windows.Forms.DockStyle.Fill, AutoScroll = true, NameHeight = 20, SeparatorHeight = 2
+                };
+                lastLicensedParameters = new System.Collections.Generic.Dictionary<string, Xml2CSharp.Params> { { panel.Name, panel.Parameters } };
+                return new[] { panel };
+            }
+        }
+
         /// <summary>The settings that Settings built for the module.</summary>
         public DeviceSettings StoredDeviceSettings
         {

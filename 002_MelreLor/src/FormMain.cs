@@ -507,7 +507,7 @@ namespace MelreLor
         }
 
         /// <summary>
-        /// The selected device's settings panel fills panelSettings.
+        /// The selected device's settings panel fills panelSettings; the object menu offers its utilities.
         /// </summary>
         private void ShowSettingsPanel()
         {
@@ -515,6 +515,10 @@ namespace MelreLor
                 (page.Tag as Device)?.DestroySettingsPanel();
             panelSettings.Controls.Clear();
             toolStripMenuItemObjectName.Text = SelectedDevice?.ToString() ?? "-";
+            foreach (ToolStripItem item in toolStripDropDownButtonObject.DropDownItems.Cast<ToolStripItem>().Where(x => x.Tag is Device.UtilityType).ToArray())
+                toolStripDropDownButtonObject.DropDownItems.Remove(item);
+            foreach (Device.UtilityType type in SelectedDevice?.UtilityTypes ?? new Device.UtilityType[0])
+                toolStripDropDownButtonObject.DropDownItems.Insert(1, new ToolStripMenuItem(Lang.tr(type.ToString()), null, toolStripMenuItemUtility_Click) { Tag = type });
             if (SelectedDevice != null && settings.Devices.ContainsKey(SelectedDevice))
                 SelectedDevice.CreateSettingsPanel(panelSettings);
         }
@@ -548,6 +552,13 @@ namespace MelreLor
         private void toolStripMenuItemCANAnalyzer_Click(object sender, EventArgs e)
         {
             ShowInCANAnalyzer(null, null);
+        }
+
+        /// <summary>A utility of the selected device, such as its licensing window, runs for this window.</summary>
+        private void toolStripMenuItemUtility_Click(object sender, EventArgs e)
+        {
+            object outData;
+            SelectedDevice?.ExecuteUtility((Device.UtilityType)((ToolStripItem)sender).Tag, this, out outData);
         }
 
         private void linkLabelService_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)

@@ -31,7 +31,7 @@ namespace MelreLor
         /// <summary>
         /// Replaces any earlier set, keyed and sorted by Name. A duplicate Name makes Add throw.
         /// </summary>
-        public Xml2CSharp.Params LicensedParameters
+        public Xml2CSharp.Params[] LicensedParameters
         {
             set
             {
@@ -66,7 +66,7 @@ namespace MelreLor
                 // Panel names must be unique, because a duplicate makes Add throw.
                 licenseParamPanels.Add(parametersPanel.Name, parametersPanel);
             }
-            panelStatic.Controls.Add(licenseTabControl);
+            panelScroll.Controls.Add(licenseTabControl);
         }
         public void LoadDeviceInfo()
         {
@@ -153,8 +153,8 @@ namespace MelreLor
                     }
                 }
             }
-            // The two links always end up mutually exclusive, overriding the visibility set above.
-            linkLabelAllLicenses.Visible = allValid;
+            // Licences are bought while some are missing; a file is uploaded then too.
+            linkLabelAllLicenses.Visible = !allValid;
             linkLabelUploadLicenseFile.Visible = !allValid;
         }
 
@@ -195,7 +195,12 @@ namespace MelreLor
             // A failure to start the browser is shown in a message box instead of being thrown.
             try
             {
-                System.Diagnostics.Process.Start("http://license-portal.example/Product/Subscribe?key=" + device.lastGeneratedGUID);
+                string url = "http://license-portal.example/Product/Subscribe?key=" + device.lastGeneratedGUID;
+                // Mono opens no address through the shell, so there the system's URL handler is started.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    System.Diagnostics.Process.Start("xdg-open", "\"" + url + "\"");
+                else
+                    System.Diagnostics.Process.Start(url);
             }
             catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
@@ -412,7 +417,7 @@ namespace MelreLor
             // openFileDialogLicenseFile
             // 
             this.openFileDialogLicenseFile.DefaultExt = "esm";
-            this.openFileDialogLicenseFile.Filter = "ESM license file|*.ESM";
+            this.openFileDialogLicenseFile.Filter = "ESM license file|*.ESM;*.esm";
             // 
             // Licensing
             // 

@@ -227,6 +227,7 @@ namespace MelreLor
         public override bool IsTaskSupported(DeviceTask task)
         {
             return task.TaskType == DeviceTask.Type.Reboot || task.TaskType == DeviceTask.Type.Exec || task.DataType == Device.DataType.Data_Settings
+                || task.DataType == Device.DataType.Data_Licenses
                 || task.TaskType == DeviceTask.Type.Get && task.DataType == Device.DataType.Data_Status;
         }
         private void ProcessTasks()
@@ -245,6 +246,10 @@ namespace MelreLor
                     ProcessTask_Exec(task);
                 else if (task.DataType == Device.DataType.Data_Status)
                     ProcessTask_GetStatus(task);
+                else if (task.DataType == Device.DataType.Data_Licenses && task.TaskType == DeviceTask.Type.Get)
+                    ProcessTask_GetLicenses(task);
+                else if (task.DataType == Device.DataType.Data_Licenses)
+                    ProcessTask_SetLicenses(task);
                 else if (task.TaskType == DeviceTask.Type.Get)
                     ProcessTask_GetSettings(task);
                 else
@@ -293,11 +298,42 @@ namespace MelreLor
         private void ProcessTask_SetRescueFirmware(DeviceTask task)
         {
         }
+        /// <summary>
+        /// Reads the module's licence info: after the result of the module's check of its licence
+        /// file's signature, the file's header and the module's GUID. No licence file is no error;
+        /// the info tells it. The licences found are kept on the device.
+        /// </summary>
         private void ProcessTask_GetLicenses(DeviceTask task)
         {
+            byte[] reply = Request(siDeviceMonitor.SiDevice, DeviceCmd.CMD_GET_LICENSE_INFO, new byte[0]);
+            if (reply == null)
+            {
+                task.Device.ErrorCode = 4;
+                StopTaskWithError(task, "No reply");
+                return;
+            }
+            byte[] info = reply.Skip(1).ToArray();
+            task.Device.ErrorCode = reply[0] == (byte)DeviceSignatureChkResult.INVALID ? 7 : 0;
+            task.Device.lastLicensedState = new Device.LicensedState(info, reply[0] == (byte)DeviceSignatureChkResult.OK);
+            task.Finish(true, info);
         }
+        /// <summary>
+        /// Sends a licence request to the module. A licence it takes is read back with the licence
+        /// info; a refusal leaves the code the licensing window tells: the file is made for another
+        /// module (5), has an inappropriate format (6), or the exchange failed (4).
+        /// </summary>
         private void ProcessTask_SetLicenses(DeviceTask task)
         {
+            byte[] reply = Request(siDeviceMonitor.SiDevice, DeviceCmd.CMD_PROCESS_LICENSE_REQUEST, (byte[])task.InData);
+            ProcessLicenseRequestResult? result = reply == null ? null : (ProcessLicenseRequestResult?)reply[0];
+            if (result == ProcessLicenseRequestResult.ENGINE_VALID_LICENSE_FILE)
+            {
+                ProcessTask_GetLicenses(task);
+                return;
+            }
+            task.Device.ErrorCode = result == ProcessLicenseRequestResult.ENGINE_INVALID_LICENSE_FILE_SERIAL ? 5
+                : result == ProcessLicenseRequestResult.ENGINE_INVALID_LICENSE_FILE_TYPE || result == ProcessLicenseRequestResult.ENGINE_INVALID_LICENSE_FILE_UPDATE_INDEX ? 6 : 4;
+            StopTaskWithError(task, result?.ToString() ?? "No reply");
         }
 
         /// <summary>

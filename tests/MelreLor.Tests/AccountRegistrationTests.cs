@@ -54,7 +54,7 @@ namespace MelreLor.Tests
         }
 
         /// <summary>Answers the next message boxes in turn; returns the captions of those answered.</summary>
-        static List<string> AnswerMessageBoxes(params DialogResult[] answers)
+        internal static List<string> AnswerMessageBoxes(params DialogResult[] answers)
         {
             var captions = new List<string>();
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
@@ -70,6 +70,18 @@ namespace MelreLor.Tests
             };
             timer.Start();
             return captions;
+        }
+
+        /// <summary>Puts first on PATH an xdg-open that writes what it is asked to open to opened; returns the PATH before.</summary>
+        internal static string RecordXdgOpen(string dir, string opened)
+        {
+            string bin = Path.Combine(dir, "bin");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            return path;
         }
 
         [Fact]
@@ -103,12 +115,8 @@ namespace MelreLor.Tests
         public void ToolsMenuOpensTheSettingsFolderResetsTheSettingsAndRequestsOperations()
         {
             // A file manager that records what it was asked to open.
-            string bin = Path.Combine(dir, "bin"), opened = Path.Combine(dir, "opened.txt");
-            Directory.CreateDirectory(bin);
-            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
-            string path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            string opened = Path.Combine(dir, "opened.txt");
+            string path = RecordXdgOpen(dir, opened);
 
             Properties.Settings.Default.Login = "driver";
             Properties.Settings.Default.AutoConnect = true;

@@ -199,6 +199,10 @@ namespace Xml2CSharp
 			Param[] general = keepOverridden ? ParamList : ParamList.Where(x => !mainList.Any(m => m.Name == x.Name)).ToArray();
 			return new Params { ParamList = generalFirst ? general.Concat(mainList).ToArray() : mainList.Concat(general).ToArray() };
 		}
+
+		/// <summary>Whether every one of these params was last found licensed (see Param.IsValid).</summary>
+		[XmlIgnore]
+		public bool IsValid { get { return ParamList.All(x => x.IsValid); } }
 	}
 
 	/// <summary>
@@ -275,6 +279,12 @@ namespace Xml2CSharp
 		/// <summary>Whether a settings panel shows it (Settings.IsParameterVisible decides).</summary>
 		[XmlIgnore]
 		public bool Visible { get; set; } = true;
+		/// <summary>The title a licence names the param by.</summary>
+		[XmlIgnore]
+		public string Title { get { return Name; } }
+		/// <summary>Whether the licensing window last found the param licensed.</summary>
+		[XmlIgnore]
+		public bool IsValid { get; set; }
 
 		/// <summary>Gives the param its default option (BitDefaultValue, else the first) when it has none.</summary>
 		public void Define() {
