@@ -79,6 +79,7 @@ namespace MelreLor.Tests
                 ((Button)dialog.AcceptButton).PerformClick();
             };
             timer.Start();
+            Get<OpenFileDialog>(licensing, "openFileDialogLicenseFile").InitialDirectory = Path.GetDirectoryName(file);
             Click(licensing, "linkLabelUploadLicenseFile_LinkClicked");
         }
 
