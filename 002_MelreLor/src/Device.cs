@@ -15,6 +15,8 @@ namespace MelreLor
             X21BT,
             X21NG,
             X21TM,
+
+            X21BTWarrior = X21BT,
         }
         public enum Priority
         {
@@ -133,11 +135,11 @@ namespace MelreLor
         protected List<DeviceTask> tasks;
         protected object tasksLocker;
 
-        public DeviceProvider Provider { get; private set; }
+        public DeviceProvider Provider { get; protected set; }
         public string ObjectID { get; private set; }
-        public string Serial { get; private set; }
-        public byte[] GUID { get; private set; }
-        public string UniqueID { get; private set; }
+        public string Serial { get; protected set; }
+        public byte[] GUID { get; protected set; }
+        public string UniqueID { get; protected set; }
         public DateTime LastExchangeTimestamp { get; private set; }
         public bool Connected { get; private set; }
 

@@ -308,10 +308,16 @@ namespace MelreLor
 
         #endregion
 
+        /// <summary>
+        /// The X21 model the serial starts with (e.g. "X21TM-0100"); null for any other serial.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected Device CreateDeviceBySerial(DeviceProvider provider, string serial, byte[] guid)
         {
-            return null;
+            X21Device device = serial.StartsWith("X21BT") ? new X21BT_Device() : serial.StartsWith("X21TM") ? new X21TM_Device()
+                : serial.StartsWith("X21NG") ? (X21Device)new X21NG_Device() : null;
+            device?.SetIdentity(provider, serial, guid);
+            return device;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void UpdateDevices(Device device, out Device updatedDevice)

@@ -37,6 +37,7 @@ namespace MelreLor
             new PropertyGridSetting("Main.Peer2_MAC",               typeof(string),                                         "000000000000", "UITitle", "BT 2.0", "Destination MAC 2", "Device"),
             new PropertyGridSetting("Main.BT_MTLK_Frequency",       typeof(List<MyEnumConverter<uint>.EnableBasedPair>),      (uint) 2400000, "UITitle", "BT 2.0", "Frequency(MHz)", "Device",     new MyEnumConverter<uint>((uint)0, "ERROR", 2400000, "2400MHZ", 2420000, "2420MHZ", 2440000, "2440MHZ", 2460000, "2460MHZ", 2480000, "2480MHZ")),
         };
+        protected override PropertyGridSetting[] ModelSettings { get { return x21BTSettings; } }
 
         /// <summary>
         /// Each panel name is paired with a data type code, and GetLocalDataProcessor must handle
@@ -58,7 +59,7 @@ namespace MelreLor
         /// </summary>
         public override Device.DataType[] UpdatableDataTypes
         {
-            get { return new Device.DataType[] { 0xFF_0003, 0xFF_0002, 0xFF_000C, 0xFF_000D, 0xFF_000E, 0xFF_0001, 0xFF_0000 }; }
+            get { return new Device.DataType[] { (Device.DataType)0xFF_0003, (Device.DataType)0xFF_0002, (Device.DataType)0xFF_000C, (Device.DataType)0xFF_000D, (Device.DataType)0xFF_000E, (Device.DataType)0xFF_0001, (Device.DataType)0xFF_0000 }; }
         }
 
         /// <summary>
@@ -66,7 +67,7 @@ namespace MelreLor
         /// </summary>
         public override Device.DataType DetermineDataType(object value)
         {
-            return new Device.DataType((byte[])value);
+            return (Device.DataType)((byte[])value).GetUInt32(0);
         }
         
         /// <summary>
@@ -76,19 +77,19 @@ namespace MelreLor
         protected override object GetLocalDataProcessor(Device.DataType dataType, out Boolean dataChanged)
         {
             dataChanged = true;
-            if (dataType == 0xFF_0000)
+            if (dataType == (Device.DataType)0xFF_0000)
                 return new MyLogDataProcessor(true, false);
-            if (dataType == 0xFF_0001)
+            if (dataType == (Device.DataType)0xFF_0001)
                 return new X21BTWarriorDataProcessor();
-            if (dataType == 0xFF_0002)
+            if (dataType == (Device.DataType)0xFF_0002)
                 return new NORSAVIAOneWarriorControlDataProcessor();
-            if (dataType == 0xFF_0003)
+            if (dataType == (Device.DataType)0xFF_0003)
                 return new PPD42NSDataProcessor();
-            if (dataType == 0xFF_000C)
+            if (dataType == (Device.DataType)0xFF_000C)
                 return new NORSAVIAOneWarriorStateDataProcessor();
-            if (dataType == 0xFF_000D)
+            if (dataType == (Device.DataType)0xFF_000D)
                 return new EngineDataProcessor();
-            if (dataType == 0xFF_000E)
+            if (dataType == (Device.DataType)0xFF_000E)
                 return new NORSAVIAOneSecurityAndDiagDataProcessor();
             return new RawDataProcessor(true);
         }
@@ -142,7 +143,7 @@ namespace MelreLor
             return new FWVersion(blVersion, amVersion);
         }
 
-        public override string[] SettingsFileName { get { return new string[] { "DeviceSettingsX21NG.xml"}; } }
+        public override string[] SettingsFileName { get { return new string[] { "DeviceSettingsX21BT.xml" }; } }
     }
 
     /// <summary>
@@ -160,6 +161,7 @@ namespace MelreLor
             new PropertyGridSetting("Main.WlnServerURL", typeof(string),         "203.0.113.4", "UITitle", "Wialon", "Server URL", "Device"),
             new PropertyGridSetting("Main.TrackerServerURL", typeof(string),     "203.0.113.5", "UITitle", "Central server", "Server URL", "Device"),
         };
+        protected override PropertyGridSetting[] ModelSettings { get { return x21AdditionalSettings; } }
 
         /// <summary>
         /// These codes differ from X21BT's: here Control is 0xFF_0004, which X21BT gives to COTA.
@@ -174,26 +176,26 @@ namespace MelreLor
 
         public override Device.DataType[] UpdatableDataTypes
         {
-            get { return new Device.DataType[] {0xFF_0004, 0xFF_000F, 0xFF_0010, 0xFF_0001, 0xFF_0000 }; }
+            get { return new Device.DataType[] {(Device.DataType)0xFF_0004, (Device.DataType)0xFF_000F, (Device.DataType)0xFF_0010, (Device.DataType)0xFF_0001, (Device.DataType)0xFF_0000 }; }
         }
 
         public override Device.DataType DetermineDataType(object value)
         {
-            return new Device.DataType((byte[])value);
+            return (Device.DataType)((byte[])value).GetUInt32(0);
         }
 
         protected override object GetLocalDataProcessor(Device.DataType dataType, out Boolean dataChanged)
         {
             dataChanged = true;
-            if (dataType == 0xFF_0000)
+            if (dataType == (Device.DataType)0xFF_0000)
                 return new MyLogDataProcessor(true, false);
-            if (dataType == 0xFF_0001)
+            if (dataType == (Device.DataType)0xFF_0001)
                 return new X21TMDataProcessor();
-            if (dataType == 0xFF_0004)
+            if (dataType == (Device.DataType)0xFF_0004)
                 return new X21TM_ControlDataProcessor();
-            if (dataType == 0xFF_000F)
+            if (dataType == (Device.DataType)0xFF_000F)
                 return new X21TM_StateDataProcessor();
-            if (dataType == 0xFF_0010)
+            if (dataType == (Device.DataType)0xFF_0010)
                 return new X21TM_SecurityAndDiagDataProcessor();
             return new RawDataProcessor(true);
         }
@@ -254,6 +256,7 @@ namespace MelreLor
         PropertyGridSetting[] x21AdditionalSettings = new PropertyGridSetting[]
         {
         };
+        protected override PropertyGridSetting[] ModelSettings { get { return x21AdditionalSettings; } }
 
         public override void CreateServicePanel(DeviceService service)
         {
@@ -266,26 +269,26 @@ namespace MelreLor
 
         public override Device.DataType[] UpdatableDataTypes
         {
-            get { return new Device.DataType[] { 0xFF_0007, 0xFF_0008, 0xFF_0009, 0xFF_0001, 0xFF_0000 }; }
+            get { return new Device.DataType[] { (Device.DataType)0xFF_0007, (Device.DataType)0xFF_0008, (Device.DataType)0xFF_0009, (Device.DataType)0xFF_0001, (Device.DataType)0xFF_0000 }; }
         }
 
         public override Device.DataType DetermineDataType(object value)
         {
-            return new Device.DataType((byte[])value);
+            return (Device.DataType)((byte[])value).GetUInt32(0);
         }
 
         protected override object GetLocalDataProcessor(Device.DataType dataType, out Boolean dataChanged)
         {
             dataChanged = true;
-            if (dataType == 0xFF_0000)
+            if (dataType == (Device.DataType)0xFF_0000)
                 return new MyLogDataProcessor(true, false);
-            if (dataType == 0xFF_0001)
+            if (dataType == (Device.DataType)0xFF_0001)
                 return new X21NGDataProcessor();
-            if (dataType == 0xFF_0007)
+            if (dataType == (Device.DataType)0xFF_0007)
                 return new X21NG_ControlDataProcessor();
-            if (dataType == 0xFF_0008)
+            if (dataType == (Device.DataType)0xFF_0008)
                 return new X21NG_StateDataProcessor();
-            if (dataType == 0xFF_0009)
+            if (dataType == (Device.DataType)0xFF_0009)
                 return new X21NG_SecurityAndDiagDataProcessor();
             return new RawDataProcessor(true);
         }

@@ -22,6 +22,34 @@ namespace MelreLor
 
         public const string unknownFWID = "_____?_____";
 
+        /// <summary>
+        /// An X21 unit's version record: its hardware type and software number beside the
+        /// version; an image of bootloader and application holds the application's.
+        /// </summary>
+        public ushort hardType;
+        public byte softNum;
+        public FWVersion bootloader;
+
+        public FWVersion()
+        {
+        }
+
+        public FWVersion(ushort hardType, byte softNum, byte majorVersion, byte minorVersion, int date, byte[] fwID, byte buildIndex)
+        {
+            this.hardType = hardType;
+            this.softNum = softNum;
+            this.majorVersion = majorVersion;
+            this.minorVersion = minorVersion;
+            this.fwID = fwID;
+            this.buildIndex = buildIndex;
+        }
+
+        public FWVersion(FWVersion bootloader, FWVersion application)
+            : this(application.hardType, application.softNum, application.majorVersion, application.minorVersion, 0, application.fwID, application.buildIndex)
+        {
+            this.bootloader = bootloader;
+        }
+
         public byte[] Data
         {
             get

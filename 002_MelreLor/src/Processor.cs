@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
 
 namespace MelreLor
 {
+    public delegate string ByteArrayConverter(byte[] data);
+
+    public delegate bool VersionChecker(string version, string minVersion);
+
     public partial class Processor
     {
         protected Type type;
@@ -113,4 +118,41 @@ namespace MelreLor
             return (dictionary == null) ? "n/a" : String.Format("{0} ({1:0})", (dictionary.TryGetValue(val, out text)) ? text : "n/a", val);
         }
     }
+
+    /// <summary>
+    /// An X21 unit's data of one type shown as its bytes, e.g. {0x01, 0xAB} gives "01 AB".
+    /// </summary>
+    public class RawDataProcessor : Processor
+    {
+        public RawDataProcessor(bool useSpaces) : base(data => Utils.ByteArrayToString(data, useSpaces))
+        {
+        }
+    }
+
+    /// <summary>
+    /// The unit's log (0xFF_0000): its text, or else its bytes.
+    /// </summary>
+    public class MyLogDataProcessor : Processor
+    {
+        public MyLogDataProcessor(bool asText, bool useSpaces) : base(data => asText ? Encoding.ASCII.GetString(data) : Utils.ByteArrayToString(data, useSpaces))
+        {
+        }
+    }
+
+    // The data of each model's service panels, shown as their bytes until those panels lay out
+    // their rows.
+    public class X21BTWarriorDataProcessor : RawDataProcessor { public X21BTWarriorDataProcessor() : base(true) { } }
+    public class NORSAVIAOneWarriorControlDataProcessor : RawDataProcessor { public NORSAVIAOneWarriorControlDataProcessor() : base(true) { } }
+    public class PPD42NSDataProcessor : RawDataProcessor { public PPD42NSDataProcessor() : base(true) { } }
+    public class NORSAVIAOneWarriorStateDataProcessor : RawDataProcessor { public NORSAVIAOneWarriorStateDataProcessor() : base(true) { } }
+    public class EngineDataProcessor : RawDataProcessor { public EngineDataProcessor() : base(true) { } }
+    public class NORSAVIAOneSecurityAndDiagDataProcessor : RawDataProcessor { public NORSAVIAOneSecurityAndDiagDataProcessor() : base(true) { } }
+    public class X21TMDataProcessor : RawDataProcessor { public X21TMDataProcessor() : base(true) { } }
+    public class X21TM_ControlDataProcessor : RawDataProcessor { public X21TM_ControlDataProcessor() : base(true) { } }
+    public class X21TM_StateDataProcessor : RawDataProcessor { public X21TM_StateDataProcessor() : base(true) { } }
+    public class X21TM_SecurityAndDiagDataProcessor : RawDataProcessor { public X21TM_SecurityAndDiagDataProcessor() : base(true) { } }
+    public class X21NGDataProcessor : RawDataProcessor { public X21NGDataProcessor() : base(true) { } }
+    public class X21NG_ControlDataProcessor : RawDataProcessor { public X21NG_ControlDataProcessor() : base(true) { } }
+    public class X21NG_StateDataProcessor : RawDataProcessor { public X21NG_StateDataProcessor() : base(true) { } }
+    public class X21NG_SecurityAndDiagDataProcessor : RawDataProcessor { public X21NG_SecurityAndDiagDataProcessor() : base(true) { } }
 }

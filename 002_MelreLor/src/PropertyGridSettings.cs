@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Forms;
 
 
@@ -49,8 +51,16 @@ namespace MelreLor
         protected String category;
         protected String displayName;
         protected String description;
-        protected String name;
+        public String name;
         public bool PrivateData { get; private set; }
+        public bool IsPublic { get { return !PrivateData; } }
+        /// <summary>
+        /// The value and the name of its type as the settings text holds it: "Byte", "UInt16",
+        /// "UInt32", "Boolean", "HexString" (a byte[]), "String" or "Main.UndefinedSetting".
+        /// </summary>
+        public object value;
+        public string typeName;
+        public Dictionary<string, string> undefinedProperties;
         protected Type type;
         protected TypeConverter converter;
         protected bool initialized;
@@ -64,6 +74,38 @@ namespace MelreLor
             this.converter = converter;
             initialized = false;
             PrivateData = privateData;
+        }
+        /// <summary>
+        /// A setting of the unit with its default value; type is what the grid offers for it.
+        /// </summary>
+        public PropertyGridSetting(String name, Type type, object value, String description, String category, String displayName, String source,
+            TypeConverter converter = null, int width = 0, int offset = 0)
+            : this(category, displayName, description, name, type, converter)
+        {
+            this.value = value;
+            typeName = value is byte[] ? "HexString" : value.GetType().Name;
+        }
+        public static UInt16 ParseUInt16(String value)
+        {
+            return (UInt16)ParseUInt32(value);
+        }
+        public static byte ParseByte(String value)
+        {
+            return (byte)ParseUInt32(value);
+        }
+        /// <summary>Decimal, or hex after "0x".</summary>
+        public static UInt32 ParseUInt32(String value)
+        {
+            return value.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? Utils.X2UInt32(value) : UInt32.Parse(value);
+        }
+        /// <summary>Hex digits as bytes; empty text is null.</summary>
+        public static byte[] ParseHexString(String value)
+        {
+            return value == "" ? null : Utils.StringToByteArray(value);
+        }
+        public static String HexString(byte[] value)
+        {
+            return value == null ? "" : Utils.ByteArrayToString(value, false);
         }
         /// <summary>
         /// Parses "name = value", e.g. "Port = 5" gives "5". Empty input succeeds with an empty
@@ -135,7 +177,62 @@ namespace MelreLor
         public bool Visible { get; set; }
     }
 
+    public class PropertyGridStringSetting : PropertyGridSetting
+    {
+        public PropertyGridStringSetting() : base(null, null, null, null, typeof(String), null)
+        {
+        }
+    }
+
     public class PropertyGridHexStringSetting : PropertyGridStringSetting
     {
+    }
+
+    /// <summary>
+    /// Offers the listed values of a setting under their labels: the constructor takes value,
+    /// label pairs, e.g. (0, "Disable", 1, "Enable"). Text that is no label is read as a number.
+    /// </summary>
+    public class MyEnumConverter<T> : TypeConverter
+    {
+        public class EnableDisablePair
+        {
+        }
+        public class EnableBasedPair
+        {
+        }
+
+        private readonly Dictionary<T, String> labels = new Dictionary<T, String>();
+
+        public MyEnumConverter(params object[] pairs)
+        {
+            for (int i = 0; i + 1 < pairs.Length; i += 2)
+                labels[(T)Convert.ChangeType(pairs[i], typeof(T))] = (String)pairs[i + 1];
+        }
+        public override bool GetStandardValuesSupported(ITypeDescriptorContext context)
+        {
+            return true;
+        }
+        public override bool GetStandardValuesExclusive(ITypeDescriptorContext context)
+        {
+            return true;
+        }
+        public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
+        {
+            return new StandardValuesCollection(labels.Keys.ToArray());
+        }
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(String) || base.CanConvertFrom(context, sourceType);
+        }
+        public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destType)
+        {
+            String label;
+            return destType == typeof(String) && value is T && labels.TryGetValue((T)value, out label) ? label : base.ConvertTo(context, culture, value, destType);
+        }
+        public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+        {
+            KeyValuePair<T, String> pair = labels.FirstOrDefault(x => x.Value == (String)value);
+            return pair.Value != null ? pair.Key : Convert.ChangeType(value, typeof(T));
+        }
     }
 }

@@ -185,6 +185,39 @@ namespace MelreLor
             return (uint)(data[offset + 3] * 16777216 + data[offset + 2] * 65536 + data[offset + 1] * 256 + data[offset + 0]);
         }
 
+        public static uint GetUInt32(this byte[] data, int offset)
+        {
+            return GetUInt32LE(data, (uint)offset);
+        }
+
+        public static byte[] GetBytes<T>(this T str) where T : struct
+        {
+            return StructToData(str);
+        }
+
+        /// <summary>
+        /// The number held little-endian at offset in the size of type, as that type; bytes past
+        /// the end count as zero. E.g. {0x05, 0x01} at 0 as float gives 261f.
+        /// </summary>
+        public static object ToType(this byte[] data, Type type, int offset)
+        {
+            ulong value = 0;
+            for (int i = Math.Min(data.Length, offset + Marshal.SizeOf(type)) - 1; i >= offset; i--)
+                value = value << 8 | data[i];
+            return Convert.ChangeType(value, type);
+        }
+
+        /// <summary>The bitLength bits of value from bitOffset up, e.g. 6f, 1, 2 gives 3f.</summary>
+        public static float SplitAndReassemble(this float value, int bitOffset, int bitLength)
+        {
+            return ((int)value).SplitAndReassemble(bitOffset, bitLength);
+        }
+
+        public static int SplitAndReassemble(this int value, int bitOffset, int bitLength)
+        {
+            return (value >> bitOffset) & (int)((1L << bitLength) - 1);
+        }
+
         public static void SetUInt32LE(byte[] data, uint offset, uint value)
         {
             data[offset + 0] = (byte)((value >> 0) & 0xFF);

@@ -9,8 +9,13 @@ using System.Xml.Serialization;
 
 namespace MelreLor
 {
+    /// <summary>
+    /// Offers the CAN bus speeds in kbit/s, shown as e.g. "500 kbit/s".
+    /// </summary>
     public class CANSpeedTypeConverter : UInt16Converter
     {
+        private static readonly UInt16[] speeds = { 10, 20, 33, 50, 83, 100, 125, 250, 500, 800, 1000 };
+
         public override Boolean GetStandardValuesSupported(ITypeDescriptorContext context)
         {
             return true;
@@ -22,18 +27,18 @@ namespace MelreLor
 
         public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
-            return null;
+            return new StandardValuesCollection(speeds);
         }
 
         public override Object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture,
         Object value, Type destType)
         {
-            return null;
+            return destType == typeof(string) && value is UInt16 ? value + " kbit/s" : base.ConvertTo(context, culture, value, destType);
         }
 
         public override Object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, Object value)
         {
-            return null;
+            return value is string ? UInt16.Parse(((string)value).Replace("kbit/s", "").Trim()) : base.ConvertFrom(context, culture, value);
         }
     }
 
@@ -84,10 +89,11 @@ namespace MelreLor
                 // for SN and FIN "undefined properties" should appear in both.
                 if ((newSetting.name == "Main.SN") || (newSetting.name == "Main.FIN"))
                 {
-                    // GetSetting finds the earlier SN or FIN entry, so that entry receives the
-                    // undefined properties of the new one.
+                    // GetSetting finds the earlier SN or FIN entry, if there is one, so that entry
+                    // receives the undefined properties of the new one.
                     PropertyGridSetting oldSetting = GetSetting(newSetting.name);
-                    oldSetting.undefinedProperties = newSetting.undefinedProperties;
+                    if (oldSetting != null)
+                        oldSetting.undefinedProperties = newSetting.undefinedProperties;
                 }
 
                 // A name already in the list is not recorded again as an undefined property, so

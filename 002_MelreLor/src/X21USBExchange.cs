@@ -21,6 +21,7 @@ namespace MelreLor
     {
       unprocessedData = new List<byte>();
       unprocessedDataLocker = new object();
+      OnByteReceived = ReceiveByte;
     }
 
     public virtual bool Connect(string name)
@@ -254,6 +255,7 @@ namespace MelreLor
         }
 
         position += length;
+        SendDataProgressSuccess(100.0 * position / data.Length);
 
         Thread.Sleep(20);
       }
@@ -294,15 +296,6 @@ namespace MelreLor
         for (int i = 0; i != req.Length; ++i)
           if (req[i] != ack[i])
             return false;
-
-        if (offset == 0 && data.Length > 32768 && SendDataProgressCallback != null)
-        {
-          for (int i = 32768; i < data.Length; i += 32768)
-          {
-            SendDataProgressSuccess(100.0 * ((double)i / (double)data.Length));
-            Thread.Sleep(20);
-          }
-        }
 
         return true;
       }
@@ -375,7 +368,7 @@ namespace MelreLor
       public UInt16 length;
     }
 
-    ushort gsmUpdateUpdateDataFragmentMaxLength;
+    ushort gsmUpdateUpdateDataFragmentMaxLength = 0x400;
 
     public bool GSMSendUpdateData(byte[] data, int offset, int length, ushort packetLength, bool useFrameNumber, ref byte frameNumber)
     {
@@ -415,7 +408,7 @@ namespace MelreLor
         {
           do
           {
-            Write(GetPacketString(sendData, (MessageType)sendData[2]));
+            Write(GetPacketString(sendData, MessageType.MSG_TYPE_GSM_SEND_UPDATE_DATA));
             byte[] answer = GetUnprocessedData();
             if (answer != null && answer.Length != 0)
             {
