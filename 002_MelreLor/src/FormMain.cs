@@ -279,7 +279,7 @@ namespace MelreLor
             settings.OnApplySettings += Settings_OnApplySettings;
 
             sampleProvider = new SampleDeviceProvider();
-            providers = new List<DeviceProvider> { sampleProvider };
+            providers = new List<DeviceProvider> { sampleProvider, new USBDeviceProvider_X21() };
             foreach (DeviceProvider provider in providers)
             {
                 provider.OnDeviceArrival += device => selectorEvents.Add(DeviceSelectorEvents.EventType.DeviceArrival, device);

@@ -59,9 +59,9 @@ namespace MelreLor
         }
 
         /// <summary>
-        /// Byte 0 is report ID 0, then 01 00 and a length byte, then up to 62 payload bytes. The
-        /// length is payload + 2, capped at 64; e.g. 100 bytes go as 62 (length 64) then 38 (length
-        /// 40).
+        /// Byte 0 is report ID 0, then 01 00 and a length byte, then up to 61 payload bytes, the
+        /// rest of the 65. The length is payload + 2, capped at 63; e.g. 100 bytes go as 61 (length
+        /// 63) then 39 (length 41).
         /// </summary>
         public override void Write(byte[] data)
         {
@@ -73,20 +73,20 @@ namespace MelreLor
 
             while (data.Length > 0)
             {
-                headerHID[2] = (byte)((data.Length < 62) ? (data.Length + 2) : 64);
+                headerHID[2] = (byte)((data.Length < 61) ? (data.Length + 2) : 63);
 
                 headerData[0] = 0x00;
                 Array.Copy(headerHID, 0, headerData, 1, 3);
-                if (data.Length <= 62)
+                if (data.Length <= 61)
                 {
                     Array.Copy(data, 0, headerData, 4, data.Length);
                     data = new byte[0];
                 }
                 else
                 {
-                    Array.Copy(data, 0, headerData, 4, 62);
-                    Array.Copy(data, 62, data, 0, data.Length - 62);
-                    Array.Resize(ref data, data.Length - 62);
+                    Array.Copy(data, 0, headerData, 4, 61);
+                    Array.Copy(data, 61, data, 0, data.Length - 61);
+                    Array.Resize(ref data, data.Length - 61);
                 }
 
                 // If one report fails to write, the rest of the data is not sent.
