@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -7,14 +8,17 @@ using HidLibrary;
 namespace MelreLor
 {
     /// <summary>
-    /// USB provider for X21 units (USB HID). Opened, it looks for the units and brings each with
-    /// the properties it reports, its firmware version and its settings; then it runs their tasks
-    /// through each unit's exchange until it is closed. A unit that goes away is removed.
+    /// USB provider for X21 units (USB HID). Opened, and again at each USB plug notice, it looks
+    /// for units and brings each new one with the properties it reports, its firmware version and
+    /// its settings; it runs their tasks through each unit's exchange until it is closed. A unit
+    /// that goes away is removed.
     /// </summary>
     public class USBDeviceProvider_X21 : DeviceProvider
     {
         private Thread thread;
         private bool terminateRequest;
+        private bool lookForDevices;
+        private readonly Dictionary<HidDevice, Device> units = new Dictionary<HidDevice, Device>();
 
         public override DeviceProvider.Type InterfaceType
         {
@@ -26,6 +30,7 @@ namespace MelreLor
             if (thread != null)
                 return;
             terminateRequest = false;
+            lookForDevices = true;
             PublishProviderState(ProviderState.Connecting, 0, null);
             thread = new Thread(ThreadFunction) { IsBackground = true, Name = "USBDeviceProvider_X21" };
             thread.Start();
@@ -40,36 +45,48 @@ namespace MelreLor
             thread = null;
         }
 
+        public override void ProcessUSBChanged(USBChangedArgs args)
+        {
+            lookForDevices = true;
+        }
+
         private void ThreadFunction()
         {
-            foreach (HidDevice hidDevice in HidDevices.Enumerate())
-            {
-                Device device = GetDeviceInfo(hidDevice);
-                if (device != null)
-                    UpdateDevices(device, out device);
-            }
-            PublishProviderState(ProviderState.Connected, 100, null);
-
             while (!terminateRequest)
             {
+                if (lookForDevices)
+                {
+                    lookForDevices = false;
+                    foreach (HidDevice hidDevice in HidDevices.Enumerate().Where(x => !units.ContainsKey(x)))
+                    {
+                        Device device = GetDeviceInfo(hidDevice);
+                        if (device == null)
+                            continue;
+                        UpdateDevices(device, out device);
+                        units[hidDevice] = device;
+                    }
+                    PublishProviderState(ProviderState.Connected, 100, null);
+                }
                 ProcessTasks_BeforeExecution();
                 DeviceTask task = GetNextTask();
                 if (task != null)
                     ProcessTask(task);
                 ProcessTasks_AfterExecution();
-                foreach (X21Device device in ConnectedDevices.Where(x => !x.Exchange.IsConnected()))
-                    RemoveDevice(device);
+                RemoveUnits(units.Keys.Where(x => !x.IsConnected).ToArray());
                 Thread.Sleep(10);
             }
 
-            foreach (X21Device device in ConnectedDevices)
-                RemoveDevice(device);
+            RemoveUnits(units.Keys.ToArray());
             PublishProviderState(ProviderState.Stopped, 0, null);
         }
 
-        private X21Device[] ConnectedDevices
+        private void RemoveUnits(HidDevice[] hidDevices)
         {
-            get { lock (devicesLocker) return devices.Where(x => x.Connected).Cast<X21Device>().ToArray(); }
+            foreach (HidDevice hidDevice in hidDevices)
+            {
+                RemoveDevice(units[hidDevice]);
+                units.Remove(hidDevice);
+            }
         }
 
         /// <summary>

@@ -189,15 +189,18 @@ namespace MelreLor.Tests
         }
 
         [Fact]
-        public void RebootAndDiagnosticModeReachTheUnit()
+        public void AUnitPluggedInArrivesAndReachesItsRebootAndDiagnosticMode()
         {
-            SimulatedX21Unit unit = SimulatedX21Unit.Attach("X21NG");
             USBDeviceProvider_X21 provider = new USBDeviceProvider_X21();
-            Device arrived = null;
+            Device arrived = null, removed = null;
             provider.OnDeviceArrival += x => arrived = x;
+            provider.OnDeviceRemoved += x => removed = x;
             provider.OpenProvider();
             try
             {
+                Assert.True(Pump(() => provider.State == DeviceProvider.ProviderState.Connected));
+                SimulatedX21Unit unit = SimulatedX21Unit.Attach("X21NG");
+                provider.ProcessUSBChanged(new USBChangedArgs(USBChangedArgs.Event.Insertion, ""));
                 Assert.True(Pump(() => arrived != null));
                 X21Device device = (X21Device)arrived;
                 DeviceTask reboot = device.AddTask(Device.DataType.None, DeviceTask.Type.Reboot, DeviceTask.Trigger.Immidiatelly, 0, "Reboot", null, new byte[0],
@@ -209,6 +212,9 @@ namespace MelreLor.Tests
                 Assert.True(unit.DiagnosticMode);
                 device.Exchange.ExitFromDiagnosticMode();
                 Assert.False(unit.DiagnosticMode);
+
+                unit.Detach();
+                Assert.True(Pump(() => removed == device));
             }
             finally
             {
