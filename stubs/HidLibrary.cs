@@ -3,7 +3,8 @@
 // per model (X21BT, X21TM, X21NG) can be attached, by SimulatedX21Unit.Attach or, for a run of the
 // program, by the variable MELRELOR_X21 (e.g. "X21TM,X21NG") read at the first look for devices.
 // A unit reads the frames of X21Tools' layout from the output reports and answers each in 64-byte
-// input reports, computing the answer from the request and what it holds.
+// input reports, computing the answer from the request and what it holds; what it is told to do
+// it records in its log.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -125,7 +126,8 @@ namespace HidLibrary
     /// <summary>
     /// A simulated X21 unit: its identity, version records, settings text, the images committed to
     /// it by their begin type (0xC3 firmware, 0xC4 wave, 0xC5 settings, 0xC7 rescue firmware), its
-    /// GSM modem image, restarts and diagnostic mode.
+    /// GSM modem image, restarts and diagnostic mode; its supply, outputs, last command, the car's
+    /// CAN bus speed, and its log.
     /// </summary>
     public class SimulatedX21Unit
     {
@@ -167,13 +169,25 @@ namespace HidLibrary
         public readonly byte[] Uid;
         public readonly string Imei;
         public readonly string Imsi;
-        public string Settings = "Main.Version=1.3a\nMain.APN=internet\nMain.ReportInterval=60\nMain.CANSpeed=500\nMain.Siren=True\n";
+        public const string DefaultSettings = "Main.Version=1.3a\nMain.APN=internet\nMain.ReportInterval=60\nMain.CANSpeed=500\nMain.Siren=True\n";
+        public string Settings = DefaultSettings;
         /// <summary>Bootloader then application: UInt16 hardware type, software number, major, minor, 0.</summary>
         public byte[] Version;
         public readonly Dictionary<byte, byte[]> Images = new Dictionary<byte, byte[]>();
         public byte[] GsmImage;
         public int Restarts;
         public bool DiagnosticMode;
+        public double Voltage = 12.6;
+        public uint Outputs;
+        public int Command;
+        public int CarCanSpeed = 500;
+        public readonly List<string> Log = new List<string>();
+        public int TestCalls;
+        public int GpsResets;
+        byte activeStatus = 1;
+        string gsmModemTest;
+        byte[] logSession;
+        readonly DateTime attachedAt = DateTime.Now;
         internal readonly HidDevice Hid;
         byte pendingType;
         byte[] pending;
@@ -206,14 +220,55 @@ namespace HidLibrary
                         + "\nSIM=Ready\nTotal Memory=" + TotalMemoryMB + " MB\nAvailable Memory=" + freeMB + " MB"));
                 case 0x0E: // version: 0x55, UInt16 0, then the version records
                     return WithId(new byte[] { 0x55, 0, 0 }.Concat(Version).ToArray());
-                case 0xC8: // settings: one blob of type 1
-                    byte[] text = Encoding.UTF8.GetBytes(Settings);
+                case 0xC8: // settings, or those named in the request (DefaultSettings): one blob of type 1
+                    byte[] text = Encoding.UTF8.GetBytes(Encoding.ASCII.GetString(request) == "DefaultSettings" ? DefaultSettings : Settings);
                     return WithId(BitConverter.GetBytes((ushort)1).Concat(BitConverter.GetBytes((uint)text.Length)).Concat(text).ToArray());
-                case 0x12:
-                case 0x16: // status: diagnostic mode, restarts
-                    return WithId(new byte[] { (byte)(DiagnosticMode ? 1 : 0), (byte)Restarts });
-                case 0x14: // exec: the command comes back as done
+                case 0x12: // status: a "name=value" line for each value
+                    return WithId(Encoding.UTF8.GetBytes(string.Concat(new Dictionary<string, object>
+                    {
+                        { "SoftwareVersion", Version[9] + "." + Version[10] }, { "PowerSupplyVoltage", Voltage.ToString("0.0 V", System.Globalization.CultureInfo.InvariantCulture) },
+                        { "BackupBatteryCharge", "95 %" }, { "PartLifeStatus", "OK" }, { "ScanCounters", (int)(DateTime.Now - attachedAt).TotalSeconds * 10 },
+                        { "InterfaceStatus", "CAN " + CanSpeed + " kbit/s" }, { "Clock", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") }, { "GSMConnectionQuality", 0 },
+                        { "DiagnosticMode", DiagnosticMode ? 1 : 0 }, { "Outputs", "0x" + Outputs.ToString("X4") }, { "Command", Command }, { "Restarts", Restarts },
+                        { "TestCalls", TestCalls }, { "GpsResets", GpsResets },
+                    }.Select(x => x.Key + "=" + x.Value + "\n"))));
+                case 0x16: // status of the type asked for: the status shown (for ActualCondition), active, text
+                    return WithId(new byte[] { request[0] == 1 ? activeStatus : request[0], 1 }.Concat(Encoding.UTF8.GetBytes(request[0] == 2 ? gsmModemTest ?? "-" : "")).ToArray());
+                case 0x14: // exec: control data entries (key, UInt16 length, bytes): 0 the status shown,
+                           // 1 a command (Int32; 255 restarts), 2 the outputs (a bit each); it comes back as done
+                    for (int entry = 0; entry + 3 <= request.Length; entry += 3 + BitConverter.ToUInt16(request, entry + 1))
+                        if (request[entry] == 0)
+                            activeStatus = request[entry + 3];
+                        else if (request[entry] == 1 && (Command = BitConverter.ToInt32(request, entry + 3)) != 0)
+                        {
+                            Restarts += Command == 255 ? 1 : 0;
+                            Record("command " + Command);
+                        }
+                        else if (request[entry] == 2 && Outputs != BitConverter.ToUInt32(request, entry + 3))
+                            Record("outputs 0x" + (Outputs = BitConverter.ToUInt32(request, entry + 3)).ToString("X4"));
                     return request;
+                case 0x96: // a command of its own, as text: its answer
+                    string command = Encoding.ASCII.GetString(request);
+                    Record(command);
+                    switch (command.Split(' ')[0])
+                    {
+                        case "StatusView": activeStatus = 0; return Encoding.ASCII.GetBytes("OK");
+                        case "GsmModemTest": gsmModemTest = "OK, IMSI " + Imsi; return Encoding.ASCII.GetBytes("OK");
+                        case "GpsReset": GpsResets++; return Encoding.ASCII.GetBytes("OK");
+                        case "ClearLog": Log.Clear(); return Encoding.ASCII.GetBytes("OK");
+                        case "TestCall": TestCalls++; return Encoding.ASCII.GetBytes("OK");
+                        case "CanSpeedSearch": return Encoding.ASCII.GetBytes(CarCanSpeed + " kbit/s");
+                        case "CanTest": return Encoding.ASCII.GetBytes(CanSpeed == CarCanSpeed.ToString() ? "OK: 7E8 03 41 0D 00" : "No answer at " + CanSpeed + " kbit/s");
+                        default: return null;
+                    }
+                case 0x00: // log session: prepare (the log as text), a range of 1024 bytes by UInt16 index, finish
+                    logSession = Encoding.UTF8.GetBytes(string.Concat(Log.Select(x => x + "\n")));
+                    return new byte[0];
+                case 0x10:
+                    return (logSession ?? new byte[0]).Skip(BitConverter.ToUInt16(request, 0) * 1024).Take(1024).ToArray();
+                case 0x02:
+                    logSession = null;
+                    return new byte[0];
                 case 0xC3:
                 case 0xC4:
                 case 0xC5:
@@ -247,6 +302,7 @@ namespace HidLibrary
                         Version = image.Skip(image.Length - 12).ToArray();
                     return new byte[] { 0 };
                 case 0x0F: // restart
+                    Record("restart");
                     Restarts++;
                     DiagnosticMode = false;
                     return new byte[0];
@@ -268,6 +324,17 @@ namespace HidLibrary
                 default:
                     return null;
             }
+        }
+
+        /// <summary>The CAN speed its settings give it.</summary>
+        string CanSpeed
+        {
+            get { return Settings.Split('\n').Select(x => x.Split('=')).Where(x => x[0] == "Main.CANSpeed").Select(x => x[1]).FirstOrDefault(); }
+        }
+
+        void Record(string text)
+        {
+            Log.Add(DateTime.Now.ToString("HH:mm:ss") + " " + text);
         }
 
         byte[] WithId(byte[] data)

@@ -30,6 +30,15 @@ namespace MelreLor
             Device,
             System,
             Viwer_CANAnalyzer,
+            External,
+
+            Runtime = Device,
+        }
+        /// <summary>The state of a device's data (UpdateState), kept as its Status.</summary>
+        public enum State
+        {
+            NoData,
+            DataOk,
         }
         public enum DataType
         {

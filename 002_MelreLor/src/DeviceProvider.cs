@@ -164,6 +164,20 @@ namespace MelreLor
             return true;
         }
 
+        /// <summary>Queues the task on its device, for this provider to run.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void AddTask(DeviceTask task)
+        {
+            task.Device.AddTask(task, false);
+        }
+
+        /// <summary>
+        /// Whether a paused device's connection is to be kept (true) while someone looks at it. A
+        /// channel whose connection does not sleep has nothing to keep.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void KeepConnectionChanged(bool keep) { }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual DeviceTask[] GetCurrentTasks(Device device)
         {

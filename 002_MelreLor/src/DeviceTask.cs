@@ -80,6 +80,11 @@ namespace MelreLor
             public const TaskState Completed = TaskState.Completed;
         }
         /// <summary>
+        /// A task's FinishCallback is called with it once it has finished, succeeded or failed.
+        /// </summary>
+        public delegate void Callback(DeviceTask task);
+        public Callback FinishCallback { get; set; }
+        /// <summary>
         /// A task fixed in the device stays queued when the device's free tasks are cleared.
         /// </summary>
         public bool IsFixedInDevice { get; set; }
@@ -530,6 +535,7 @@ namespace MelreLor
             OutData = outData;
             finishTime = DateTime.Now;
             lock (stateLocker) State = succeeded ? TaskState.Completed : TaskState.Failed;
+            FinishCallback?.Invoke(this);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

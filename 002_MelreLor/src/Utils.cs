@@ -190,6 +190,35 @@ namespace MelreLor
             return GetUInt32LE(data, (uint)offset);
         }
 
+        public static int GetInt32(this byte[] data, int offset)
+        {
+            return (int)GetUInt32LE(data, (uint)offset);
+        }
+
+        public static int ToInt32(this string text)
+        {
+            return int.Parse(text);
+        }
+
+        /// <summary>The enum value's Description attribute, else its name.</summary>
+        public static string GetDescription(this Enum value)
+        {
+            System.ComponentModel.DescriptionAttribute description = (System.ComponentModel.DescriptionAttribute)Attribute.GetCustomAttribute(
+                value.GetType().GetField(value.ToString()), typeof(System.ComponentModel.DescriptionAttribute));
+            return description?.Description ?? value.ToString();
+        }
+
+        /// <summary>Date and time, with seconds when withSeconds: 01.05.2024 12:30(:15).</summary>
+        public static string FormatFullTime(this DateTime time, bool withSeconds)
+        {
+            return time.ToString(withSeconds ? "dd.MM.yyyy HH:mm:ss" : "dd.MM.yyyy HH:mm");
+        }
+
+        public static double MeasureDisplayStringWidth(System.Drawing.Graphics graphics, string text, System.Drawing.Font font)
+        {
+            return graphics.MeasureString(text, font).Width;
+        }
+
         public static byte[] GetBytes<T>(this T str) where T : struct
         {
             return StructToData(str);

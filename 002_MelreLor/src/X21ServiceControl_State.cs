@@ -61,6 +61,7 @@ namespace MelreLor
       panelState.HorizontalScroll.Visible = true;
       panelState.HorizontalScroll.Enabled = true;
       listViewState.Dock = DockStyle.Top;
+      listViewState.View = View.Details;
       listViewState.HeaderStyle = ColumnHeaderStyle.Nonclickable;
       panelState.Controls.Add(listViewState);
       panelState.ResumeLayout();
@@ -68,9 +69,14 @@ namespace MelreLor
 
       tabPageState.Text = "Состояние";
 
+      listViewFullState = new ListView { Dock = DockStyle.Fill, View = View.Details, HeaderStyle = ColumnHeaderStyle.Nonclickable };
+      listViewFullState.Columns.Add(new ColumnHeader { Text = "Параметр", Width = 200 });
+      listViewFullState.Columns.Add(new ColumnHeader { Text = "Значение", Width = 120 });
+      tabPageFullState.Controls.Add(listViewFullState);
+
       // The first column is sized to the widest expected label plus 8 px; text measuring 92 px
-      // gives 100.
-      double maxWidth = Util.MeasureDisplayStringWidth(listViewState.CreateGraphics(), "Версия ПО FW:", listViewState.Font);
+      // gives 100. ConfigurePagesUI fits it to the names loaded.
+      double maxWidth = Utils.MeasureDisplayStringWidth(listViewState.CreateGraphics(), "Версия ПО FW:", listViewState.Font);
       listViewState.Columns[0].Width = (int)(maxWidth + 8);
       listViewState.DrawSubItem += new DrawListViewSubItemEventHandler(ListViewState_DrawSubItem);
 
@@ -90,7 +96,7 @@ namespace MelreLor
       bitViewerKeys = new List<string>();
       bitViewerData = new List<string>();
 
-      // Both state tabs start detached from the tab control.
+      // Both state tabs start detached from the tab control; ConfigurePagesUI puts them back.
       TabControlExtraDevices.TabPages.Remove(tabPageState);
       TabControlExtraDevices.TabPages.Remove(tabPageFullState);
     }
@@ -104,6 +110,8 @@ namespace MelreLor
 
     void X21ServiceControl_State_Load(object sender, EventArgs e)
     {
+      OnLoad();
+      ConfigurePagesUI();
     }
 
     protected virtual void OnLoad()
@@ -119,7 +127,7 @@ namespace MelreLor
       activeStatus = status0.GetActiveStatus();
     }
 
-    protected virtual void Device_OnUpdateData(Device device, Device.DataType dataType, Device.DataLocation dataLocation, object value, bool remove)
+    protected virtual void Device_OnUpdateData(Device sender, Device.DataType dataType, Device.DataLocation dataLocation, object value, bool remove)
     {
       // The timestamp is taken before Invoke, which waits for the UI thread, so it records when
       // the data arrived rather than when it was drawn.
@@ -397,7 +405,7 @@ namespace MelreLor
     void splitButtonTestCall_Click(object sender, EventArgs e)
     {
       // Without a device test source, a GSM-codeset source is used.
-      ESource testSource = device.TestSource ?? new ESource(StateInfo.Codeset.GSM);
+      ESource testSource = device.TestSource ?? new ESource(Codeset.GSM);
       device.Call(testSource.Source, null);
     }
 
@@ -613,6 +621,12 @@ namespace MelreLor
     {
       if (disposing && (components != null))
         components.Dispose();
+      if (disposing)
+      {
+        device.OnUpdateData -= Device_OnUpdateData;
+        if (device.DataProvider != null)
+          device.DataProvider.OnRepeatTask -= Provider_OnRepeatTask;
+      }
       base.Dispose(disposing);
     }
 

@@ -25,6 +25,20 @@ namespace MelreLor
       lock (log)
         log.AppendLine(direction + " " + result + ": " + Encoding.ASCII.GetString(data));
     }
+
+    public void Write(Stream stream)
+    {
+      byte[] data;
+      lock (log)
+        data = Encoding.UTF8.GetBytes(log.ToString());
+      stream.Write(data, 0, data.Length);
+    }
+
+    public void Clear()
+    {
+      lock (log)
+        log.Clear();
+    }
   }
 
   /// <summary>

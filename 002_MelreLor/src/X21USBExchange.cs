@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -34,8 +35,6 @@ namespace MelreLor
     public virtual void Disconnect() { }
 
     public virtual void Write(byte[] data) { }
-
-    string logPath;
 
     #region Unprocessed Reports
 
@@ -161,9 +160,20 @@ namespace MelreLor
       return null;
     }
 
+    /// <summary>
+    /// The unit's log, read in a log session: prepare, then its ranges by index (UInt16) until an
+    /// empty one, then finish; null when the unit does not answer.
+    /// </summary>
     public byte[] GetLog()
     {
-      return File.ReadAllBytes(logPath);
+      if (Exchange(MessageType.MSG_TYPE_REQUEST_LOG_PREPARE, null, 0, 5) == null)
+        return null;
+      List<byte> log = new List<byte>();
+      byte[] range;
+      for (ushort index = 0; (range = Exchange(MessageType.MSG_TYPE_REQUEST_LOG, BitConverter.GetBytes(index), 0, 5)) != null && range.Length > 0; index++)
+        log.AddRange(range);
+      Exchange(MessageType.MSG_TYPE_REQUEST_LOG_FINISH, null, 0, 5);
+      return range == null ? null : log.ToArray();
     }
 
     public void BeginFWUpdate(byte[] data)
@@ -311,7 +321,10 @@ namespace MelreLor
       public uint checksum;
     }
 
-    public void CommitUpdate(byte[] data)
+    /// <summary>
+    /// True when the unit accepts the image (its answer starts with 0).
+    /// </summary>
+    public bool CommitUpdate(byte[] data)
     {
       using (MemoryStream ms = new MemoryStream())
       using (BinaryWriter bw = new BinaryWriter(ms))
@@ -320,7 +333,8 @@ namespace MelreLor
         uint length = (uint)data.Length;
         bw.Write(length);
         bw.Write(checksum);
-        Exchange(MessageType.MSG_TYPE_COMMIT_UPDATE, ms.ToArray(), 0, 10);
+        byte[] answer = Exchange(MessageType.MSG_TYPE_COMMIT_UPDATE, ms.ToArray(), 0, 10);
+        return answer != null && answer.Length > 0 && answer[0] == 0;
       }
     }
 
@@ -574,6 +588,8 @@ namespace MelreLor
       MSG_TYPE_GSM_UPDATE_ACK = 0x68,
     }
 
+    // One exchange at a time: a service panel's reads and the provider's tasks share the exchange.
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public byte[] Exchange(MessageType messageType, byte[] request, int requestHeaderLength, double timeout)
     {
       const int maxAttemptCount = 2;
