@@ -28,6 +28,7 @@ namespace MelreLor
 
         public X21USBExchange Exchange { get; private set; }
         public X21Settings X21Settings { get; private set; }
+        /// <summary>The provider the unit is on: Provider.</summary>
         public DeviceProvider DataProvider { get { return Provider; } }
 
         /// <summary>
@@ -206,7 +207,10 @@ namespace MelreLor
             return request;
         }
 
-        /// <summary>The request that ends the module control: each field 0 (no command, outputs off).</summary>
+        /// <summary>
+        /// The request that ends the module control: each field's entry (key, UInt16 length 4)
+        /// with Int32 0, no command and the outputs off.
+        /// </summary>
         public byte[] CreateCancelStatusRequest()
         {
             return ModuleControl.SelectMany((x, i) => new byte[] { (byte)(i + 1), 4, 0, 0, 0, 0, 0 }).ToArray();
@@ -403,7 +407,7 @@ namespace MelreLor
         [Description("Сервер")] Server,
     }
 
-    /// <summary>A unit's diagnostic data (not read yet).</summary>
+    /// <summary>A unit's diagnostic data; the service page keeps a field of it and reads none.</summary>
     public class X21Diagnostic
     {
     }
