@@ -87,11 +87,9 @@ namespace MelreLor
       else if (!TabControlExtraDevices.TabPages.Contains(tabPageFullState))
         TabControlExtraDevices.TabPages.Add(tabPageFullState);
       CheckDataActual();
-      // The state list is as high as its rows, its panel scrolling it; its names fit and its
-      // values take the rest.
+      // The state list is as high as its rows, its panel scrolling it, and its columns fit them.
       listViewState.Height = listViewState.Items.Count == 0 ? 0 : listViewState.Items[listViewState.Items.Count - 1].Bounds.Bottom + 4;
-      listViewState.AutoResizeColumn(0, ColumnHeaderAutoResizeStyle.ColumnContent);
-      listViewState.Columns[1].Width = listViewState.ClientSize.Width - listViewState.Columns[0].Width;
+      listViewState.AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
     }
 
     /// <summary>
