@@ -573,7 +573,7 @@ namespace MelreLor
             if (OnAddTask != null)
                 OnAddTask(task);
         }
-        public virtual DeviceTask[] Tasks
+        public virtual TaskList Tasks
         {
             get
             {
@@ -582,9 +582,20 @@ namespace MelreLor
 
                 lock (tasksLocker)
                 {
-                    return tasks.ToArray();
+                    return new TaskList(tasks.ToArray());
                 }
             }
+        }
+        /// <summary>
+        /// A snapshot of the task queue. A task is also found by its name, its Description.
+        /// </summary>
+        public class TaskList : System.Collections.ObjectModel.ReadOnlyCollection<DeviceTask>
+        {
+            public TaskList(DeviceTask[] tasks) : base(tasks) { }
+            public int Length { get { return Count; } }
+            public IEnumerable<string> Keys { get { return this.Select(x => x.Description); } }
+            public DeviceTask this[string name] { get { return this.First(x => x.Description == name); } }
+            public static implicit operator DeviceTask[](TaskList list) { return list.ToArray(); }
         }
         public virtual void RemoveTask(DeviceTask task)
         {
@@ -661,6 +672,29 @@ namespace MelreLor
         {
             get { return localDataObjects.TryGetValue(DataType.ID_DeviceType, out object name) && name != null ? name.ToString() : Type.ToString(); }
         }
+        /// <summary>The names the batch window knows the device by: its serial and its kind.</summary>
+        public string id
+        {
+            get { return Serial; }
+        }
+        public enum Modification { Unknown, ESM, X21BT, X21NG, X21TM }
+        /// <summary>The settings layout a remote unit holds, by the model whose settings file describes it.</summary>
+        public enum SettingsType { Unknown, X21BT, X21NG, X21TM }
+        public Modification modification
+        {
+            get { return (Modification)Type; }
+        }
+        public DeviceProvider DeviceProvider
+        {
+            get { return Provider; }
+        }
+        /// <summary>The stored data by type, read-only.</summary>
+        public IReadOnlyDictionary<DataType, object> Data
+        {
+            get { return localDataObjects; }
+        }
+        /// <summary>Execution while a batch update runs on the device.</summary>
+        public DeviceTask.Mode ActiveMode { get; set; }
         /// <summary>A device that reads the car itself, so it has no car ID of its own.</summary>
         public virtual bool CarParser
         {

@@ -179,6 +179,20 @@ namespace MelreLor
                 device.ProcessTaskTrigger(trigger, dataType, mandatoryProcess);
         }
 
+        /// <summary>
+        /// Releases a task waiting in its device's queue for execution; true while the task is
+        /// queued or running, false once it has left the queue.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool QueueTask(DeviceTask task)
+        {
+            if (!task.Device.Tasks.Contains(task))
+                return false;
+            task.mode = DeviceTask.Mode.Execution;
+            task.ProcessTrigger(task.TaskTrigger, true);
+            return true;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DeviceTask[] GetTasksForApprove(string objectID)
         {

@@ -48,6 +48,23 @@ namespace MelreLor
         public enum Trigger { Immidiatelly, AtApply}
 
         /// <summary>
+        /// Execution once the task was released through its provider's QueueTask, Query before.
+        /// </summary>
+        public enum Mode { Query, Execution }
+        internal Mode mode;
+        /// <summary>Releases the task on its device's provider: QueueTask.</summary>
+        public bool Execute()
+        {
+            return device.Provider.QueueTask(this);
+        }
+        /// <summary>The data updates of the task's device.</summary>
+        public event Device._OnUpdateData OnUpdateData
+        {
+            add { device.OnUpdateData += value; }
+            remove { device.OnUpdateData -= value; }
+        }
+
+        /// <summary>
         /// System flags a device or provider sets on a task; an unset field reads as null.
         /// </summary>
         public enum DeviceTaskAppField { System_WasDeleted, System_CancelTaskProcess }
@@ -117,9 +134,9 @@ namespace MelreLor
         private DateTime endDelayTime;
         private DateTime endStepTimeoutTime;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Device device;
+        internal Device device;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Device.DataType dataType;
+        internal Device.DataType dataType;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Type taskType;
         private object inData;

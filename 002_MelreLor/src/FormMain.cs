@@ -40,6 +40,9 @@ namespace MelreLor
         private DeviceSelectorEvents selectorEvents;
         public Settings settings;
         private SampleDeviceProvider sampleProvider;
+        private WebDeviceProvider webProvider;
+        /// <summary>Inactivity (ms) after which the remote units' provider is closed.</summary>
+        private const double webProviderAutoDisconnectTimeout = 10 * 60 * 1000;
         private CANAnalyzer canAnalyzer;
         private DeviceRegistration deviceRegistrationForm;
         private bool settingsTabModificationInProgress;
@@ -280,6 +283,15 @@ namespace MelreLor
 
             sampleProvider = new SampleDeviceProvider();
             providers = new List<DeviceProvider> { sampleProvider, new USBDeviceProvider_ESM(), new USBDeviceProvider_X21() };
+            // The account's remote units, once an account is saved.
+            if (Properties.Settings.Default.Login != "")
+            {
+                webProvider = new WebDeviceProvider(Properties.Settings.Default.RemoteServerAddress, Properties.Settings.Default.RemoteServerPort,
+                    Properties.Settings.Default.Login, Properties.Settings.Default.Password, Properties.Settings.Default.ID);
+                providers.Add(webProvider);
+                timerWebProviderAutoDisconnect = new CountDownTimer(webProviderAutoDisconnectTimeout, false);
+                timerWebProviderAutoDisconnect.CountDownEnd += (s, e) => BeginInvoke((Action)(() => webProvider.CloseProvider()));
+            }
             foreach (DeviceProvider provider in providers)
             {
                 provider.OnDeviceArrival += device => selectorEvents.Add(DeviceSelectorEvents.EventType.DeviceArrival, device);
@@ -293,6 +305,8 @@ namespace MelreLor
 
             ShowSelector(null, null);
             timerDeviceEvents.Start();
+            if (webProvider != null && Properties.Settings.Default.AutoConnect)
+                webProvider.OpenProvider();
         }
 
         private void FormMain_FormClosing(object sender, FormClosingEventArgs e)
@@ -442,8 +456,20 @@ namespace MelreLor
                 provider.ProcessUSBChanged(e);
         }
 
+        /// <summary>
+        /// The remote units' provider, once connected, is closed after a time with no task on its
+        /// units, unless NoAutoDisconnect is set.
+        /// </summary>
         private void Provider_OnChangeProviderState(DeviceProvider provider, DeviceProvider.ProviderState state, int progress, string description)
         {
+            if (provider == webProvider)
+            {
+                timerWebProviderAutoDisconnectStartedByProvider = state == DeviceProvider.ProviderState.Connected && !Properties.Settings.Default.NoAutoDisconnect;
+                if (timerWebProviderAutoDisconnectStartedByProvider)
+                    timerWebProviderAutoDisconnect.Start();
+                else
+                    timerWebProviderAutoDisconnect.Stop();
+            }
             BeginInvoke((Action)(() =>
             {
                 toolStripLabelConnectionState.Text = description == null ? state.ToString() : $"{state}: {description}";
@@ -588,6 +614,8 @@ namespace MelreLor
         /// </summary>
         private void Provider_OnChangeTaskProgress(DeviceTask task, int progress, string message, bool error)
         {
+            if (task.Device.Provider == webProvider && timerWebProviderAutoDisconnectStartedByProvider)
+                timerWebProviderAutoDisconnect.Start();
             lock (taskProgressLocker)
             {
                 progressTask = task;
@@ -651,6 +679,9 @@ namespace MelreLor
                 Properties.Settings.Default.Save();
             }
 
+            if (formAccountSettings.OperationRequest == AccountSettings.RequestType.MassOperations)
+                new MassOperations(Properties.Settings.Default.RemoteServerAddress, Properties.Settings.Default.RemoteServerPort, Properties.Settings.Default.Login,
+                    Properties.Settings.Default.Password, Properties.Settings.Default.ID).Show(this);
             if (formAccountSettings.OperationRequest == AccountSettings.RequestType.DeviceRegistration)
             {
                 if (deviceRegistrationForm == null || deviceRegistrationForm.IsDisposed)

@@ -43,6 +43,25 @@ namespace MelreLor
             Login = login;
             Password = password;
             ID = id;
+
+            // The account's remote units, through the remote-device server. The provider is opened
+            // once the window can take its events; with the window, it is let go as when it stops,
+            // and closed.
+            var provider = new WebDeviceProvider(address, port, login, password, id);
+            provider.OnChangeProviderState += Provider_OnChangeProviderState;
+            provider.OnDeviceArrival += Provider_OnDeviceArrival;
+            provider.OnDeviceRemoved += Provider_OnDeviceRemoved;
+            provider.OnChangeTaskProgress += Provider_OnChangeTaskProgress;
+            providers.Add(provider, login);
+            Load += (s, e) => provider.OpenProvider();
+            FormClosed += (s, e) =>
+            {
+                foreach (var item in providers.Keys.ToArray())
+                {
+                    Provider_OnChangeProviderState(item, DeviceProvider.ProviderState.Stopped, 0, null);
+                    item.CloseProvider();
+                }
+            };
         }
 
         /// <summary>
@@ -104,12 +123,12 @@ namespace MelreLor
         /// </summary>
         private string[] GetObjectsFromClipboard()
         {
-            DataObject data = null;
+            IDataObject data = null;
             // Invoke runs the clipboard read on the form's thread, because clipboard access needs
             // the STA UI thread.
             this.Invoke(new MethodInvoker(delegate ()
             {
-                data = (DataObject)Clipboard.GetDataObject();
+                data = Clipboard.GetDataObject();
             }
             ));
 
@@ -315,10 +334,10 @@ namespace MelreLor
                     case Device.DataType.Battery:
                         break;
                     case Device.DataType.Firmware:
-                        UpdateItemInfo(device.id, string.Format("State={0} Firmware={1}", device.State, (string)value));
+                        UpdateItemInfo(device.id, string.Format("State={0} Firmware={1}", device.Status, (string)value));
                         break;
                     case Device.DataType.State:
-                        UpdateItemInfo(device.id, device.State);
+                        UpdateItemInfo(device.id, device.Status);
                         break;
                     default:
                         break;

@@ -107,9 +107,15 @@ namespace MelreLor
             return true;
         }
 
+        /// <summary>
+        /// The settings read from the unit through its exchange; a unit reached otherwise (a remote
+        /// unit) has none to show.
+        /// </summary>
         public override void CreateSettingsPanel(Panel panel)
         {
             DestroySettingsPanel();
+            if (X21Settings == null)
+                return;
             settingsPanel = panel;
             propertyGrid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = new SettingsView(this) };
             panel.Controls.Add(propertyGrid);

@@ -54,7 +54,7 @@ namespace MelreLor.Tests
         }
 
         /// <summary>Answers the next message boxes in turn; returns the captions of those answered.</summary>
-        static List<string> AnswerMessageBoxes(params DialogResult[] answers)
+        internal static List<string> AnswerMessageBoxes(params DialogResult[] answers)
         {
             var captions = new List<string>();
             var timer = new System.Windows.Forms.Timer { Interval = 50 };

@@ -61,6 +61,30 @@ namespace MelreLor.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("127.0.0.1")]
+        public string RemoteServerAddress {
+            get {
+                return ((string)(this["RemoteServerAddress"]));
+            }
+            set {
+                this["RemoteServerAddress"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("18500")]
+        public int RemoteServerPort {
+            get {
+                return ((int)(this["RemoteServerPort"]));
+            }
+            set {
+                this["RemoteServerPort"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("0")]
         public ushort SelectedUser {
             get {
