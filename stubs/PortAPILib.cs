@@ -9,7 +9,13 @@
 //   0x0520 + address  writes the frame's bytes to flash from address, as far as the flash goes,
 //                     and answers with the 128 bytes that are there then
 //   0x0008  a frame for the main buffer: a status request (0x0A, size, ..., then the XOR of those
-//           13 bytes) switches the outputs to its value word and is answered with the outputs
+//           13 bytes) does the command of its index word (128 clear: forgets the learnt RPM and
+//           the alarm sources; 129 learn RPM: learning, learnt by the next request; 130 reboot)
+//           and switches the outputs to its value word; a stop frame (5, impulse, condition,
+//           its extension) records the condition as the last stop, and with a zero impulse
+//           reboots the module (outputs off). Both are answered with the status: the words
+//           TachoLearnState, LockState, ImmoState, AlarmSource, LastStopRunningCondition and
+//           Outputs, low byte first
 // A reply is read with ReceiveData on 0xE05A + offset, at most 64 bytes (one USB packet) a time.
 // The module is plugged in while no file "esm.unplugged" is in the working directory: making or
 // deleting that file plugs it out or in, which every link reports through OnOpenedDeviceRemoved or
@@ -34,6 +40,12 @@ namespace PortAPILib
         public static readonly byte BuildIndex = 3;
         public static readonly byte[] GUID = new Guid("6f1c2a84-93d5-4e0b-a7c2-51e8d4b09a36").ToByteArray();
         public static ushort Outputs { get; private set; }
+        public static ushort TachoLearnState { get; set; }
+        public static ushort LockState { get; set; } = 0x2000;
+        public static ushort ImmoState { get; set; } = 0x2000;
+        public static ushort AlarmSource { get; set; } = 0x8010;
+        public static ushort LastStopRunningCondition { get; set; } = 0x0040;
+        public static int Boots { get; private set; }
         public static bool Plugged { get; set; } = true;
 
         static byte[] reply = new byte[0];
@@ -48,6 +60,7 @@ namespace PortAPILib
             Flash[1] = 0x01;
             Flash[0x10] = 0x01;
             Flash[0x11] = 0x01;
+            Flash[0x20] = 0x03; // in1_function
         }
 
         public CoSiDevice()
@@ -101,14 +114,40 @@ namespace PortAPILib
                 case 0x25:
                     return GUID;
                 case 0x08:
+                    if (data.Length == 7 && data[0] == 5)
+                    {
+                        LastStopRunningCondition = (ushort)(data[3] | data[4] << 8);
+                        if ((data[1] | data[2]) == 0)
+                            Reboot();
+                        return Status();
+                    }
                     if (data.Length > 13 && data[0] == 0x0A && data.Take(13).Aggregate((a, b) => (byte)(a ^ b)) == data[13])
                     {
+                        if (TachoLearnState == 0x80)
+                            TachoLearnState = 0xC0;
+                        switch (data[9] | data[10] << 8)
+                        {
+                            case 128: TachoLearnState = AlarmSource = 0; break;
+                            case 129: TachoLearnState = 0x80; break;
+                            case 130: Reboot(); break;
+                        }
                         Outputs = (ushort)(data[11] | data[12] << 8);
-                        return BitConverter.GetBytes(Outputs);
+                        return Status();
                     }
                     break;
             }
             return new byte[0];
+        }
+
+        static byte[] Status()
+        {
+            return new[] { TachoLearnState, LockState, ImmoState, AlarmSource, LastStopRunningCondition, Outputs }.SelectMany(x => BitConverter.GetBytes(x)).ToArray();
+        }
+
+        static void Reboot()
+        {
+            Boots++;
+            Outputs = 0;
         }
 
         static void CheckPlug(object state)

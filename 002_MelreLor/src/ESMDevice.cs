@@ -19,6 +19,15 @@ namespace MelreLor
             get { return DeviceType.ESM; }
         }
 
+        /// <summary>The module's general parameters, which its stop and status frames carry.</summary>
+        public GeneralParameters GeneralParameters { get; } = new GeneralParameters();
+
+        /// <summary>The service window shows the module's state panel.</summary>
+        public override void CreateServicePanel(DeviceService service)
+        {
+            service.CreateUnopenableService("State", (int)DataType.Data_Status, 0, false, typeof(ESMServiceControl_State), Priority.High);
+        }
+
         /// <summary>The settings that Settings built for the module.</summary>
         public DeviceSettings StoredDeviceSettings
         {

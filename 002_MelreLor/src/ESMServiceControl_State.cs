@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.Resources;
 using System.Text;
 using System.Windows.Forms;
@@ -42,6 +43,8 @@ namespace MelreLor
 
         bool o1Checked = false;
         bool o3Checked = false;
+        /// <summary>The output check boxes and their bits in the value word.</summary>
+        Dictionary<CheckBox, CmdValue> outputs;
 
         /// <summary>
         /// Index word of a status request. IDLE (0) means no action; the module actions use 128 and
@@ -84,26 +87,86 @@ namespace MelreLor
         {
             Stop = 5
         }
+        /// <summary>
+        /// The lists show the module's status (Data_Status), words low byte first: tacho learn
+        /// state at 0, lock state at 2, immobiliser state at 4, alarm sources at 6, last stop
+        /// condition at 8 and the outputs (CmdValue bits) at 10. The full state shows its bytes.
+        /// </summary>
         public ESMServiceControl_State(ESMDevice device)
         {
-              }
+            InitializeComponent();
+            this.device = device;
+
+            listViewState = CreateStateList(tabPageState);
+            listViewFullState = CreateStateList(tabPageFullState);
+            states = new StateInfo(listViewState) { DataType = Device.DataType.Data_Status, Group = "Модуль" };
+            states.AddStateData("Обучение оборотов", new Processor(data => TachoLearnStateConverter(data, null), 0));
+            states.AddStateData("Замки", new Processor(data => LockStateConverter(data, null), 2));
+            states.AddStateData("Иммобилайзер", new Processor(data => ImmoStateConverter(data, null), 4));
+            states.AddStateData("Источник тревоги", new Processor(data => AlarmSourceConverter(data, null), 6));
+            states.AddStateData("Последняя остановка", new Processor(data => LastStopRunningConditionConverter(data, null), 8));
+            states.Group = "Выходы";
+            foreach (KeyValuePair<CheckBox, CmdValue> output in outputs)
+                states.AddYesNoState(output.Key.Text, 10, (int)Math.Log((int)output.Value, 2));
+            fullStates = new StateInfo(listViewFullState) { DataType = Device.DataType.Data_Status, Group = "Модуль" };
+            fullStates.AddStateData("Состояние", new RawDataProcessor(true));
+
+            alarmFlagsNames = new string[0];
+            alarmInputsNames = new List<string>();
+            alarmFlagsOffsets = new List<int>();
+            alarmFlagsValues = new byte[0];
+        }
+        private ListView CreateStateList(TabPage page)
+        {
+            ListView listView = new ListView { Dock = DockStyle.Fill, View = View.Details, HeaderStyle = ColumnHeaderStyle.Nonclickable };
+            listView.Columns.Add("Параметр", 200);
+            listView.Columns.Add("Значение", 300);
+            listView.DrawSubItem += new DrawListViewSubItemEventHandler(ListViewState_DrawSubItem);
+            page.Controls.Add(listView);
+            return listView;
+        }
         private void ListViewState_DrawSubItem(object sender, DrawListViewSubItemEventArgs e)
         {
+            Rectangle rect = new Rectangle(e.SubItem.Bounds.X, e.SubItem.Bounds.Y - 1, e.SubItem.Bounds.Width, e.SubItem.Bounds.Height + 2);
+            e.Graphics.FillRectangle(Brushes.White, rect);
+            e.Graphics.DrawString(e.SubItem.Text, e.SubItem.Font, new SolidBrush(e.SubItem.ForeColor), rect);
         }
         private void ESMServiceControl_State_Load(object sender, EventArgs e)
         {
+            // The handler is attached before the timer starts, so the first status reaches the
+            // lists.
+            device.OnUpdateData += Device_OnUpdateData;
+            timerCheckVisible.Enabled = true;
         }
+        /// <summary>
+        /// Raised on the provider's thread: a status of the module, the answer to a status request
+        /// or a command, goes to the lists and the output check boxes on the UI thread.
+        /// </summary>
         private void Device_OnUpdateData(Device device, Device.DataType dataType, Device.DataLocation dataLocation, object value, bool remove)
         {
+            if (dataType != Device.DataType.Data_Status || !IsHandleCreated)
+                return;
+            BeginInvoke(new Action(() =>
+            {
+                states.ProcessState(dataType, value, remove);
+                fullStates.ProcessState(dataType, value, remove);
+                SetOutputsState(value as byte[]);
+            }));
         }
         private void buttonControlLearnRPM_Click(object sender, EventArgs e)
         {
+            lock (cmdLocker)
+                cmdIndex = (ushort)CmdIndex.LEARN;
         }
         private void buttonControlModuleClear_Click(object sender, EventArgs e)
         {
+            lock (cmdLocker)
+                cmdIndex = (ushort)CmdIndex.CLEAR;
         }
         private void buttonControlModule_Execute_Click(object sender, EventArgs e)
         {
+            lock (cmdLocker)
+                cmdIndex = (ushort)(CmdIndex)comboBoxControlModule_Execute.SelectedItem;
         }
         /// <summary>
         /// Sends a 7-byte frame: command, then the impulse, StopRunningCondition and
@@ -149,15 +212,25 @@ namespace MelreLor
             arr[6] = (byte)Device.GetHighByte(exch_stopRunningConditionEx.Value ?? 0);
             device.Exec(arr);
         }
+        /// <summary>
+        /// While the panel is visible, a status request with the pending command goes out each
+        /// second, once the one before it is answered.
+        /// </summary>
         private void timerCheckVisible_Tick(object sender, EventArgs e)
         {
+            if (!Visible || requestStatusTask != null && requestStatusTask.State < DeviceTask.TaskState.Completed)
+                return;
+            ushort value, index;
+            GetControlData(true, out value, out index);
+            requestStatusTask = device.AddTask(Device.DataType.Data_Status, DeviceTask.Type.Get, DeviceTask.Trigger.Immidiatelly, 0, "Status", null,
+                CreateStatusRequest(value, index), Device.DataLocation.Device, null, 10000, false);
         }
         private void Provider_OnRepeatTask(DeviceTask task)
         {
         }
         /// <summary>
-        /// resetControlTrigger is not read here. Both outputs are copied under the lock so they
-        /// come from the same command.
+        /// resetControlTrigger makes the module command (cmdIndex) go out once. Both outputs are
+        /// copied under the lock so they come from the same command.
         /// </summary>
         private void GetControlData(bool resetControlTrigger, out ushort cmdValue, out ushort cmdIndex)
         {
@@ -165,10 +238,34 @@ namespace MelreLor
             {
                 cmdValue = this.cmdValue;
                 cmdIndex = this.cmdIndex;
+                if (resetControlTrigger)
+                    this.cmdIndex = (ushort)CmdIndex.IDLE;
             }
         }
+        /// <summary>
+        /// The check boxes show the module's outputs while control is not allowed; while it is,
+        /// they hold what the value word asks for.
+        /// </summary>
         private void SetOutputsState(byte[] data)
         {
+            if (data == null || data.Length < 12 || checkBoxControlAllow.Checked)
+                return;
+            foreach (KeyValuePair<CheckBox, CmdValue> output in outputs)
+                output.Key.Checked = ((data[10] + data[11] * 256) & (int)output.Value) != 0;
+        }
+        /// <summary>
+        /// Only while control is allowed do the ticked outputs become the value word.
+        /// </summary>
+        private void checkBoxControlOut_CheckedChanged(object sender, EventArgs e)
+        {
+            if (!checkBoxControlAllow.Checked)
+                return;
+            ushort value = 0;
+            foreach (KeyValuePair<CheckBox, CmdValue> output in outputs)
+                if (output.Key.Checked)
+                    value |= (ushort)output.Value;
+            lock (cmdLocker)
+                cmdValue = value;
         }
         /// <summary>
         /// Builds 13 header bytes: 0x0A, the chunk size, Stop, then the impulse,
@@ -403,18 +500,31 @@ namespace MelreLor
         }
         private void checkBoxControlAllow_CheckedChanged(object sender, EventArgs e)
         {
+            labelControlAllowWarning.Visible = checkBoxControlAllow.Checked;
         }
         private void checkBoxControlOut1_MouseClick(object sender, MouseEventArgs e)
         {
+            CheckBoxWarning(checkBoxControlOut1);
         }
         private void checkBoxControlOut3_MouseClick(object sender, MouseEventArgs e)
         {
+            CheckBoxWarning(checkBoxControlOut3);
         }
+        /// <summary>
+        /// O1 and O3 are switched on only once the user agrees; their value bit changes after the
+        /// question, so no status request carries it before.
+        /// </summary>
         private void CheckBoxWarning(CheckBox checkBox)
         {
+            if (checkBox.Checked && checkBoxControlAllow.Checked && MessageBox.Show(this, "Включить выход " + checkBox.Text + "?", "Внимание",
+                MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
+                checkBox.Checked = false;
+            checkBoxControlOut_CheckedChanged(checkBox, EventArgs.Empty);
         }
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+                device.OnUpdateData -= Device_OnUpdateData;
             if (disposing && (components != null))
             {
                 components.Dispose();
@@ -430,6 +540,75 @@ namespace MelreLor
         /// </summary>
         private void InitializeComponent()
         {
+            components = new System.ComponentModel.Container();
+            timerCheckVisible = new System.Windows.Forms.Timer(components) { Interval = 1000 };
+            timerCheckVisible.Tick += new EventHandler(timerCheckVisible_Tick);
+
+            tabPageState = new TabPage("Состояние") { Name = "tabPageState", UseVisualStyleBackColor = true };
+            tabPageFullState = new TabPage("Полное состояние") { Name = "tabPageFullState", UseVisualStyleBackColor = true };
+            tabControlExtraDevices = new TradeWright.UI.Forms.TabControlExtra { Name = "tabControlExtraDevices", Dock = DockStyle.Fill };
+            tabControlExtraDevices.TabPages.AddRange(new[] { tabPageState, tabPageFullState });
+
+            groupBoxDeviceControl = new GroupBox { Name = "groupBoxDeviceControl", Text = "Управление модулем", Dock = DockStyle.Bottom, Height = 120 };
+            checkBoxControlAllow = new CheckBox { Name = "checkBoxControlAllow", Text = "Разрешить управление", Location = new Point(10, 20), AutoSize = true };
+            checkBoxControlAllow.CheckedChanged += new EventHandler(checkBoxControlAllow_CheckedChanged);
+            labelControlAllowWarning = new Label { Name = "labelControlAllowWarning", Text = "Выходами модуля управляет программа", ForeColor = Color.Red,
+                Location = new Point(200, 22), AutoSize = true, Visible = false };
+            groupBoxDeviceControl.Controls.AddRange(new Control[] { checkBoxControlAllow, labelControlAllowWarning });
+
+            outputs = new Dictionary<CheckBox, CmdValue>
+            {
+                { checkBoxControlOutACC = new CheckBox { Text = "ACC" }, CmdValue.ACC },
+                { checkBoxControlOutIGN = new CheckBox { Text = "IGN" }, CmdValue.IGN },
+                { checkBoxControlOutSTARTER = new CheckBox { Text = "STARTER" }, CmdValue.STARTER },
+                { checkBoxControlOutRELAY = new CheckBox { Text = "RELAY" }, CmdValue.RELAY },
+                { checkBoxControlOutDOP = new CheckBox { Text = "DOP" }, CmdValue.DOP },
+                { checkBoxControlOutSIREN = new CheckBox { Text = "SIREN" }, CmdValue.SIREN },
+                { checkBoxControlOut1 = new CheckBox { Text = "O1" }, CmdValue.O_1 },
+                { checkBoxControlOut2 = new CheckBox { Text = "O2" }, CmdValue.O_2 },
+                { checkBoxControlOut3 = new CheckBox { Text = "O3" }, CmdValue.O_3 },
+                { checkBoxControlStartLed = new CheckBox { Text = "START LED" }, CmdValue.START_LED },
+            };
+            int x = 10;
+            foreach (CheckBox checkBox in outputs.Keys)
+            {
+                checkBox.Location = new Point(x, 48);
+                checkBox.Width = checkBox.Text.Length * 7 + 24;
+                x += checkBox.Width + 4;
+                if (checkBox != checkBoxControlOut1 && checkBox != checkBoxControlOut3)
+                    checkBox.CheckedChanged += new EventHandler(checkBoxControlOut_CheckedChanged);
+                groupBoxDeviceControl.Controls.Add(checkBox);
+            }
+            checkBoxControlOut1.MouseClick += new MouseEventHandler(checkBoxControlOut1_MouseClick);
+            checkBoxControlOut3.MouseClick += new MouseEventHandler(checkBoxControlOut3_MouseClick);
+
+            buttonControlLearnRPM = new Button { Name = "buttonControlLearnRPM", Text = "Обучить обороты", Location = new Point(10, 80), Size = new Size(130, 25) };
+            buttonControlLearnRPM.Click += new EventHandler(buttonControlLearnRPM_Click);
+            buttonControlModuleClear = new Button { Name = "buttonControlModuleClear", Text = "Очистить модуль", Location = new Point(146, 80), Size = new Size(130, 25) };
+            buttonControlModuleClear.Click += new EventHandler(buttonControlModuleClear_Click);
+            comboBoxControlModule_Execute = new ComboBox { Name = "comboBoxControlModule_Execute", DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(290, 82), Width = 100 };
+            comboBoxControlModule_Execute.Items.AddRange(new object[] { CmdIndex.CLEAR, CmdIndex.LEARN, CmdIndex.REBOOT });
+            comboBoxControlModule_Execute.SelectedIndex = 0;
+            buttonControlModule_Execute = new Button { Name = "buttonControlModule_Execute", Text = "Выполнить", Location = new Point(396, 80), Size = new Size(90, 25) };
+            buttonControlModule_Execute.Click += new EventHandler(buttonControlModule_Execute_Click);
+
+            rebootModuleToolStripMenuItem = new ToolStripMenuItem("Перезагрузить модуль") { Name = "rebootModuleToolStripMenuItem" };
+            rebootModuleToolStripMenuItem.Click += new EventHandler(rebootModuleToolStripMenuItem_Click);
+            contextMenuStripStopButton = new ContextMenuStrip(components) { Name = "contextMenuStripStopButton" };
+            contextMenuStripStopButton.Items.Add(rebootModuleToolStripMenuItem);
+            splitButtonControlModule_Stop = new wyDay.Controls.SplitButton { Name = "splitButtonControlModule_Stop", Text = "Стоп", Location = new Point(500, 80), Size = new Size(90, 25),
+                ShowSplit = true, SplitMenuStrip = contextMenuStripStopButton };
+            splitButtonControlModule_Stop.Click += new EventHandler(splitButtonControlModule_Stop_Click);
+            groupBoxDeviceControl.Controls.AddRange(new Control[] { buttonControlLearnRPM, buttonControlModuleClear, comboBoxControlModule_Execute,
+                buttonControlModule_Execute, splitButtonControlModule_Stop });
+
+            AutoScaleDimensions = new SizeF(6F, 13F);
+            AutoScaleMode = AutoScaleMode.Font;
+            Controls.Add(tabControlExtraDevices);
+            Controls.Add(groupBoxDeviceControl);
+            Name = "ESMServiceControl_State";
+            Size = new Size(700, 500);
+            Load += new EventHandler(ESMServiceControl_State_Load);
         }
 
         #endregion

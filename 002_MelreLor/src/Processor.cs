@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace MelreLor
@@ -50,13 +51,13 @@ namespace MelreLor
             this.versionChecker = versionChecker;
         }
         /// <summary>
-        /// A byte-array converter takes precedence and needs data to be a byte[]. Otherwise the
+        /// A byte-array converter takes precedence and gets data, a byte[], from offset on. Otherwise the
         /// steps run in order: unpack, version scaling, bit extraction, scale valK, offset valP,
         /// NaN to 0, then dictionary or two-decimal text.
         /// </summary>
         public string ToString(Object data, Object tag)
         {
-            if (byteArrayConverter != null) { return byteArrayConverter((byte[])data); }
+            if (byteArrayConverter != null) { return byteArrayConverter(((byte[])data).Skip(offset).ToArray()); }
 
             Object d = (data is byte[]) ? ((byte[])data).ToType(type, offset) : data;
 

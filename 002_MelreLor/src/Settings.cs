@@ -1874,5 +1874,15 @@ namespace MelreLor
             Parameters = parameters;
             AdditionalParameters = additionalParameters;
         }
+
+        /// <summary>
+        /// Writes value into the param's place in the settings data of the device these settings
+        /// are for; WriteSettings then takes that data to the device.
+        /// </summary>
+        public void SetParameterValue(Param param, ref object value)
+        {
+            Device device = Settings.Devices.First(x => x.Value == this).Key;
+            device.SetValue(Device.PackValue(param.Address, param.BitIndex, param.BitSize, Convert.ToUInt32(value)));
+        }
     }
 }
