@@ -110,6 +110,10 @@ namespace MelreLor
 
     void X21ServiceControl_State_Load(object sender, EventArgs e)
     {
+      // A unit reached otherwise than through its exchange (a remote unit) is not served here.
+      Enabled = device.Exchange != null;
+      if (!Enabled)
+        return;
       OnLoad();
       ConfigurePagesUI();
     }
