@@ -164,6 +164,20 @@ namespace MelreLor
             return true;
         }
 
+        /// <summary>Queues the task on its device, for this provider to run.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void AddTask(DeviceTask task)
+        {
+            task.Device.AddTask(task, false);
+        }
+
+        /// <summary>
+        /// Whether a paused device's connection is to be kept (true) while someone looks at it. A
+        /// channel whose connection does not sleep has nothing to keep.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void KeepConnectionChanged(bool keep) { }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual DeviceTask[] GetCurrentTasks(Device device)
         {
@@ -177,6 +191,20 @@ namespace MelreLor
         {
             foreach (Device device in Devices)
                 device.ProcessTaskTrigger(trigger, dataType, mandatoryProcess);
+        }
+
+        /// <summary>
+        /// Releases a task waiting in its device's queue for execution; true while the task is
+        /// queued or running, false once it has left the queue.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool QueueTask(DeviceTask task)
+        {
+            if (!task.Device.Tasks.Contains(task))
+                return false;
+            task.mode = DeviceTask.Mode.Execution;
+            task.ProcessTrigger(task.TaskTrigger, true);
+            return true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -314,10 +342,16 @@ namespace MelreLor
 
         #endregion
 
+        /// <summary>
+        /// The X21 model the serial starts with (e.g. "X21TM-0100"); null for any other serial.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected Device CreateDeviceBySerial(DeviceProvider provider, string serial, byte[] guid)
         {
-            return null;
+            X21Device device = serial.StartsWith("X21BT") ? new X21BT_Device() : serial.StartsWith("X21TM") ? new X21TM_Device()
+                : serial.StartsWith("X21NG") ? (X21Device)new X21NG_Device() : null;
+            device?.SetIdentity(provider, serial, guid);
+            return device;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void UpdateDevices(Device device, out Device updatedDevice)

@@ -48,6 +48,23 @@ namespace MelreLor
         public enum Trigger { Immidiatelly, AtApply}
 
         /// <summary>
+        /// Execution once the task was released through its provider's QueueTask, Query before.
+        /// </summary>
+        public enum Mode { Query, Execution }
+        internal Mode mode;
+        /// <summary>Releases the task on its device's provider: QueueTask.</summary>
+        public bool Execute()
+        {
+            return device.Provider.QueueTask(this);
+        }
+        /// <summary>The data updates of the task's device.</summary>
+        public event Device._OnUpdateData OnUpdateData
+        {
+            add { device.OnUpdateData += value; }
+            remove { device.OnUpdateData -= value; }
+        }
+
+        /// <summary>
         /// System flags a device or provider sets on a task; an unset field reads as null.
         /// </summary>
         public enum DeviceTaskAppField { System_WasDeleted, System_CancelTaskProcess }
@@ -79,6 +96,11 @@ namespace MelreLor
         {
             public const TaskState Completed = TaskState.Completed;
         }
+        /// <summary>
+        /// A task's FinishCallback is called with it once it has finished, succeeded or failed.
+        /// </summary>
+        public delegate void Callback(DeviceTask task);
+        public Callback FinishCallback { get; set; }
         /// <summary>
         /// A task fixed in the device stays queued when the device's free tasks are cleared.
         /// </summary>
@@ -117,9 +139,9 @@ namespace MelreLor
         private DateTime endDelayTime;
         private DateTime endStepTimeoutTime;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Device device;
+        internal Device device;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Device.DataType dataType;
+        internal Device.DataType dataType;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Type taskType;
         private object inData;
@@ -530,6 +552,7 @@ namespace MelreLor
             OutData = outData;
             finishTime = DateTime.Now;
             lock (stateLocker) State = succeeded ? TaskState.Completed : TaskState.Failed;
+            FinishCallback?.Invoke(this);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

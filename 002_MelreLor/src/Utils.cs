@@ -185,6 +185,68 @@ namespace MelreLor
             return (uint)(data[offset + 3] * 16777216 + data[offset + 2] * 65536 + data[offset + 1] * 256 + data[offset + 0]);
         }
 
+        public static uint GetUInt32(this byte[] data, int offset)
+        {
+            return GetUInt32LE(data, (uint)offset);
+        }
+
+        public static int GetInt32(this byte[] data, int offset)
+        {
+            return (int)GetUInt32LE(data, (uint)offset);
+        }
+
+        public static int ToInt32(this string text)
+        {
+            return int.Parse(text);
+        }
+
+        /// <summary>The enum value's Description attribute, else its name.</summary>
+        public static string GetDescription(this Enum value)
+        {
+            System.ComponentModel.DescriptionAttribute description = (System.ComponentModel.DescriptionAttribute)Attribute.GetCustomAttribute(
+                value.GetType().GetField(value.ToString()), typeof(System.ComponentModel.DescriptionAttribute));
+            return description?.Description ?? value.ToString();
+        }
+
+        /// <summary>Date and time, with seconds when withSeconds: 01.05.2024 12:30(:15).</summary>
+        public static string FormatFullTime(this DateTime time, bool withSeconds)
+        {
+            return time.ToString(withSeconds ? "dd.MM.yyyy HH:mm:ss" : "dd.MM.yyyy HH:mm");
+        }
+
+        public static double MeasureDisplayStringWidth(System.Drawing.Graphics graphics, string text, System.Drawing.Font font)
+        {
+            return graphics.MeasureString(text, font).Width;
+        }
+
+        public static byte[] GetBytes<T>(this T str) where T : struct
+        {
+            return StructToData(str);
+        }
+
+        /// <summary>
+        /// The number held little-endian at offset in the size of type, as that type; bytes past
+        /// the end count as zero. E.g. {0x05, 0x01} at 0 as float gives 261f.
+        /// </summary>
+        public static object ToType(this byte[] data, Type type, int offset)
+        {
+            ulong value = 0;
+            for (int i = Math.Min(data.Length, offset + Marshal.SizeOf(type)) - 1; i >= offset; i--)
+                value = value << 8 | data[i];
+            return Convert.ChangeType(value, type);
+        }
+
+        /// <summary>The bitLength bits of value from bitOffset up, e.g. 6f, 1, 2 gives 3f.</summary>
+        public static float SplitAndReassemble(this float value, int bitOffset, int bitLength)
+        {
+            return ((int)value).SplitAndReassemble(bitOffset, bitLength);
+        }
+
+        public static int SplitAndReassemble(this int value, int bitOffset, int bitLength)
+        {
+            return (value >> bitOffset) & (int)((1L << bitLength) - 1);
+        }
+
         public static void SetUInt32LE(byte[] data, uint offset, uint value)
         {
             data[offset + 0] = (byte)((value >> 0) & 0xFF);
