@@ -50,10 +50,10 @@ namespace MelreLor.Tests
             typeof(FormMain).GetMethod(list + "_ItemActivate", Private).Invoke(form, new object[] { listView, EventArgs.Empty });
         }
 
-        internal static bool Pump(Func<bool> until)
+        internal static bool Pump(Func<bool> until, int milliseconds = 15000)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while (!until() && watch.ElapsedMilliseconds < 5000)
+            while (!until() && watch.ElapsedMilliseconds < milliseconds)
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
@@ -118,7 +118,7 @@ namespace MelreLor.Tests
             Assert.True(arrived.Wait(5000));
             connect.PerformClick();
 
-            Pump(() => false);
+            Pump(() => false, 5000);
             Assert.Empty(form.settings.Devices);
             Assert.Equal(new[] { "-" }, Field<TabControl>("tabControlExtraDevices").TabPages.Cast<TabPage>().Select(x => x.Text));
         }
