@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static MelreLor.Tests.FormMainTests;
 
 namespace MelreLor.Tests
 {
@@ -53,17 +54,6 @@ namespace MelreLor.Tests
             server.Kill();
             main?.Close();
             Properties.Settings.Default.Reload();
-        }
-
-        static bool Pump(Func<bool> until, int milliseconds = 15000)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!until() && watch.ElapsedMilliseconds < milliseconds)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return until();
         }
 
         static T Field<T>(object form, string name)
