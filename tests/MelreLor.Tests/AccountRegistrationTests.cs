@@ -28,6 +28,8 @@ namespace MelreLor.Tests
 
         public void Dispose()
         {
+            // The saved account would stay in memory for the next test class's main window.
+            Properties.Settings.Default.Reset();
             RemoveProvider();
             Properties.Settings.Default.Reload();
             Environment.CurrentDirectory = oldDir;

@@ -42,6 +42,8 @@ namespace MelreLor.Tests
             }
             finally
             {
+                // The saved account would stay in memory for the next test class's main window.
+                Properties.Settings.Default.Reset();
                 Environment.CurrentDirectory = old;
             }
         }
