@@ -89,16 +89,15 @@ namespace HidLibrary
                     request.RemoveAt(0);
                     continue;
                 }
-                if (request.Count < 3 || (request[2] == 0xFF && request.Count < 5))
+                int frameLength = MelreLor.X21Tools.PacketLength(request);
+                if (frameLength == 0 || request.Count < frameLength)
                     break;
                 int start = request[2] < 0xFF ? 3 : 5;
-                int length = request[2] < 0xFF ? request[2] : request[3] | request[4] << 8;
-                if (request.Count < start + length + (length > 0 ? 4 : 0))
-                    break;
+                int length = frameLength - start - (frameLength > start ? 4 : 0);
                 byte type = request[1];
                 byte[] payload = request.Skip(start).Take(length).ToArray();
                 bool valid = length == 0 || BitConverter.ToUInt32(request.ToArray(), start + length) == MelreLor.X21Tools.CRC32(payload, 0, length);
-                request.RemoveRange(0, start + length + (length > 0 ? 4 : 0));
+                request.RemoveRange(0, frameLength);
                 byte answerType = 0;
                 byte[] answer = valid ? unit.Answer(type, payload, out answerType) : null;
                 if (answer != null)
@@ -110,15 +109,8 @@ namespace HidLibrary
 
         void Send(byte type, byte[] payload)
         {
-            List<byte> frame = new List<byte> { MelreLor.X21Tools.PREFIX_BYTE, type };
-            if (payload.Length < 0xFF)
-                frame.Add((byte)payload.Length);
-            else
-                frame.AddRange(new byte[] { 0xFF, (byte)payload.Length, (byte)(payload.Length >> 8) });
-            frame.AddRange(payload);
-            if (payload.Length > 0)
-                frame.AddRange(BitConverter.GetBytes(MelreLor.X21Tools.CRC32(payload, 0, payload.Length)));
-            for (int i = 0; i < frame.Count; i += 64)
+            byte[] frame = MelreLor.X21Tools.AssemblePacket((MelreLor.X21USBExchange.MessageType)type, payload);
+            for (int i = 0; i < frame.Length; i += 64)
                 reports.Enqueue(frame.Skip(i).Concat(new byte[64]).Take(64).ToArray());
         }
     }
