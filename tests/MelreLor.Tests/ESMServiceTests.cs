@@ -13,20 +13,14 @@ namespace MelreLor.Tests
     /// The ESM module's service panel, opened by the main window's Service link, on the simulated
     /// module: its state, its outputs and commands; and the status request as the module reads it.
     /// </summary>
-    public class ESMServiceTests : IDisposable
+    public class ESMServiceTests : MainWindowTest
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        private readonly string oldDirectory = Environment.CurrentDirectory;
-        private readonly string oldCatalogue = Properties.Settings.Default.CommonXmlFileName;
         private readonly FormMain form = new FormMain();
         private ESMServiceControl_State panel;
 
         public ESMServiceTests()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "melrelor-esmsvc-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Environment.CurrentDirectory = dir;
-            Properties.Settings.Default.CommonXmlFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImmoControl.xml");
             CoSiDevice.Flash[0x20] = 0x03;
             CoSiDevice.TachoLearnState = 0;
             CoSiDevice.AlarmSource = 0x8010;
@@ -34,18 +28,12 @@ namespace MelreLor.Tests
             form.Show();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Field<Form>(form, "formService")?.Close();
             form.Close();
             form.Dispose();
-            Properties.Settings.Default.CommonXmlFileName = oldCatalogue;
-            Environment.CurrentDirectory = oldDirectory;
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, Private).GetValue(owner);
+            base.Dispose();
         }
 
         /// <summary>Connects, selects the module and clicks Service.</summary>

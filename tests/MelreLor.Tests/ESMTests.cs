@@ -15,35 +15,28 @@ namespace MelreLor.Tests
     /// window: connecting, its settings written, a write cancelled, plug notices; and the
     /// provider's flash reads and writes.
     /// </summary>
-    public class ESMTests : IDisposable
+    public class ESMTests : MainWindowTest
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        private readonly string oldDirectory = Environment.CurrentDirectory;
-        private readonly string oldCatalogue = Properties.Settings.Default.CommonXmlFileName;
         private readonly FormMain form = new FormMain();
 
         public ESMTests()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "melrelor-esm-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Environment.CurrentDirectory = dir;
-            Properties.Settings.Default.CommonXmlFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImmoControl.xml");
             CoSiDevice.Flash[0x11] = 0x01;
             form.Show();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             form.Close();
             form.Dispose();
             CoSiDevice.Plugged = true;
-            Properties.Settings.Default.CommonXmlFileName = oldCatalogue;
-            Environment.CurrentDirectory = oldDirectory;
+            base.Dispose();
         }
 
         private T Field<T>(string name)
         {
-            return (T)typeof(FormMain).GetField(name, Private).GetValue(form);
+            return Field<T>(form, name);
         }
 
         private static void Click(Control control)

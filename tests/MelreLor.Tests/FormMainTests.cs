@@ -14,33 +14,26 @@ namespace MelreLor.Tests
     /// The main window as a user drives it: the catalogue lists, the sample provider, the settings
     /// panel and Apply; and its queue of device events.
     /// </summary>
-    public class FormMainTests : IDisposable
+    public class FormMainTests : MainWindowTest
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        private readonly string oldDirectory = Environment.CurrentDirectory;
-        private readonly string oldCatalogue = Properties.Settings.Default.CommonXmlFileName;
         private readonly FormMain form = new FormMain();
 
         public FormMainTests()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "melrelor-main-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Environment.CurrentDirectory = dir;
-            Properties.Settings.Default.CommonXmlFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImmoControl.xml");
             form.Show();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             form.Close();
             form.Dispose();
-            Properties.Settings.Default.CommonXmlFileName = oldCatalogue;
-            Environment.CurrentDirectory = oldDirectory;
+            base.Dispose();
         }
 
         private T Field<T>(string name)
         {
-            return (T)typeof(FormMain).GetField(name, Private).GetValue(form);
+            return Field<T>(form, name);
         }
 
         private void Choose(string list, string text)

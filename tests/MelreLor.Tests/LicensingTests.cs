@@ -16,32 +16,20 @@ namespace MelreLor.Tests
     /// menu: the module's licence info, an upload the module refuses, the purchase link; and the
     /// licence panel's check, which fails closed.
     /// </summary>
-    public class LicensingTests : IDisposable
+    public class LicensingTests : MainWindowTest
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "melrelor-lic-" + Guid.NewGuid().ToString("N"));
-        private readonly string oldDirectory = Environment.CurrentDirectory;
-        private readonly string oldCatalogue = Properties.Settings.Default.CommonXmlFileName;
         private readonly FormMain form = new FormMain();
 
         public LicensingTests()
         {
-            Directory.CreateDirectory(dir);
-            Environment.CurrentDirectory = dir;
-            Properties.Settings.Default.CommonXmlFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImmoControl.xml");
             form.Show();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             form.Close();
             form.Dispose();
-            Properties.Settings.Default.CommonXmlFileName = oldCatalogue;
-            Environment.CurrentDirectory = oldDirectory;
-        }
-
-        private static T Get<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            base.Dispose();
         }
 
         private static void Click(object owner, string handler)
@@ -52,11 +40,11 @@ namespace MelreLor.Tests
         /// <summary>Connects, selects the module and opens its licensing window from the object menu.</summary>
         private Licensing Open()
         {
-            Get<ToolStripButton>(form, "toolStripButtonStartConnection").PerformClick();
-            TabControl tabs = Get<TabControl>(form, "tabControlExtraDevices");
+            Field<ToolStripButton>(form, "toolStripButtonStartConnection").PerformClick();
+            TabControl tabs = Field<TabControl>(form, "tabControlExtraDevices");
             Assert.True(Pump(() => tabs.TabPages.Cast<TabPage>().Any(x => x.Tag is ESMDevice)));
             tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(x => x.Tag is ESMDevice);
-            Get<ToolStripDropDownButton>(form, "toolStripDropDownButtonObject").DropDownItems.Cast<ToolStripItem>().Single(x => x.Text == "Licensing").PerformClick();
+            Field<ToolStripDropDownButton>(form, "toolStripDropDownButtonObject").DropDownItems.Cast<ToolStripItem>().Single(x => x.Text == "Licensing").PerformClick();
             return Application.OpenForms.OfType<Licensing>().Single();
         }
 
@@ -79,7 +67,7 @@ namespace MelreLor.Tests
                 ((Button)dialog.AcceptButton).PerformClick();
             };
             timer.Start();
-            Get<OpenFileDialog>(licensing, "openFileDialogLicenseFile").InitialDirectory = Path.GetDirectoryName(file);
+            Field<OpenFileDialog>(licensing, "openFileDialogLicenseFile").InitialDirectory = Path.GetDirectoryName(file);
             Click(licensing, "linkLabelUploadLicenseFile_LinkClicked");
         }
 
@@ -88,11 +76,11 @@ namespace MelreLor.Tests
         {
             Licensing licensing = Open();
 
-            Assert.Equal("GUID=" + string.Concat(CoSiDevice.GUID.Take(8).Reverse().Select(x => x.ToString("X2"))), Get<Label>(licensing, "labelAdapterGUID").Text);
-            Assert.Equal("File signature not found", Get<Label>(licensing, "labelAdapterLicenseFileState").Text);
-            Assert.True(Get<LinkLabel>(licensing, "linkLabelUploadLicenseFile").Visible);
-            TabControl tabs = Get<TabControl>(licensing, "licenseTabControl");
-            Assert.Same(Get<Panel>(licensing, "panelScroll"), tabs.Parent);
+            Assert.Equal("GUID=" + string.Concat(CoSiDevice.GUID.Take(8).Reverse().Select(x => x.ToString("X2"))), Field<Label>(licensing, "labelAdapterGUID").Text);
+            Assert.Equal("File signature not found", Field<Label>(licensing, "labelAdapterLicenseFileState").Text);
+            Assert.True(Field<LinkLabel>(licensing, "linkLabelUploadLicenseFile").Visible);
+            TabControl tabs = Field<TabControl>(licensing, "licenseTabControl");
+            Assert.Same(Field<Panel>(licensing, "panelScroll"), tabs.Parent);
             Assert.Equal("EVA", tabs.TabPages.Cast<TabPage>().Single().Text);
             Assert.Equal(new[] { "Not licensed", "Not licensed", "Not licensed" }, Licences(licensing));
             licensing.Close();
@@ -108,12 +96,12 @@ namespace MelreLor.Tests
             var captions = AnswerMessageBoxes(DialogResult.OK);
             Upload(licensing, Path.Combine(dir, "short.ESM"));
             Assert.Equal(new[] { Lang.ApplicationName }, captions);
-            Assert.Equal("File signature not found", Get<Label>(licensing, "labelAdapterLicenseFileState").Text);
+            Assert.Equal("File signature not found", Field<Label>(licensing, "labelAdapterLicenseFileState").Text);
 
             Upload(licensing, Path.Combine(dir, "licence.esm"));
             Assert.Equal(6, licensing.device.ErrorCode);
-            Assert.Equal("The file has an inappropriate format", Get<Label>(licensing, "labelAdapterLicenseFileState").Text);
-            Assert.True(Get<LinkLabel>(licensing, "linkLabelUploadLicenseFile").Visible);
+            Assert.Equal("The file has an inappropriate format", Field<Label>(licensing, "labelAdapterLicenseFileState").Text);
+            Assert.True(Field<LinkLabel>(licensing, "linkLabelUploadLicenseFile").Visible);
             Assert.Equal(new[] { "Not licensed", "Not licensed", "Not licensed" }, Licences(licensing));
             licensing.Close();
         }
@@ -126,7 +114,7 @@ namespace MelreLor.Tests
             try
             {
                 Licensing licensing = Open();
-                Assert.True(Get<LinkLabel>(licensing, "linkLabelAllLicenses").Visible);
+                Assert.True(Field<LinkLabel>(licensing, "linkLabelAllLicenses").Visible);
                 Click(licensing, "linkLabelAllLicenses_LinkClicked");
                 Assert.True(Pump(() => File.Exists(opened)));
                 Assert.Equal("http://license-portal.example/Product/Subscribe?key=" + BitConverter.ToString(CoSiDevice.GUID).Replace("-", ""), File.ReadAllText(opened).Trim());

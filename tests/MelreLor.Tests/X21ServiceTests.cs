@@ -15,40 +15,19 @@ namespace MelreLor.Tests
     /// The X21 service panels, opened from the main window's Service link on simulated units: the
     /// state lists, the module commands, the CAN dialogs and the module control's outputs.
     /// </summary>
-    public class X21ServiceTests : IDisposable
+    public class X21ServiceTests : MainWindowTest
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "melrelor-x21svc-" + Guid.NewGuid().ToString("N"));
-        private readonly string oldDirectory = Environment.CurrentDirectory;
-        private readonly string oldCatalogue = Properties.Settings.Default.CommonXmlFileName;
         private FormMain form;
         private DeviceService service;
         private SimulatedX21Unit unit;
 
-        public X21ServiceTests()
-        {
-            Directory.CreateDirectory(dir);
-            Environment.CurrentDirectory = dir;
-            Properties.Settings.Default.CommonXmlFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImmoControl.xml");
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             service?.Close();
             form?.Close();
             form?.Dispose();
             unit?.Detach();
-            Properties.Settings.Default.CommonXmlFileName = oldCatalogue;
-            Environment.CurrentDirectory = oldDirectory;
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            for (Type type = owner.GetType(); ; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-                if (field != null)
-                    return (T)field.GetValue(owner);
-            }
+            base.Dispose();
         }
 
         /// <summary>Connects the unit of the model, selects it and opens its service: the first tab's panel, loaded.</summary>

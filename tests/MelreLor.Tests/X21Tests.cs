@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using HidLibrary;
 using MelreLor.Stubs;
 using Xunit;
+using static MelreLor.Tests.FormMainTests;
 
 namespace MelreLor.Tests
 {
@@ -18,45 +19,18 @@ namespace MelreLor.Tests
     /// X21 units over USB HID, on simulated units: the main window's provider, the settings grid,
     /// the exchange's uploads, reboot and diagnostic mode, registration, and the frame layout.
     /// </summary>
-    public class X21Tests : IDisposable
+    public class X21Tests : MainWindowTest
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "melrelor-x21-" + Guid.NewGuid().ToString("N"));
-        private readonly string oldDirectory = Environment.CurrentDirectory;
-        private readonly string oldCatalogue = Properties.Settings.Default.CommonXmlFileName;
         private FormMain form;
 
-        public X21Tests()
-        {
-            Directory.CreateDirectory(dir);
-            Environment.CurrentDirectory = dir;
-            Properties.Settings.Default.CommonXmlFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImmoControl.xml");
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             form?.Close();
             form?.Dispose();
             foreach (SimulatedX21Unit unit in SimulatedX21Unit.Attached)
                 unit.Detach();
-            Properties.Settings.Default.CommonXmlFileName = oldCatalogue;
-            Environment.CurrentDirectory = oldDirectory;
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, Private).GetValue(owner);
-        }
-
-        private static bool Pump(Func<bool> until)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!until() && watch.ElapsedMilliseconds < 10000)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return until();
+            base.Dispose();
         }
 
         private static X21HIDExchange Exchange(SimulatedX21Unit unit)
