@@ -144,11 +144,11 @@ namespace MelreLor
         protected List<DeviceTask> tasks;
         protected object tasksLocker;
 
-        public DeviceProvider Provider { get; protected set; }
+        public DeviceProvider Provider { get; private set; }
         public string ObjectID { get; private set; }
-        public string Serial { get; protected set; }
-        public byte[] GUID { get; protected set; }
-        public string UniqueID { get; protected set; }
+        public string Serial { get; private set; }
+        public byte[] GUID { get; private set; }
+        public string UniqueID { get; private set; }
         public DateTime LastExchangeTimestamp { get; private set; }
         public bool Connected { get; private set; }
 
@@ -234,6 +234,15 @@ namespace MelreLor
             this.localDataObjects = new Dictionary<DataType, object>();
             this.tasksLocker = new object();
             this.Properties = new PropertyTable(this);
+        }
+
+        /// <summary>The identity of a device made before it was read from the device.</summary>
+        internal void SetIdentity(DeviceProvider provider, string serial, byte[] guid)
+        {
+            Provider = provider;
+            Serial = serial;
+            GUID = guid;
+            UniqueID = DeviceInfoProvider.GUIDToString(guid);
         }
 
         public virtual DeviceType Type

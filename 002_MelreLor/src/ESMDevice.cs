@@ -10,9 +10,6 @@ namespace MelreLor
         public ESMDevice() : base(null, null, null)
         {
         }
-        public ESMDevice(DeviceProvider provider, string serial, byte[] guid) : base(provider, serial, guid)
-        {
-        }
 
         public override DeviceType Type
         {

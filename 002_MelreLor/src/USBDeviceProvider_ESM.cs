@@ -123,10 +123,9 @@ namespace MelreLor
                 PublishProviderState(ProviderState.Searching, 0, null);
                 return;
             }
-            Device device = new ESMDevice(this, siDevice.ObjectID, (byte[])info.GetData(Device.DataType.UID));
-            device.UpdateDeviceData(info);
-            device.MarkDeviceAsConnected(siDevice.ObjectID);
-            UpdateDevices(device, out device);
+            info.SetIdentity(this, siDevice.ObjectID, (byte[])info.GetData(Device.DataType.UID));
+            info.MarkDeviceAsConnected(siDevice.ObjectID);
+            UpdateDevices(info, out info);
             PublishProviderState(ProviderState.Connected, 100, null);
         }
         private void RemoveDevices()

@@ -72,14 +72,6 @@ namespace MelreLor
             return null;
         }
 
-        internal void SetIdentity(DeviceProvider provider, string serial, byte[] guid)
-        {
-            Provider = provider;
-            Serial = serial;
-            GUID = guid;
-            UniqueID = DeviceInfoProvider.GUIDToString(guid);
-        }
-
         /// <summary>
         /// Reads the unit's firmware version and settings through exchange; false when it does
         /// not answer.
