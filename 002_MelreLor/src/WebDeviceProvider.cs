@@ -99,7 +99,8 @@ namespace MelreLor
 
         /// <summary>
         /// A new unit arrives with its data and its update tasks, waiting to be released by name;
-        /// a known one takes the data that changed; a unit no longer listed is removed.
+        /// a known one takes the data that changed, and a listed task that it holds no longer
+        /// waiting, as after a run, again; a unit no longer listed is removed.
         /// </summary>
         private void UpdateUnits(JObject[] list)
         {
@@ -113,10 +114,11 @@ namespace MelreLor
                     device = CreateDeviceBySerial(this, serial, Encoding.ASCII.GetBytes(serial));
                     if (device == null)
                         continue;
-                    foreach (string name in unit["tasks"])
+                }
+                foreach (string name in unit["tasks"])
+                    if (!device.Tasks.Any(x => x.Description == name && x.State < DeviceTask.TaskState.InProgress))
                         device.AddTask(name == "BootloaderUpdate" ? Device.DataType.Bootloader : name == "FirmwareUpdate" ? Device.DataType.Firmware : Device.DataType.Settings,
                             DeviceTask.Type.Set, DeviceTask.Trigger.AtApply, 0, name, null, name, Device.DataLocation.Undefined, null, 600000, false);
-                }
                 UpdateData(device, Device.DataType.Name, (string)unit["name"]);
                 UpdateData(device, Device.DataType.Firmware, (string)unit["firmware"]);
                 UpdateData(device, Device.DataType.Bootloader, (string)unit["bootloader"]);
@@ -145,7 +147,8 @@ namespace MelreLor
 
         /// <summary>
         /// Starts the task's job on the server and follows its progress until it is done, fails or
-        /// the task is cancelled.
+        /// the task is cancelled. The units are listed again before the outcome is told, so that a
+        /// listed task is back before the batch window frees its checkbox.
         /// </summary>
         private void RunTask(DeviceTask task)
         {
@@ -161,6 +164,8 @@ namespace MelreLor
                         return;
                     }
                     JObject answer = Request("job", new JObject { ["job"] = job });
+                    if ((string)answer["state"] != "running")
+                        UpdateUnits(((JArray)Request("units", new JObject())["units"]).Cast<JObject>().ToArray());
                     if ((string)answer["state"] == "failed")
                     {
                         StopTaskWithError(task, (string)answer["message"]);

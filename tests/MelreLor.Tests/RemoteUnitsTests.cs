@@ -129,8 +129,37 @@ namespace MelreLor.Tests
             form.GetType().GetMethod("timerCheckTasks_Tick", Private).Invoke(form, new object[] { null, null });
             Assert.Equal(DeviceTask.Mode.Execution, unit.Tasks["FirmwareUpdate"].mode);
             Assert.Equal(DeviceTask.TaskState.WaitForTrigger, unit.Tasks["SettingsUpdate"].State);
-            Assert.True(Pump(() => !unit.Tasks.Keys.Contains("FirmwareUpdate")));
+            // The firmware task ends and is back, waiting, as the server lists it still.
+            Assert.True(Pump(() => unit.Tasks.Count(x => x.Description == "FirmwareUpdate") == 1 && unit.Tasks["FirmwareUpdate"].State == DeviceTask.TaskState.WaitForTrigger));
             form.Close();
+        }
+
+        [Fact]
+        public void ASecondRunInTheSameWindowRunsTheChosenUpdatesAgain()
+        {
+            var form = Open("secret");
+            var devices = Field<Dictionary<string, Device>>(form, "devices");
+            Assert.True(Pump(() => devices.Count == 3 && devices.Values.All(x => x != null)));
+            var outcomes = new List<string>();
+            Field<Dictionary<DeviceProvider, string>>(form, "providers").Keys.Single().OnChangeTaskProgress += (task, progress, message, error) =>
+            {
+                if (progress == 100 || error)
+                    outcomes.Add(task.Device.Serial + " " + task.Description + " " + progress);
+            };
+            Check(form, "X21TM-000101", 4).Checked = false;
+            Check(form, "X21NG-000202", 4).Checked = false;
+            foreach (int run in new[] { 1, 2 })
+            {
+                Check(form, "X21NG-000202", 5).Checked = true;
+                Check(form, "X21TM-000303", 4).Checked = true;
+                Field<Button>(form, "buttonStartExecution").PerformClick();
+                var captions = AccountRegistrationTests.AnswerMessageBoxes(DialogResult.OK);
+                Assert.True(Pump(() => captions.Count == 1, 30000));
+                Assert.Equal("Information", captions[0]);
+            }
+            Assert.Equal(Enumerable.Repeat(new[] { "X21NG-000202 SettingsUpdate 100", "X21TM-000303 FirmwareUpdate -50" }, 2).SelectMany(x => x), outcomes);
+            form.Close();
+            Assert.True(form.IsDisposed);
         }
 
         [Fact]
