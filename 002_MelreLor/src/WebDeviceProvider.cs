@@ -76,7 +76,7 @@ namespace MelreLor
                     JArray list = (JArray)Request("units", new JObject())["units"];
                     if (State != ProviderState.Connected)
                         PublishProviderState(ProviderState.Connected, 100, null);
-                    UpdateUnits(list.Cast<JObject>().ToArray());
+                    UpdateUnits(list.Cast<JObject>().ToArray(), false);
 
                     ProcessTasks_BeforeExecution();
                     DeviceTask task = GetNextTask();
@@ -99,10 +99,10 @@ namespace MelreLor
 
         /// <summary>
         /// A new unit arrives with its data and its update tasks, waiting to be released by name;
-        /// a known one takes the data that changed, and a listed task that it holds no longer
-        /// waiting, as after a run, again; a unit no longer listed is removed.
+        /// a known one takes the data that changed, and with tasksAgain a listed task that it holds
+        /// no longer waiting, as after a run, again; a unit no longer listed is removed.
         /// </summary>
-        private void UpdateUnits(JObject[] list)
+        private void UpdateUnits(JObject[] list, bool tasksAgain)
         {
             foreach (JObject unit in list)
             {
@@ -116,7 +116,7 @@ namespace MelreLor
                         continue;
                 }
                 foreach (string name in unit["tasks"])
-                    if (!device.Tasks.Any(x => x.Description == name && x.State < DeviceTask.TaskState.InProgress))
+                    if ((arrived || tasksAgain) && !device.Tasks.Any(x => x.Description == name && x.State < DeviceTask.TaskState.InProgress))
                         device.AddTask(name == "BootloaderUpdate" ? Device.DataType.Bootloader : name == "FirmwareUpdate" ? Device.DataType.Firmware : Device.DataType.Settings,
                             DeviceTask.Type.Set, DeviceTask.Trigger.AtApply, 0, name, null, name, Device.DataLocation.Undefined, null, 600000, false);
                 UpdateData(device, Device.DataType.Name, (string)unit["name"]);
@@ -147,8 +147,10 @@ namespace MelreLor
 
         /// <summary>
         /// Starts the task's job on the server and follows its progress until it is done, fails or
-        /// the task is cancelled. The units are listed again before the outcome is told, so that a
-        /// listed task is back before the batch window frees its checkbox.
+        /// the task is cancelled. When a firmware or settings job ends, the units are listed again
+        /// before the outcome is told, so that the listed tasks are back before the batch window
+        /// frees its checkbox; a bootloader job is the first half of the window's firmware run, which
+        /// goes on to the firmware while the bootloader task is gone.
         /// </summary>
         private void RunTask(DeviceTask task)
         {
@@ -164,8 +166,8 @@ namespace MelreLor
                         return;
                     }
                     JObject answer = Request("job", new JObject { ["job"] = job });
-                    if ((string)answer["state"] != "running")
-                        UpdateUnits(((JArray)Request("units", new JObject())["units"]).Cast<JObject>().ToArray());
+                    if ((string)answer["state"] != "running" && task.Description != "BootloaderUpdate")
+                        UpdateUnits(((JArray)Request("units", new JObject())["units"]).Cast<JObject>().ToArray(), true);
                     if ((string)answer["state"] == "failed")
                     {
                         StopTaskWithError(task, (string)answer["message"]);

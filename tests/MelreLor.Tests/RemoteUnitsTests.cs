@@ -20,11 +20,11 @@ namespace MelreLor.Tests
     public class RemoteUnitsTests : IDisposable
     {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        // U1 has an old bootloader and firmware, U2 is current, U3 fails every update.
+        // U1 has an old bootloader and firmware, U2 is current, U3 has an old bootloader and fails every update.
         const string Data = @"{""firmware"": ""3.2"", ""bootloader"": ""1.4"", ""accounts"": [{""login"": ""fleet"", ""password"": ""secret"", ""id"": ""1234567"", ""units"": [
             {""serial"": ""X21TM-000101"", ""name"": ""Truck 1"", ""firmware"": ""3.1"", ""bootloader"": ""1.3"", ""settingsType"": 3, ""state"": ""Online""},
             {""serial"": ""X21NG-000202"", ""name"": ""Truck 2"", ""firmware"": ""3.2"", ""bootloader"": ""1.4"", ""settingsType"": 2, ""state"": ""Online""},
-            {""serial"": ""X21TM-000303"", ""name"": ""Truck 3"", ""firmware"": ""3.0"", ""bootloader"": ""1.4"", ""settingsType"": 3, ""state"": ""Online"", ""fail"": true}]}]}";
+            {""serial"": ""X21TM-000303"", ""name"": ""Truck 3"", ""firmware"": ""3.0"", ""bootloader"": ""1.3"", ""settingsType"": 3, ""state"": ""Online"", ""fail"": true}]}]}";
         readonly string dir = Path.Combine(Path.GetTempPath(), "melrelor-remote-" + Guid.NewGuid().ToString("N"));
         readonly int port;
         readonly Process server;
@@ -157,7 +157,7 @@ namespace MelreLor.Tests
                 Assert.True(Pump(() => captions.Count == 1, 30000));
                 Assert.Equal("Information", captions[0]);
             }
-            Assert.Equal(Enumerable.Repeat(new[] { "X21NG-000202 SettingsUpdate 100", "X21TM-000303 FirmwareUpdate -50" }, 2).SelectMany(x => x), outcomes);
+            Assert.Equal(Enumerable.Repeat(new[] { "X21NG-000202 SettingsUpdate 100", "X21TM-000303 BootloaderUpdate -50", "X21TM-000303 FirmwareUpdate -50" }, 2).SelectMany(x => x), outcomes);
             form.Close();
             Assert.True(form.IsDisposed);
         }
