@@ -417,6 +417,7 @@ namespace MelreLor
           sendData = ms.ToArray();
         }
 
+        bool acknowledged = false;
         DateTime t = DateTime.Now;
         while (((TimeSpan)(DateTime.Now - t)).TotalMilliseconds < packetLength)
         {
@@ -438,6 +439,7 @@ namespace MelreLor
                       SendDataProgressCallback?.Invoke(TransferResult.Error, -1);
                       return false;
                     }
+                    acknowledged = true;
                   }
                   else
                   {
@@ -476,6 +478,7 @@ namespace MelreLor
                         SendDataProgressCallback?.Invoke(TransferResult.Error, -1);
                         return false;
                       }
+                      acknowledged = true;
                     }
                     else
                     {
@@ -499,13 +502,19 @@ namespace MelreLor
           } while (false);
         }
 
+        if (!acknowledged)
+        {
+          SendDataProgressCallback?.Invoke(TransferResult.Error, -1);
+          return false;
+        }
+
         if (length * 0x400 != arrayLength)
         {
           progress = (int)(((double)arrayLength + offset) / data.Length * 100);
         }
         else
         {
-          progress = (int)(((double)(length + 1) * 0x400) / data.Length * 100);
+          progress = (int)(((double)arrayLength + offset) / data.Length * 100);
           break;
         }
 
@@ -513,7 +522,7 @@ namespace MelreLor
         Thread.Sleep(200);
       }
 
-      SendDataProgressCallback?.Invoke(TransferResult.Success, 100);
+      SendDataProgressCallback?.Invoke(TransferResult.Success, progress);
 
       arrayOffset += arrayLength;
       arrayLength = Math.Min(data.Length - arrayOffset, 0x400);

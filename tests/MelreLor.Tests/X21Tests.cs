@@ -143,7 +143,7 @@ namespace MelreLor.Tests
         }
 
         [Fact]
-        public void AGsmModemUpdateSendsEveryFragmentOfTheImage()
+        public void AGsmModemUpdateSendsEveryFragmentOfTheImageAndFailsWithoutTheUnitsAcknowledgement()
         {
             SimulatedX21Unit unit = SimulatedX21Unit.Attach("X21NG");
             X21HIDExchange exchange = Exchange(unit);
@@ -160,6 +160,10 @@ namespace MelreLor.Tests
             Assert.Equal(3, frameNumber);
             Assert.Equal(100, progress.Last());
             Assert.DoesNotContain(-1, progress);
+
+            unit.Detach();
+            Assert.False(exchange.GSMSendUpdateData(image, 0, 1, 50, true, ref frameNumber));
+            Assert.Equal(-1, progress.Last());
         }
 
         [Fact]
