@@ -13,7 +13,7 @@ namespace MelreLor
 
         public override bool Connect(string name)
         {
-            if (((tail == head) || ((tail + 1) % buffer.Length) == head) && (sw.ElapsedMilliseconds > 5000))
+            if (((tail == head) || ((head - tail - 1 + buffer.Length) % buffer.Length < 64)) && (sw.ElapsedMilliseconds > 5000))
             {
                 head = tail = 0;
             }
@@ -22,14 +22,14 @@ namespace MelreLor
 
         /// <summary>
         /// The next read is armed before this report is handled. Its 64 bytes go to OnByteReceived
-        /// when set, otherwise into the ring buffer.
+        /// when set, otherwise into the ring buffer; a report the ring has no room for is dropped.
         /// </summary>
         private void OnReport(HidReport report)
         {
             if (device == null) return;
             if (!device.IsConnected) return;
             device.ReadReport(OnReport);
-            if (((tail == head) || ((tail + 1) % buffer.Length) != head))
+            if ((head - tail - 1 + buffer.Length) % buffer.Length >= 64)
             {
                 if (OnByteReceived != null)
                 {
