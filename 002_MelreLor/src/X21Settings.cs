@@ -172,8 +172,8 @@ namespace MelreLor
 
         /// <summary>
         /// Checks saved "name=value" lines against the current values. Lines without '=' and
-        /// unknown names are ignored, so empty text returns true. Split cuts at every '=', so only
-        /// the text between the first and second '=' is compared.
+        /// unknown names are ignored, so empty text returns true. The value is the text after the
+        /// first '='.
         /// </summary>
         public bool EqualsTo(string settingsStr)
         {
@@ -181,7 +181,7 @@ namespace MelreLor
 
             foreach (string setStr in settingsArr)
             {
-                string[] pair = setStr.Split('=');
+                string[] pair = setStr.Split(new[] { '=' }, 2);
                 if (pair.Length < 2)
                     continue;
 
@@ -232,8 +232,8 @@ namespace MelreLor
                     else
                     {
                         // Any other type is compared as text, so the saved text must equal
-                        // ToString exactly.
-                        if (pair[1] != setting.value.ToString())
+                        // ToString exactly; a null value is empty text, as GetSettingsData writes it.
+                        if (pair[1] != (setting.value ?? "").ToString())
                             return false;
                     }
                 }
@@ -251,7 +251,7 @@ namespace MelreLor
 
             foreach (string setStr in settingsArr)
             {
-                string[] pair = setStr.Split('=');
+                string[] pair = setStr.Split(new[] { '=' }, 2);
                 if (pair.Length < 2)
                     continue;
 
