@@ -76,7 +76,9 @@ namespace MelreLor
 
       // The first column is sized to the widest expected label plus 8 px; text measuring 92 px
       // gives 100. ConfigurePagesUI fits it to the names loaded.
-      double maxWidth = Utils.MeasureDisplayStringWidth(listViewState.CreateGraphics(), "Версия ПО FW:", listViewState.Font);
+      double maxWidth;
+      using (Graphics graphics = listViewState.CreateGraphics())
+        maxWidth = Utils.MeasureDisplayStringWidth(graphics, "Версия ПО FW:", listViewState.Font);
       listViewState.Columns[0].Width = (int)(maxWidth + 8);
       listViewState.DrawSubItem += new DrawListViewSubItemEventHandler(ListViewState_DrawSubItem);
 
@@ -201,21 +203,25 @@ namespace MelreLor
         }
       }));
 
-      // This runs on the caller's thread after Invoke returns. A removal drops the timestamp so
-      // the next tick re-reads that type, and otherwise stored timestamps only move forward.
-      if (remove && lastDataTypeTimestamp.ContainsKey(dataType))
+      // This runs on the caller's thread after Invoke returns, so the timestamps are locked
+      // against the timer's tick. A removal drops the timestamp so the next tick re-reads that
+      // type, and otherwise stored timestamps only move forward.
+      lock (lastDataTypeTimestamp)
       {
-        lastDataTypeTimestamp.Remove(dataType);
-      }
-      else if (lastDataTypeTimestamp.ContainsKey(dataType))
-      {
-        DateTime lastTimestamp = lastDataTypeTimestamp[dataType];
-        if (lastTimestamp < timestamp)
-          lastDataTypeTimestamp[dataType] = timestamp;
-      }
-      else
-      {
-        lastDataTypeTimestamp.Add(dataType, timestamp);
+        if (remove)
+        {
+          lastDataTypeTimestamp.Remove(dataType);
+        }
+        else if (lastDataTypeTimestamp.ContainsKey(dataType))
+        {
+          DateTime lastTimestamp = lastDataTypeTimestamp[dataType];
+          if (lastTimestamp < timestamp)
+            lastDataTypeTimestamp[dataType] = timestamp;
+        }
+        else
+        {
+          lastDataTypeTimestamp.Add(dataType, timestamp);
+        }
       }
     }
 
@@ -255,7 +261,9 @@ namespace MelreLor
           DateTime lastTS;
           // A type is read when it has no timestamp or its timestamp is older than RefreshTime
           // seconds; with RefreshTime 5 and a last read 7 s ago, it is read.
-          bool lastValue = !lastDataTypeTimestamp.TryGetValue(dataType, out lastTS);
+          bool lastValue;
+          lock (lastDataTypeTimestamp)
+            lastValue = !lastDataTypeTimestamp.TryGetValue(dataType, out lastTS);
           if (!lastValue) lastValue = (((TimeSpan)(DateTime.Now - lastTS)).TotalSeconds > device.RefreshTime(dataType));
           if (lastValue)
             device.ReadValue(dataType);
@@ -476,6 +484,11 @@ namespace MelreLor
             item.ForeColor = Color.Red;
             item.SubItems[1].ForeColor = Color.Red;
           }
+          else
+          {
+            item.ForeColor = lView.ForeColor;
+            item.SubItems[1].ForeColor = lView.ForeColor;
+          }
         }
         else
         {
@@ -520,14 +533,14 @@ namespace MelreLor
           return (bits[0] == (byte)device.GSMConnectionQuality).ToString();
         }
 
-        // The keys and the result slots are filled from the first tag only and reused on later
-        // calls. The tag is '|'-separated: even entries hold ';'-separated item names, odd entries
-        // hold the text used when a group's last item is set.
+        // The keys are filled from the first tag only and reused on later calls; the result slots
+        // start as "false" on each call. The tag is '|'-separated: even entries hold ';'-separated
+        // item names, odd entries hold the text used when a group's last item is set.
         if (bitViewerKeys.Count == 0)
           bitViewerKeys.AddRange(tag.ToString().Split('|'));
-        if (bitViewerData.Count == 0)
-          foreach (string key in tag.ToString().Split('|'))
-            bitViewerData.Add("false");
+        bitViewerData.Clear();
+        foreach (string key in bitViewerKeys)
+          bitViewerData.Add("false");
         // Pairs processed = (Count - 1) / 2, so a tag with 5 entries such as "a;b|X|c|Y|Z" yields
         // j = 0 and 1.
         for (int j = 0; j < (bitViewerKeys.Count - 1) / 2; ++j)
