@@ -44,6 +44,7 @@ namespace MelreLor
             IntPtr devBroadcastDeviceInterfaceBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(dbcc));
             Marshal.StructureToPtr(dbcc, devBroadcastDeviceInterfaceBuffer, true);
             notificationHandle = RegisterDeviceNotification(windowHandle, devBroadcastDeviceInterfaceBuffer, 0);
+            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
         }
         public static void UnregisterUsbDeviceNotification()
         {

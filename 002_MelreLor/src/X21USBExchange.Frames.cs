@@ -23,7 +23,7 @@ namespace MelreLor
     public void HookHIDReport(TransferDirection direction, byte[] data, TransferResult result)
     {
       lock (log)
-        log.AppendLine(direction + " " + result + ": " + Encoding.ASCII.GetString(data));
+        log.AppendLine(direction + " " + result + ": " + Encoding.UTF8.GetString(data));
     }
 
     public void Write(Stream stream)

@@ -654,7 +654,7 @@ namespace MelreLor
     void SendDebugMessage(string message)
     {
       if (LogListenerUart != null)
-        LogListenerUart.HookHIDReport(TransferDirection.UsbToPc, Encoding.ASCII.GetBytes(message), TransferResult.Success);
+        LogListenerUart.HookHIDReport(TransferDirection.UsbToPc, Encoding.UTF8.GetBytes(message), TransferResult.Success);
     }
 
     #endregion
