@@ -59,7 +59,7 @@ namespace MelreLor
         /// </summary>
         public override Device.DataType[] UpdatableDataTypes
         {
-            get { return new Device.DataType[] { (Device.DataType)0xFF_0003, (Device.DataType)0xFF_0002, (Device.DataType)0xFF_000C, (Device.DataType)0xFF_000D, (Device.DataType)0xFF_000E, (Device.DataType)0xFF_0001, (Device.DataType)0xFF_0000 }; }
+            get { return new Device.DataType[] { (Device.DataType)0xFF_0003, (Device.DataType)0xFF_0002, (Device.DataType)0xFF_000C, (Device.DataType)0xFF_000D, (Device.DataType)0xFF_000E, (Device.DataType)0xFF_0004, (Device.DataType)0xFF_0001, (Device.DataType)0xFF_0000 }; }
         }
 
         /// <summary>
@@ -91,6 +91,8 @@ namespace MelreLor
                 return new EngineDataProcessor();
             if (dataType == (Device.DataType)0xFF_000E)
                 return new NORSAVIAOneSecurityAndDiagDataProcessor();
+            if (dataType == (Device.DataType)0xFF_0004)
+                return new COTADataProcessor();
             return new RawDataProcessor(true);
         }
 

@@ -148,6 +148,7 @@ namespace MelreLor
     public class NORSAVIAOneWarriorStateDataProcessor : RawDataProcessor { public NORSAVIAOneWarriorStateDataProcessor() : base(true) { } }
     public class EngineDataProcessor : RawDataProcessor { public EngineDataProcessor() : base(true) { } }
     public class NORSAVIAOneSecurityAndDiagDataProcessor : RawDataProcessor { public NORSAVIAOneSecurityAndDiagDataProcessor() : base(true) { } }
+    public class COTADataProcessor : RawDataProcessor { public COTADataProcessor() : base(true) { } }
     public class X21TMDataProcessor : RawDataProcessor { public X21TMDataProcessor() : base(true) { } }
     public class X21TM_ControlDataProcessor : RawDataProcessor { public X21TM_ControlDataProcessor() : base(true) { } }
     public class X21TM_StateDataProcessor : RawDataProcessor { public X21TM_StateDataProcessor() : base(true) { } }
