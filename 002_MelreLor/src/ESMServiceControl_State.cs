@@ -476,18 +476,21 @@ namespace MelreLor
             ushort condition = (ushort)(conditionLow | lastStopRunningConditionEx);
 
             EnumItem[] conditionItems = ProtocolHelper.GetParameter("LastStopRunningCondition").GetEnumItems();
-            // Only the first enum item is matched. Its Code holds decimal values separated by ';',
-            // and parts that fail to parse are skipped.
-            string[] codes = conditionItems[0].Code.Split(';');
-
-            foreach (string code in codes)
+            // Each enum item's Code holds decimal values separated by ';', and parts that fail to
+            // parse are skipped.
+            foreach (EnumItem conditionItem in conditionItems)
             {
-                int val;
-                if (int.TryParse(code, out val))
+                string[] codes = conditionItem.Code.Split(';');
+
+                foreach (string code in codes)
                 {
-                    if (val == condition)
+                    int val;
+                    if (int.TryParse(code, out val))
                     {
-                        return conditionItems[0].DisplayedString;
+                        if (val == condition)
+                        {
+                            return conditionItem.DisplayedString;
+                        }
                     }
                 }
             }

@@ -112,6 +112,7 @@ namespace MelreLor
                             // The group is always registered here, because a row only exists after
                             // its group was added.
                             groups[s.Group].Items.Remove(s.Item);
+                            listView.Items.Remove(s.Item);
                             s.Item = null;
                         }
                     }

@@ -65,6 +65,14 @@ namespace MelreLor.Tests
 
             CoSiDevice.AlarmSource = 0x0080;
             Assert.True(Pump(() => Row("Источник тревоги") == "ADC"));
+
+            // The status taken away and read again: each state keeps its one row.
+            ListView list = Field<ListView>(panel, "listViewState");
+            int rows = list.Items.Count;
+            form.settings.Devices.Keys.OfType<ESMDevice>().Single().RemoveData(Device.DataType.Data_Status);
+            CoSiDevice.AlarmSource = 0x0010;
+            Assert.True(Pump(() => list.Items.Cast<ListViewItem>().Any(x => x.SubItems[1].Text == "RTC")));
+            Assert.Equal(rows, list.Items.Count);
         }
 
         [Fact]
