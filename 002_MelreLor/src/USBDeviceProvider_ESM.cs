@@ -338,7 +338,7 @@ namespace MelreLor
         /// <summary>
         /// Walks 32 steps of 128 (0 to 3968). Each step sends 90 zero bytes with command word
         /// 0xE160 + step, then reads a 256-byte reply, whose first 128 bytes are the flash at step.
-        /// Any failed or empty read returns null at once.
+        /// A failed send and a failed or empty read return null at once.
         /// </summary>
         private byte[] ReadFullFlash(PortAPILib.CoSiDevice siDevice)
         {
@@ -379,6 +379,10 @@ namespace MelreLor
                         Array.Copy(exch_data256, 0, flash, step, 128);
                     }
                 }
+                else
+                {
+                    return null;
+                }
             }
 
             return flash;
@@ -406,7 +410,7 @@ namespace MelreLor
                 // Waits 35 ms after each send before polling for the reply.
                 Thread.Sleep(35);
 
-                int timeoutCounter = (int)(2000 / USBDeviceProvider_ESM.usbReadTimeout);
+                int timeoutCounter = state == 0 ? (int)(2000 / USBDeviceProvider_ESM.usbReadTimeout) : 0;
                 while (timeoutCounter > 0)
                 {
                     state = siDevice.ReceiveData((ushort)0xE05Au, exch_data128);
@@ -417,8 +421,8 @@ namespace MelreLor
                     timeoutCounter--;
                 }
 
-                // Returns false at the first block that gets no reply, and later blocks are not
-                // sent.
+                // Returns false at the first block that is not taken or gets no reply, and later
+                // blocks are not sent.
                 if (timeoutCounter <= 0)
                 {
                     return false;

@@ -163,6 +163,14 @@ namespace MelreLor.Tests
                 device.WriteSettings(false, true);
                 Assert.True(Pump(() => device.Tasks.Length == 0));
                 Assert.Equal(data, CoSiDevice.Flash);
+
+                // A read over a link that takes no command fails and leaves the settings as they are.
+                CoSiDevice.Plugged = false;
+                DeviceTask read = device.AddTask(Device.DataType.Data_Settings, DeviceTask.Type.Get, DeviceTask.Trigger.Immidiatelly, 0, "Settings", null,
+                    null, Device.DataLocation.Device, null, 10000, false);
+                Assert.True(Pump(() => device.Tasks.Length == 0));
+                Assert.Equal(DeviceTask.TaskState.Failed, read.State);
+                Assert.Equal(data, device.GetData(Device.DataType.Data_Settings));
             }
             finally
             {
