@@ -54,6 +54,7 @@ namespace MelreLor
         private _OnUpdateValue onUpdateValue;
         private List<LinkLabel> linkLabelValues;
         private List<Label> labelValues;
+        private Label headerLabel;
 
         private class LabelParameterValueTag
         {
@@ -184,9 +185,10 @@ namespace MelreLor
         private void UpdateVisibleParameters()
         {
             Point pos = new Point(0, 0);
+            headerLabel?.Dispose();
             if (header != null && header != "")
             {
-                Label hl = new Label();
+                Label hl = headerLabel = new Label();
                 hl.Text = header;
                 hl.Font = new System.Drawing.Font("System", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
                 hl.Location = pos;
@@ -217,7 +219,7 @@ namespace MelreLor
                             l.AutoSize = true;
                             Size size = Utils.GetGraphics(l).MeasureString(l.Text, l.Font).ToSize();
                             if (size.Width > maxNameWidth) maxNameWidth = size.Width;
-                            pos.Y += size.Height;
+                            height += size.Height;
                             l.Dispose();
                         }
                     }
@@ -233,13 +235,13 @@ namespace MelreLor
                             l.Text = param.Name;
                             Size size = Utils.GetGraphics(l).MeasureString(l.Text, l.Font).ToSize();
                             if (size.Width > minNameWidth) minNameWidth = size.Width;
-                            pos.Y += size.Height;
+                            height += size.Height;
                         }
                     }
                     maxNameWidth = Math.Min(nameWidth, minNameWidth);
                     l.Dispose();
                 }
-                height = pos.Y;
+                height += pos.Y;
 
                 System.Windows.Forms.Label aName = new System.Windows.Forms.Label();
                 aName.AutoSize = false;

@@ -96,6 +96,7 @@ namespace MelreLor.Tests
 
             Assert.Equal(new[] { "Autolock", "Comfort closing", "Siren volume", "Engine start" }, Values().Keys);
             Assert.Equal(new[] { "On", "Off", "High", "Off" }, Values().Values.Select(x => x.Text));
+            Assert.Equal(0, Values().Values.First().Top);
 
             ParameterValueSelector selector = OpenSelector("Siren volume");
             Assert.True(selector.Visible);
