@@ -595,11 +595,10 @@ namespace MelreLor
         {
             get
             {
-                if (this.tasks == null)
-                    this.tasks = new List<DeviceTask>();
-
                 lock (tasksLocker)
                 {
+                    if (this.tasks == null)
+                        this.tasks = new List<DeviceTask>();
                     return new TaskList(tasks.ToArray());
                 }
             }

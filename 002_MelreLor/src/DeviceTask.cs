@@ -477,7 +477,7 @@ namespace MelreLor
             // mandatoryProcess releases the task even when its own trigger kind differs from the
             // event. Without it, only a matching trigger moves the task on.
             if (this.TaskTrigger != trigger && !mandatoryProcess) return;
-            lock (stateLocker) State = TaskState.ReadyToExecution;
+            lock (stateLocker) if (State == TaskState.WaitForTrigger) State = TaskState.ReadyToExecution;
         }
 
 
@@ -560,8 +560,7 @@ namespace MelreLor
         {
             // Only a task still in WaitForTrigger moves to Terminated. In every other state this
             // call does nothing.
-            if (State == TaskState.WaitForTrigger)
-            lock (stateLocker) State = TaskState.Terminated;
+            lock (stateLocker) if (State == TaskState.WaitForTrigger) State = TaskState.Terminated;
         }
 
         public int ProgressStartStepPercent

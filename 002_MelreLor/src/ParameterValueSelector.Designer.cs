@@ -151,6 +151,7 @@ namespace MelreLor
             this.wizardMode = wizardMode;
             this.parameterIndex = index;
 
+            foreach (Control c in panelValues.Controls.Cast<Control>().ToArray()) c.Dispose();
             panelValues.Controls.Clear();
             Param param = parameters.Param[index];
             labelParamIndex.Text = "#" + (param.Index + 1).ToString() + "/" + this.parameters.Param.Count.ToString();
@@ -185,7 +186,7 @@ namespace MelreLor
                 {
                     voffs--;
                 }
-                for (int i = voffs; i > param.Option.ValueMin; i--)
+                for (int i = voffs - 1; i >= param.Option.ValueMin; i--)
                 {
                     RadioButton rb = new RadioButton();
                     rb.Tag = new Option(Option.OPType.SPLIT, "*" + (voffs - i).ToString(), i.ToString());
@@ -356,7 +357,7 @@ namespace MelreLor
                 tb.Location = new System.Drawing.Point(0, top);
                 tb.Size = new System.Drawing.Size(100, 10);
                 tb.ForeColor = Color.Black;
-                tb.Text = param.Option.ValueDefault.ToString();
+                if (tb.Text == "") tb.Text = param.Option.ValueDefault.ToString();
                 tb.TextChanged += tb_ValueChanged;
                 this.panelValues.Controls.Add(tb);
             }
@@ -387,7 +388,7 @@ namespace MelreLor
             }
             else
             {
-                tbSelfChanged = true;
+                tbSelfChanged = tb.Text != "";
                 tb.Text = "";
                 MessageBox.Show("Invalid input!");
             }

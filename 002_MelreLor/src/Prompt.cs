@@ -31,7 +31,7 @@ namespace MelreLor
             prompt.AcceptButton = confirmation;
             prompt.CancelButton = cancel;
 
-            return prompt.ShowDialog() == DialogResult.OK ? textBox.Text : "";
+            using (prompt) return prompt.ShowDialog() == DialogResult.OK ? textBox.Text : "";
         }
     }
 }
