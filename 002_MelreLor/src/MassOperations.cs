@@ -454,7 +454,7 @@ namespace MelreLor
                 // Firmware takes precedence, and a device gets at most one job per run. The
                 // bootloader task is preferred over the firmware task.
                 if (updateFwDeviceCheckbox != null)
-                    if (updateFwDeviceCheckbox.Checked)
+                    if (updateFwDeviceCheckbox.Checked && (item.Tasks.Keys.Contains("BootloaderUpdate") || item.Tasks.Keys.Contains("FirmwareUpdate")))
                     {
                         if (item.Tasks.Keys.Contains("BootloaderUpdate")) item.Tasks["BootloaderUpdate"].Execute();
                         else if (item.Tasks.Keys.Contains("FirmwareUpdate")) item.Tasks["FirmwareUpdate"].Execute();
@@ -465,7 +465,7 @@ namespace MelreLor
                 var updateSettingsDeviceCheckbox = GetUpdateSettingsCheckBox(item.id);
 
                 if (updateSettingsDeviceCheckbox != null)
-                    if (updateSettingsDeviceCheckbox.Checked)
+                    if (updateSettingsDeviceCheckbox.Checked && item.Tasks.Keys.Contains("SettingsUpdate"))
                     {
                         item.Tasks["SettingsUpdate"].Execute();
                         item.ActiveMode = DeviceTask.Mode.Execution;
@@ -559,7 +559,7 @@ namespace MelreLor
                         if (updateSettingsDeviceCheckbox.Enabled)
                             updateSettingsDeviceCheckbox.Enabled = false;
 
-                        if ((device.ActiveMode == DeviceTask.Mode.Execution) || (device.Tasks["SettingsUpdate"].device.DeviceProvider.QueueTask(device.Tasks["SettingsUpdate"])))
+                        if ((device.ActiveMode == DeviceTask.Mode.Execution) || (device.Tasks.Keys.Contains("SettingsUpdate") && device.Tasks["SettingsUpdate"].device.DeviceProvider.QueueTask(device.Tasks["SettingsUpdate"])))
                         {
                             noUpdateSettings = false;
                             continue;

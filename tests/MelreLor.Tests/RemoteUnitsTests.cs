@@ -51,7 +51,8 @@ namespace MelreLor.Tests
 
         public void Dispose()
         {
-            server.Kill();
+            if (!server.HasExited)
+                server.Kill();
             main?.Close();
             Properties.Settings.Default.Reload();
         }
@@ -158,6 +159,26 @@ namespace MelreLor.Tests
                 Assert.Equal("Information", captions[0]);
             }
             Assert.Equal(Enumerable.Repeat(new[] { "X21NG-000202 SettingsUpdate 100", "X21TM-000303 BootloaderUpdate -50", "X21TM-000303 FirmwareUpdate -50" }, 2).SelectMany(x => x), outcomes);
+            form.Close();
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
+        public void StartAfterTheServerIsGoneEndsTheRunAndTheWindowCloses()
+        {
+            var form = Open("secret");
+            var devices = Field<Dictionary<string, Device>>(form, "devices");
+            Assert.True(Pump(() => devices.Count == 3 && devices.Values.All(x => x != null)));
+            // U1 for its settings only, U2 and U3 with the firmware box as it comes.
+            Check(form, "X21TM-000101", 4).Checked = false;
+            Check(form, "X21TM-000101", 5).Checked = true;
+            server.Kill();
+            Assert.True(Pump(() => Rows(form).All(x => x.EndsWith("Пропал"))));
+
+            var captions = AccountRegistrationTests.AnswerMessageBoxes(DialogResult.OK);
+            Field<Button>(form, "buttonStartExecution").PerformClick();
+            Assert.True(Pump(() => captions.Count == 1));
+            Assert.Equal("Information", captions[0]);
             form.Close();
             Assert.True(form.IsDisposed);
         }
