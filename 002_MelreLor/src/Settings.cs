@@ -89,7 +89,7 @@ namespace MelreLor
                 ushort startID = Program.GetCarID(database.IDSettings[i]);
                 ushort endID = Program.GetCarID(database.IDSettings[i], Program.GetModificationMaximum(database.IDSettings[i]));
 
-                if (i == 0 || startID < MaxCarID)
+                if (i == 0 || startID > MaxCarID)
                 {
                     MaxCarID = startID;
                 }
@@ -884,7 +884,7 @@ namespace MelreLor
             {
                 foreach (IDSettingsType idsettings in database.IDSettings)
                 {
-                    Manufacturier[] manufacturiers = idsettings.GeneralSettings.Manufacturiers;
+                    Manufacturier[] manufacturiers = idsettings.GeneralSettings?.Manufacturiers ?? new Manufacturier[0];
                     foreach (Manufacturier currentManufacturier in manufacturiers)
                     {
                         Model[] models = currentManufacturier.Models;
@@ -1109,7 +1109,7 @@ namespace MelreLor
 
             foreach (IDSettingsType idsettings in database.IDSettings)
             {
-                Manufacturier[] manufacturiers = idsettings.GeneralSettings.Manufacturiers;
+                Manufacturier[] manufacturiers = idsettings.GeneralSettings?.Manufacturiers ?? new Manufacturier[0];
                 foreach (Manufacturier manufacturier in manufacturiers)
                 {
                     Model[] models = manufacturier.Models;

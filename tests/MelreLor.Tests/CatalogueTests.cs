@@ -99,6 +99,21 @@ namespace MelreLor.Tests
         }
 
         [Fact]
+        public void ALaterIDSettingsEntryWithoutGeneralSettingsKeepsTheMaximumAndTheFallBack()
+        {
+            // The shipped entry (0x0000-0xFFFD) and one more for 0x0000-0x00FF without general settings.
+            var catalogue = System.Xml.Linq.XDocument.Load(Properties.Settings.Default.CommonXmlFileName);
+            catalogue.Root.Add(System.Xml.Linq.XElement.Parse("<IDSettings CarIDSourceDevice=\"IMMO\" KitIDSourceDevice=\"IMMO\" StartCarID=\"0x0000\" ModificationMaximum=\"0x00FF\"><Manufacturiers /></IDSettings>"));
+            catalogue.Save("two-entries.xml");
+            Properties.Settings.Default.CommonXmlFileName = "two-entries.xml";
+            var settings = new Settings();
+
+            Assert.Equal(0xFFFD, settings.MaxCarID);
+            Assert.False(settings.AddDevice(MakeDevice(0x7777)));
+            Assert.Same(CarParser.DefaultModification, settings.Modification);
+        }
+
+        [Fact]
         public void ModificationSelectedByHandIsKept()
         {
             var settings = new Settings();
