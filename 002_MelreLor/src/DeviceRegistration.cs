@@ -173,8 +173,8 @@ namespace MelreLor
 
             URL         = textBoxConnectionString.Text;
 
-            User        = RegDeviceSettings.RegDevices.RegDevice[1].LabelPath;
-            Password    = RegDeviceSettings.RegDevices.RegDevice[2].LabelPath;
+            User        = (imsi == null) ? "" : checkBoxUserSIMCard.Checked ? imsi.Substring(3) : imei.Substring(2);
+            Password    = CalculateMD5Hash("NORSAVIA" + imei);
 
             Serial      = (string)device.Properties["Serial Number"];
             IMEI        = esn.Replace("A0000", "").Replace("0000", "");
@@ -229,9 +229,9 @@ namespace MelreLor
 
                 AddWarningText("อุปกรณ์ถูกล้งทะเบียน เรียบร้อยแล้ว โปรดรอพิมพ์ป้าย เดี๋ยวนี้");
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
-                var response = ((HttpWebResponse)ex.Response);
+                AddWarningText(ex.Message);
             }
         }
 
@@ -261,16 +261,18 @@ namespace MelreLor
                     else
                         SetActionType(ActionType.Print);
                 }
+                else
+                    AddWarningText(message);
 
 
             }
             catch (WebException ex)
             {
-                var response = ((HttpWebResponse)ex.Response);
-
+                AddWarningText(ex.Message);
             }
             catch (Exception e2)
             {
+                AddWarningText((e2.InnerException ?? e2).Message);
             }
         }
 

@@ -271,7 +271,8 @@ namespace MelreLor.Tests
                 string printed = File.ReadAllText(Path.Combine(dir, "Labonnee_temp.printed.txt"));
                 Assert.Equal(1, printed.Split('\n').Count(l => l.StartsWith("Printer=")));
                 Assert.Contains("LabonneeName=ลาบอนนี้ LBN 100", printed);
-                Assert.Contains("barcode1=" + service.Url + "/r.aspx?i=station01&p=label01", printed);
+                // The link carries the user and password registered.
+                Assert.Contains("barcode1=" + service.Url + "/r.aspx?i=" + Imei.Substring(2) + "&p=" + window.Password, printed);
                 Assert.Contains("text2=" + Imei, printed);
                 Assert.Contains("text4=0812345678", printed);
 
@@ -314,8 +315,19 @@ namespace MelreLor.Tests
                 }
                 Assert.Equal("Register " + Imei.Substring(2) + " AlreadyRegistered", service.Answers[1]);
                 Assert.Equal("5. ลงทะเบียน", button.Text);
+                Assert.EndsWith("AlreadyRegistered", Get<RichTextBox>(window, "richTextBoxInfo").Text);
                 window.Close();
             }
+
+            // A server that cannot be reached is told too.
+            var offline = Window("http://127.0.0.1:1");
+            var info = Get<RichTextBox>(offline, "richTextBoxInfo");
+            Assert.True(offline.OnDeviceSelected(Phone("LBN-100")));
+            Get<Button>(offline, "buttonAction").PerformClick();
+            string sent = info.Text;
+            Pump(() => info.Text != sent);
+            Assert.NotEqual(sent, info.Text);
+            offline.Close();
         }
     }
 }
