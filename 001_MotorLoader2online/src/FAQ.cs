@@ -323,7 +323,8 @@ namespace MotorLoader2_online
                     string answer = Convert.ToString(xnode["sentence"].InnerText);
 
                     faq_list[id - 1].Text = question;
-                    // The answers list is only appended to, and each send click reloads it.
+                    // The answers list is only appended to, and each send click while offline
+                    // reloads it.
                     // Entries from the first load stay at indexes 0 to 5.
                     answers.Add(answer);
                     
@@ -373,6 +374,7 @@ namespace MotorLoader2_online
                     Connect_db("UPDATE support_app_rating SET `ans_right` = `ans_right` + 1 WHERE id = 1");
                 }
 
+                questions.Add(que_text.Text);
                 msg_builder(que_text.Text + "\n\n" + Convert.ToString(answer));
 
 
@@ -434,7 +436,8 @@ namespace MotorLoader2_online
         private void btn_send_Click(object sender, EventArgs e)
         {
              Get_send();
-             LoadXML();
+             if (con_header.Text == "Офлайн")
+                 LoadXML();
         }
 
         private void faq1_MouseLeave(object sender, MouseEventArgs e)

@@ -251,6 +251,30 @@ namespace MotorLoader2online.Tests
             }
         }
 
+        [Fact]
+        public void TypedQuestionAfterAnFaqItem_StaysOnlineAndIsTheOneNotResolvedSends()
+        {
+            // The offline file cannot be saved (the site is away) while the database works.
+            string xmlUrl = Settings.Default.XmlDataUrl;
+            Settings.Default["XmlDataUrl"] = "http://127.0.0.1:1/xml-data";
+            try
+            {
+                FAQ faq = Open();
+                Invoke(Get<Label>(faq, "faq2"), "OnClick", EventArgs.Empty);
+                Type(faq, "Как обновить прошивку?", enter: false);
+                Assert.Equal("Онлайн", Get<Label>(faq, "con_header").Text);
+                Assert.StartsWith("Как обновить прошивку?", Messages(faq)[0]);
+
+                Panel answer = Get<Panel>(faq, "panel_message").Controls.OfType<Panel>().First(p => p.Controls.OfType<RichTextBox>().First().Text.StartsWith("Как обновить прошивку?"));
+                Invoke(answer.Controls.OfType<Label>().Single(), "OnClick", EventArgs.Empty);
+                Assert.Equal("Как обновить прошивку?", Application.OpenForms.OfType<Send_logs>().Single().question);
+            }
+            finally
+            {
+                Settings.Default["XmlDataUrl"] = xmlUrl;
+            }
+        }
+
         private int Export(string xmlDataUrl)
         {
             // The program runs from a copy whose config points the support site at xmlDataUrl.
