@@ -502,7 +502,7 @@ namespace MelreLor
 
         private void textBoxConnectionString_TextChanged(object sender, EventArgs e)
         {
-
+            URL = textBoxConnectionString.Text;
         }
 
         private void linkLabelDevice_Click(object sender, EventArgs e)

@@ -251,11 +251,13 @@ namespace MelreLor.Tests
             File.WriteAllText(Path.Combine(dir, "Labonnee.btw"), "label");
             using (var service = new RegistrationService())
             {
-                var window = Window(service.Url);
+                var window = Window("");
                 var button = Get<Button>(window, "buttonAction");
                 var info = Get<RichTextBox>(window, "richTextBoxInfo");
 
                 Assert.True(window.OnDeviceSelected(Phone("LBN-100")));
+                // Typed after the phone was selected, as when the window opens on a selected device.
+                Get<TextBox>(window, "textBoxConnectionString").Text = service.Url;
                 Assert.Contains("IMEI: " + Imei, info.Text);
                 Assert.Contains("Number: 0812345678", info.Text);
                 Assert.Equal("5. ลงทะเบียน", button.Text);
