@@ -85,7 +85,7 @@ namespace MelreLor
         /// </summary>
         public ComparisionResult CompareToVersion(FWVersion version)
         {
-            if (fwID == null || version.fwID == null)
+            if (fwID == null || version.fwID == null || fwID.Length != version.fwID.Length)
                 return ComparisionResult.Invalid;
 
             for (int i = 0; i < version.fwID.Length; i++)

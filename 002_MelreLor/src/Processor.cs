@@ -87,11 +87,11 @@ namespace MelreLor
 
                 // Scaling looks at the data argument, so a byte[] input is never divided. Int32
                 // division truncates: 2500000 becomes 2.
-                if ((data is float) && !fwRevGtOrEq) { d = ((float)d / 1000000.0); }
+                if ((data is float) && !fwRevGtOrEq) { d = ((float)d / 1000000.0f); }
                 if ((data is Int32) && !fwRevGtOrEq) { d = ((Int32)d / 1000000); }
 
                 if ((tag is Int32) && !protocolGtOrEq) { tag = ((Int32)tag / 1000000); }
-                if ((tag is Single) && !protocolGtOrEq) { tag = ((Single)tag / 1000000.0); }
+                if ((tag is Single) && !protocolGtOrEq) { tag = ((Single)tag / 1000000.0f); }
             }
 
             // A bitLength of -1, the default, keeps the whole value.
@@ -100,7 +100,7 @@ namespace MelreLor
             // NaN in valK or valP means unset. Example: 100 × 0.1 + (-40) gives "-30.00".
             d = (d is float) && !float.IsNaN(valK) ? ((float)d * valK) : d;
             d = (d is float) && !float.IsNaN(valP) ? ((float)d + valP) : d;
-            d = ((d is float) && float.IsNaN((float)d)) ? 0 : d;
+            d = ((d is float) && float.IsNaN((float)d)) ? 0f : d;
 
             // The dictionary path needs d to be a float and matches keys exactly.
             return (dictionary != null) ? ProcessDictionary(dictionary, (float)d) : String.Format("{0:f2}", d);

@@ -440,5 +440,22 @@ namespace MelreLor.Tests
                 Assert.All(tabs.TabPages.Cast<TabPage>(), p => Assert.Same(device, ((TestPanel)p.Controls[0]).Device));
             }
         }
+
+        [Fact]
+        public void FirmwareVersionsWhoseIdsDifferInLengthCompareInvalid()
+        {
+            var version = new FWVersion { fwID = System.Text.Encoding.ASCII.GetBytes("SAMPLE_____"), majorVersion = 2 };
+            var shorter = new FWVersion { fwID = System.Text.Encoding.ASCII.GetBytes("SAMPLE"), majorVersion = 3 };
+            Assert.Equal(FWVersion.ComparisionResult.Invalid, shorter.CompareToVersion(version));
+            Assert.Equal(FWVersion.ComparisionResult.Invalid, version.CompareToVersion(shorter));
+        }
+
+        [Fact]
+        public void FloatValuesStayFloatThroughOldFirmwareScalingAndNaN()
+        {
+            var yesNo = new Dictionary<float, string> { { 0f, "No" }, { 2f, "Yes" } };
+            Assert.Equal("Yes (2)", new Processor(typeof(float), valK: 2f, dictionary: yesNo, versionChecker: (v, min) => false).ToString(1000000f, null));
+            Assert.Equal("No (0)", new Processor(typeof(float), dictionary: yesNo).ToString(float.NaN, null));
+        }
     }
 }
