@@ -1112,10 +1112,10 @@ namespace MelreLor
                 }
             }
 
-            // k advances by 2 while below packetLength / 2, so with 8 bytes only the pairs (0,1)
-            // and (2,3) are converted. Each pair is read low byte first, byte-swapped and reduced
-            // by 32768 with UInt16 wrap. Example: bytes 34 12 → 0x1234 → 0x9234 → stored back as
-            // 0x34 and 0x92.
+            // Every whole pair of the packet is converted: read low byte first, byte-swapped and
+            // reduced by 32768 with UInt16 wrap, then scaled by 0.00001 and stored back as low +
+            // 256 × high with the fraction in the low column. Example: bytes 34 12 → 0x1234 →
+            // 0x9234 → 0.37428 and 0.
             if (checkBoxB7.Visible)
             {
                 if (checkBoxB7.Checked)
@@ -1123,7 +1123,7 @@ namespace MelreLor
                     // s = ((swp(as.int16(U8 C4:Count_H + U8 C4:Count_L << 8) - 32768)) * 0.00001)
                     //                0x2710
 
-                    for (int k = 0; k < result.packetLength / 2; k += 2)
+                    for (int k = 0; k + 1 < result.packetLength; k += 2)
                     {
                         for (int i = 0; i < result.lines.Count; i++)
                         {
@@ -1136,9 +1136,9 @@ namespace MelreLor
 
                         for (int i = 0; i < result.lines.Count; i++)
                         {
-                            UInt16 t = (UInt16)(result.values[k][i] + result.values[k + 1][i] * 256);
-                            t = (UInt16)((UInt16)(t) * 0.00001);
-                            result.values[k][i] = (UInt16)t % 256;
+                            double t = (UInt16)(result.values[k][i] + result.values[k + 1][i] * 256);
+                            t = t * 0.00001;
+                            result.values[k][i] = t % 256;
                             result.values[k + 1][i] = (UInt16)t / 256;
                         }
                     }
@@ -1488,18 +1488,17 @@ namespace MelreLor
         }
 
         /// <summary>
-        /// Checked drops the first character of the filter text unconditionally. Unchecked prefixes
-        /// '-' once. The text must not be empty.
+        /// Checked drops the '-' the filter text starts with. Unchecked prefixes '-' once.
         /// </summary>
         void toolStripMenuItemMinus_Click(object sender, EventArgs e)
         {
             if (toolStripMenuItemMinus.Checked)
             {
-                comboBoxFilter.Text = comboBoxFilter.Text.Substring(1, comboBoxFilter.Text.Length - 1);
+                comboBoxFilter.Text = comboBoxFilter.Text.TrimStart('-');
             }
             else
             {
-                if (comboBoxFilter.Text[0] != '-')
+                if (!comboBoxFilter.Text.StartsWith("-"))
                 {
                     comboBoxFilter.Text = '-' + comboBoxFilter.Text;
                 }
@@ -1513,7 +1512,8 @@ namespace MelreLor
 
         /// <summary>
         /// Exports the lines in the log box, so only what the current filter shows is written. The
-        /// leading timestamp field is replaced by x21ProtocolID as eight hex digits after an "X".
+        /// timestamp, channel and ID are replaced by x21ProtocolID as eight hex digits after an "X",
+        /// so the length and data bytes follow it.
         /// </summary>
         private void toolStripMenuItemExportToCANHacker3_Click(object sender, EventArgs e)
         {
@@ -1527,7 +1527,7 @@ namespace MelreLor
                     {
                         var t = richTextBoxResult.Lines[i];
                         var id = t.Split(' ')[2];
-                        var toConvert = $"{t[0]}{id}{t.Substring(t.IndexOf(' '))}".ToUpper();
+                        var toConvert = $"{t[0]}{id} {string.Join(" ", t.Split(' ').Skip(3))}".ToUpper();
                         fs.WriteLine(toConvert.Replace(t[0] + id, toID));
                     }
                 }

@@ -178,6 +178,12 @@ namespace MelreLor.Tests
             Get<CheckBox>(form, "checkBoxOnlyValueChanges").Checked = false;
             Get<CheckBox>(form, "checkBoxB7").Checked = true;
             Assert.Equal(new[] { "0.5 0 100 3 01 02 03 00", "1.5 0 100 3 01 05 06 00", "2.25 0 100 3 02 05 06 00" }, LogLines(form));
+
+            // Each pair of a 4-byte frame plots its scaled int16: 01 02 → 0x8102 × 0.00001, 03 04 → 0x8304 × 0.00001.
+            form.LoadData("pairs.can", new[] { "0.5 0 100 4 01 02 03 04" });
+            Get<CheckBox>(form, "checkBoxB7").Checked = true;
+            var pane = Get<ZedGraphControl>(form, "zedGraphControlResult").GraphPane;
+            Assert.Equal(new[] { 0.33026, 0, 0.3354, 0 }, pane.CurveList.Select(c => Math.Round(c.Points[0].Y, 5)));
         }
 
         [Fact]
@@ -257,7 +263,21 @@ namespace MelreLor.Tests
             Get<TextBox>(form, "textBoxX21ProtocolID").Text = "";
 
             var file = Directory.GetFiles(dir, "trace_certain_id*").Single();
-            Assert.Equal(new[] { "X000007E0 0 100 3 01 02 03", "X000007E0 0 100 3 01 05 06", "X000007E0 0 100 3 02 05 06" }, File.ReadAllLines(file));
+            Assert.Equal(new[] { "X000007E0 3 01 02 03", "X000007E0 3 01 05 06", "X000007E0 3 02 05 06" }, File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void MinusAddsAndDropsADashBeforeTheFilterText()
+        {
+            var form = Open();
+            var minus = Get<ToolStripMenuItem>(form, "toolStripMenuItemMinus");
+            minus.PerformClick();
+            form.LoadData("test.can", Log.Split('\n'));
+
+            minus.PerformClick();
+            Assert.Equal("-100 x3", Get<ComboBox>(form, "comboBoxFilter").Text);
+            minus.PerformClick();
+            Assert.Equal("100 x3", Get<ComboBox>(form, "comboBoxFilter").Text);
         }
 
         [Fact]
