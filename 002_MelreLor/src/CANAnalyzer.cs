@@ -120,8 +120,8 @@ namespace MelreLor
 
         /// <summary>
         /// Chooses a loader by extension: .xmldata is binary, .can and .log are text lines, and
-        /// anything else goes through LoggerStorage.BadLogHead. Every exception is swallowed, so a
-        /// failing load shows no error.
+        /// anything else goes through LoggerStorage.BadLogHead. A file that can't be read or parsed
+        /// shows its error.
         /// </summary>
         private void buttonLoadLog_Click(object sender, EventArgs e)
         {
@@ -172,7 +172,7 @@ namespace MelreLor
                             }
                         }
                     }
-                    catch { }
+                    catch (Exception ex) { MessageBox.Show(ex.Message); }
                 }
             }
             catch { }
@@ -993,7 +993,7 @@ namespace MelreLor
                             uint.TryParse(comboBoxFilter.Text.Substring(index + 20), out count);
                         }
 
-                        comboBoxFilter.Text = comboBoxFilter.Text.Substring(0, comboBoxFilter.Text.Length - 4) + " Change Length / cnt=" + (count + 1).ToString();
+                        comboBoxFilter.Text = comboBoxFilter.Text.Substring(0, index != -1 ? index - 1 : comboBoxFilter.Text.Length - 4) + " Change Length / cnt=" + (count + 1).ToString();
 
                         currentItems[i].skip = true;
                         changeLength = true;
@@ -1269,12 +1269,12 @@ namespace MelreLor
             rR.Offset(e.Bounds.Width - 15, 2);
             rR.Width = 12;
             rR.Height = 12;
-            e.Graphics.DrawRectangle(new Pen(new SolidBrush(Color.FromArgb(255, 180, 180, 180))), rR);
-            e.Graphics.DrawLine(new Pen(new SolidBrush(Color.FromArgb(255, 220, 220, 220))), rR.Left + 1, rR.Top + 1, rR.Right - 2, rR.Bottom - 2);
+            using (Pen pen = new Pen(Color.FromArgb(255, 180, 180, 180))) e.Graphics.DrawRectangle(pen, rR);
+            using (Pen pen = new Pen(Color.FromArgb(255, 220, 220, 220))) e.Graphics.DrawLine(pen, rR.Left + 1, rR.Top + 1, rR.Right - 2, rR.Bottom - 2);
             if (rR.Contains(tabControlPages.PointToClient(Cursor.Position)))
             {
-                e.Graphics.DrawLine(new Pen(new SolidBrush(Color.FromArgb(255, 220, 0, 0))), rR.Right - 4 - (3 * 0) - (2 * 0), rR.Top + 3 + 2 * 0, rR.Right - 8 - (3 * 0) - (2 * 0), rR.Bottom - 3 - 2 * 0);
-                e.Graphics.DrawLine(new Pen(new SolidBrush(Color.FromArgb(255, 220, 0, 0))), rR.Right - 8 - (3 * 0) - (2 * 0), rR.Top + 3 + 2 * 0, rR.Right - 4 - (3 * 0) - (2 * 0), rR.Bottom - 3 - 2 * 0);
+                using (Pen pen = new Pen(Color.FromArgb(255, 220, 0, 0))) e.Graphics.DrawLine(pen, rR.Right - 4 - (3 * 0) - (2 * 0), rR.Top + 3 + 2 * 0, rR.Right - 8 - (3 * 0) - (2 * 0), rR.Bottom - 3 - 2 * 0);
+                using (Pen pen = new Pen(Color.FromArgb(255, 220, 0, 0))) e.Graphics.DrawLine(pen, rR.Right - 8 - (3 * 0) - (2 * 0), rR.Top + 3 + 2 * 0, rR.Right - 4 - (3 * 0) - (2 * 0), rR.Bottom - 3 - 2 * 0);
             }
         }
 
@@ -1559,9 +1559,11 @@ namespace MelreLor
                 saveFileDialogXMLData.FileName = Path.GetFileNameWithoutExtension(((ViewData)tabControlPages.SelectedTab.Tag).description) + "_certain_id";
                 if (saveFileDialogXMLData.ShowDialog() == DialogResult.OK)
                 {
-                    var fs = new StreamWriter(saveFileDialogXMLData.FileName);
-                    fs.Write(DecodeISOTP(ids.ToArray()));
-                    fs.Close();
+                    using (var fs = new StreamWriter(saveFileDialogXMLData.FileName))
+                    {
+                        fs.Write(DecodeISOTP(ids.ToArray()));
+                        fs.Close();
+                    }
                 }
             }
         }
@@ -1641,7 +1643,7 @@ namespace MelreLor
                 }
                 for (int i = simplifyingRom.Count - 2; i >= 0; i--)
                 {
-                    if (simplifyingRom[i] == simplifyingRom[i + 1] - 1)
+                    if (simplifyingRom[i] >= simplifyingRom[i + 1] - 1)
                     {
                         continue;
                     }
@@ -1714,6 +1716,7 @@ namespace MelreLor
 
             var sb = new StringBuilder();
 
+            len2 = simplifyingRom.Count;
             int line1 = 0;
             int line = 0;
             while (true)

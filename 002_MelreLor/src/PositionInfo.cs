@@ -38,7 +38,7 @@ namespace MelreLor
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Timestamp.GetHashCode() ^ Latitude.GetHashCode() ^ Longitude.GetHashCode();
         }
 
         public override string ToString()
