@@ -508,15 +508,9 @@ namespace MelreLor
           return false;
         }
 
-        if (length * 0x400 != arrayLength)
-        {
-          progress = (int)(((double)arrayLength + offset) / data.Length * 100);
-        }
-        else
-        {
-          progress = (int)(((double)arrayLength + offset) / data.Length * 100);
+        progress = (int)(((double)arrayLength + offset) / data.Length * 100);
+        if (length * 0x400 == arrayLength)
           break;
-        }
 
         SendDataProgressCallback?.Invoke(TransferResult.Success, progress);
         Thread.Sleep(200);
