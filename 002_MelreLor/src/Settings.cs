@@ -875,9 +875,9 @@ namespace MelreLor
                 return foundModif;
             }
 
-            if (GetGeneralModification(carID, out manufacturier, out model, out Modification foundModif2))
+            if (GetGeneralModification(carID, out manufacturier, out model, out Modification foundGeneralModif))
             {
-                return foundModif2;
+                return foundGeneralModif;
             }
 
             if (forceModification)
@@ -922,7 +922,7 @@ namespace MelreLor
         {
             string[] splittedSearch;
             uint searchNumber;
-            ushort[] splittedSearch2;
+            ushort[] splittedRange;
 
             pCarID = 0;
             // A CarId of 0 never matches exactly, so modifications that use only a mask, search
@@ -1011,17 +1011,17 @@ namespace MelreLor
 
             if (!String.IsNullOrEmpty(modif.CarIdRange))
             {
-                splittedSearch2 = Program.SplitUShort(modif.CarIdRange);
+                splittedRange = Program.SplitUShort(modif.CarIdRange);
                 // Ranges are used only when CarIdRange splits into exactly two values, and both
                 // bounds are inclusive.
-                if (splittedSearch2.Length == 2)
+                if (splittedRange.Length == 2)
                 {
-                    if (currentCarID >= splittedSearch2[0] && currentCarID <= splittedSearch2[1])
+                    if (currentCarID >= splittedRange[0] && currentCarID <= splittedRange[1])
                     {
                         // The result keeps the first hex digit of the range start and the last
                         // three digits of the current ID. For a range starting at 0x2F00 and an ID
                         // of 0x3012, this gives "2" + "012" = 0x2012 before GetCarID.
-                        pCarID = Program.GetCarID(Convert.ToUInt16(splittedSearch2[0].ToString("X4")[0] + currentCarID.ToString("X4").Substring(1), 16));
+                        pCarID = Program.GetCarID(Convert.ToUInt16(splittedRange[0].ToString("X4")[0] + currentCarID.ToString("X4").Substring(1), 16));
                         return true;
                     }
                 }
@@ -1817,9 +1817,9 @@ namespace MelreLor
                 if (Properties.Settings.Default.CheckForcedParametersAfterInit2 && param.ForcedValueAfterInit != null)
                 {
                     bool paramMatched = false;
-                    foreach (Option option2 in param.ComboboxOptions)
+                    foreach (Option currentOption in param.ComboboxOptions)
                     {
-                        if (option2.Value == param.ForcedValueAfterInit)
+                        if (currentOption.Value == param.ForcedValueAfterInit)
                         {
                             paramMatched = true;
                         }
