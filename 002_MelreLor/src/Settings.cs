@@ -120,11 +120,11 @@ namespace MelreLor
         {
             List<Manufacturier> manufacturiers = new List<Manufacturier>();
 
-            foreach (IDSettingsType IDSettingsType in database.IDSettings)
+            foreach (IDSettingsType idsettings in database.IDSettings)
             {
-                if (IDSettingsType.Manufacturiers != null)
+                if (idsettings.Manufacturiers != null)
                 {
-                    foreach (Manufacturier manufacturier in IDSettingsType.Manufacturiers)
+                    foreach (Manufacturier manufacturier in idsettings.Manufacturiers)
                     {
                         if (manufacturier != null && !String.IsNullOrEmpty(manufacturier.Name))
                         {
@@ -146,10 +146,10 @@ namespace MelreLor
         {
             List<Model> models = new List<Model>();
 
-            foreach (IDSettingsType IDSettingsType in database.IDSettings)
+            foreach (IDSettingsType idsettings in database.IDSettings)
             {
-                Manufacturier[] generalManufacturiers = (IDSettingsType.GeneralSettings != null) ? IDSettingsType.GeneralSettings.Manufacturiers : null;
-                Manufacturier[] manufacturiers = (IDSettingsType.Manufacturiers != null) ? IDSettingsType.Manufacturiers : null;
+                Manufacturier[] generalManufacturiers = (idsettings.GeneralSettings != null) ? idsettings.GeneralSettings.Manufacturiers : null;
+                Manufacturier[] manufacturiers = (idsettings.Manufacturiers != null) ? idsettings.Manufacturiers : null;
                 for (int i = 0; i < (generalManufacturiers != null ? generalManufacturiers.Length : 0); i++)
                 {
                     Manufacturier generalManufacturier = generalManufacturiers[i];
@@ -188,10 +188,10 @@ namespace MelreLor
         {
             List<Modification> modifications = new List<Modification>();
 
-            foreach (IDSettingsType IDSettingsType in database.IDSettings)
+            foreach (IDSettingsType idsettings in database.IDSettings)
             {
-                Model[] generalModels = (IDSettingsType.GeneralSettings != null) ? IDSettingsType.GeneralSettings.Models : null;
-                Model[] models = (IDSettingsType.Models != null) ? IDSettingsType.Models : null;
+                Model[] generalModels = (idsettings.GeneralSettings != null) ? idsettings.GeneralSettings.Models : null;
+                Model[] models = (idsettings.Models != null) ? idsettings.Models : null;
                 for (int i = 0; i < (generalModels != null ? generalModels.Length : 0); i++)
                 {
                     Model generalModel = generalModels[i];
@@ -234,15 +234,15 @@ namespace MelreLor
             isDefault = true;
             isTesting = true;
 
-            foreach (KeyValuePair<Device, DeviceSettings> device in Devices)
+            foreach (KeyValuePair<Device, DeviceSettings> device_deviceSettings in Devices)
             {
                 bool deviceFound = false;
-                if (device.Value.Supported)
+                if (device_deviceSettings.Value.Supported)
                 {
                     Adapter[] adapters = modification.Adapters;
                     foreach (Adapter adapter in adapters)
                     {
-                        if (adapter.AdapterId == device.Key.Name)
+                        if (adapter.AdapterId == device_deviceSettings.Key.Name)
                         {
                             if (!adapter.Default)
                             {
@@ -261,7 +261,7 @@ namespace MelreLor
 
                 if (!deviceFound)
                 {
-                    unsupportedDevices.Add(device.Key);
+                    unsupportedDevices.Add(device_deviceSettings.Key);
                 }
             }
 
