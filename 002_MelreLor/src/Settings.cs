@@ -895,7 +895,7 @@ namespace MelreLor
                             {
                                 // Only a general modification whose normalised ID for the dark
                                 // no-car ID is 0xFFFE or higher qualifies as the forced fallback.
-                                if (QueryCarID(modification, Program.Dark_NoCarID, out pCarID) && pCarID >= 0xFFFE)
+                                if (QueryCarID(modification, Program.Dark_NoCarID, out pCarID) && pCarID >= Program.Dark_NoCarID)
                                 {
                                     manufacturier = currentManufacturier;
                                     model = currentModel;
