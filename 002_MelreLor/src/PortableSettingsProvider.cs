@@ -164,8 +164,8 @@ namespace MelreLor {
                 setting.SerializedValue = prop.DefaultValue;
 
                 try {
-                    string host = context["CurrentUser"] as string;
-                    string user = context["MachineName"] as string;
+                    string user = context["CurrentUser"] as string;
+                    string host = context["MachineName"] as string;
 
                     // Skip user scoped settings for another user
                     if (host != user && IsUserScoped(prop))
@@ -204,8 +204,8 @@ namespace MelreLor {
                 if (!value.IsDirty)
                     continue;
 
-                var host = context["CurrentUser"] as string;
-                var user = context["MachineName"] as string;
+                var user = context["CurrentUser"] as string;
+                var host = context["MachineName"] as string;
                 var prop = value.Property;
 
                 // Skip user scoped settings for another user
