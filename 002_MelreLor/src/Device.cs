@@ -87,7 +87,7 @@ namespace MelreLor
 
             Mark_SettingsCorrupted,
 
-            // Names used by the other parts. Each alias stands for the datum above of the same
+            // Names used elsewhere. Each alias stands for the datum above of the same
             // meaning; aliases come last so the new members keep counting on from the ones above.
             UID,
             Battery,

@@ -71,7 +71,7 @@ namespace MelreLor
         }
     }
 
-    /// <summary>The service panels' car-data graph (declared by them, not yet shown).</summary>
+    /// <summary>The service panels' car-data graph (declared by them, not shown).</summary>
     public class CarDataGraphControl : UserControl
     {
     }

@@ -140,8 +140,7 @@ namespace MelreLor
         }
     }
 
-    // The data of each model's service panels, shown as their bytes until those panels lay out
-    // their rows.
+    // The data of each model's service panels, shown as their bytes.
     public class X21BTWarriorDataProcessor : RawDataProcessor { public X21BTWarriorDataProcessor() : base(true) { } }
     public class NORSAVIAOneWarriorControlDataProcessor : RawDataProcessor { public NORSAVIAOneWarriorControlDataProcessor() : base(true) { } }
     public class PPD42NSDataProcessor : RawDataProcessor { public PPD42NSDataProcessor() : base(true) { } }
