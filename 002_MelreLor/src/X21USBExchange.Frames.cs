@@ -141,12 +141,12 @@ namespace MelreLor
       return X21Tools.AssemblePacket(messageType, data);
     }
 
-    class P
+    class Packet
     {
       public byte type;
       public byte[] payload;
 
-      public P(byte[] packet)
+      public Packet(byte[] packet)
       {
         type = packet[0];
         payload = packet.Skip(1).ToArray();

@@ -429,7 +429,7 @@ namespace MelreLor
             {
               if (GetPacket(ref answer))
               {
-                P packet = new P(answer);
+                Packet packet = new Packet(answer);
                 if (packet.type == (byte)MessageType.MSG_TYPE_GSM_UPDATE_ACK)
                 {
                   if (packet.payload.Length != 0)
@@ -468,7 +468,7 @@ namespace MelreLor
               {
                 if (GetPacket(ref answer))
                 {
-                  P packet = new P(answer);
+                  Packet packet = new Packet(answer);
                   if (packet.type == (byte)MessageType.MSG_TYPE_GSM_UPDATE_ACK)
                   {
                     if (packet.payload.Length != 0)
@@ -624,7 +624,7 @@ namespace MelreLor
           {
             if (GetPacket(ref answer))
             {
-              P packet = new P(answer);
+              Packet packet = new Packet(answer);
               if (packet.type == (byte)messageType)
               {
                 SendDebugMessage(String.Format("Сообщение {0} конец", messageType));
