@@ -409,9 +409,9 @@ namespace MelreLor
           int position = arrayOffset;
           while (position < header.length + arrayOffset)
           {
-            int length1 = (int)Math.Min(gsmUpdateUpdateDataFragmentMaxLength, header.length + arrayOffset - position);
-            bw.Write(data, position, length1);
-            position += length1;
+            int fragmentLength = (int)Math.Min(gsmUpdateUpdateDataFragmentMaxLength, header.length + arrayOffset - position);
+            bw.Write(data, position, fragmentLength);
+            position += fragmentLength;
           }
 
           sendData = ms.ToArray();
@@ -460,8 +460,8 @@ namespace MelreLor
               }
             }
 
-            DateTime t1 = DateTime.Now;
-            while (((TimeSpan)(DateTime.Now - t1)).TotalMilliseconds < packetLength)
+            DateTime waitStart = DateTime.Now;
+            while (((TimeSpan)(DateTime.Now - waitStart)).TotalMilliseconds < packetLength)
             {
               answer = GetUnprocessedData();
               if (answer != null)
