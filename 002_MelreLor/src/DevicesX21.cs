@@ -22,7 +22,7 @@ namespace MelreLor
         /// </summary>
         PropertyGridSetting[] x21BTSettings = new PropertyGridSetting[]
         {
-            new PropertyGridSetting("Main.Frequency",               typeof(List<MyEnumConverter<uint>.EnableDisablePair>),    (uint)0xFFFFFFFF, "UITitle", "RF", "Frequency", "Device",              new MyEnumConverter<uint>((uint) 0xFFFFFFFF, "Searching", (uint) 0, "Locked")),
+            new PropertyGridSetting("Main.Frequency",               typeof(List<MyEnumConverter<uint>.EnableDisablePair>),    0xFFFFFFFF, "UITitle", "RF", "Frequency", "Device",              new MyEnumConverter<uint>(0xFFFFFFFF, "Searching", (uint) 0, "Locked")),
             new PropertyGridSetting("Main.BT_MTLK_Hop_Enable",      typeof(List<MyEnumConverter<uint>.EnableDisablePair>),   (uint) 0, "UITitle", "BT 2.0", "Hop", "Device",            new MyEnumConverter<uint>((uint)0, "Disable", (uint)1, "Enable")),
             new PropertyGridSetting("Main.BT_MTLK_Sequence_Number", typeof(string),                                           "000000000000000000000000000000000000000000000000", "UITitle", "BT 2.0", "Sequence Number", "Device"),
             new PropertyGridSetting("Main.BT_MTLK_DataRate",        typeof(List<MyEnumConverter<uint>.EnableBasedPair>),      (uint)640, "UITitle", "BT 2.0", "DataRate", "Device",                new MyEnumConverter<uint>((uint) 0, "ERROR", (uint) 640, "640Mbps")),

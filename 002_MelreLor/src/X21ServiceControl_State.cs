@@ -233,7 +233,7 @@ namespace MelreLor
     {
       if (device is DevicesCommon.IModuleControlProvider)
       {
-        DevicesCommon.ModuleControl.Field field = (device as DevicesCommon.IModuleControlProvider).ModuleControl[name] as DevicesCommon.ModuleControl.Field;
+        DevicesCommon.ModuleControl.Field field = (device as DevicesCommon.IModuleControlProvider).ModuleControl[name];
         if (field != null)
           return field.Value as byte[];
       }
@@ -264,7 +264,7 @@ namespace MelreLor
           bool lastValue;
           lock (lastDataTypeTimestamp)
             lastValue = !lastDataTypeTimestamp.TryGetValue(dataType, out lastTS);
-          if (!lastValue) lastValue = (((TimeSpan)(DateTime.Now - lastTS)).TotalSeconds > device.RefreshTime(dataType));
+          if (!lastValue) lastValue = ((DateTime.Now - lastTS).TotalSeconds > device.RefreshTime(dataType));
           if (lastValue)
             device.ReadValue(dataType);
         }
@@ -430,11 +430,11 @@ namespace MelreLor
       // seconds pass, and the handler returns only then.
       while (true)
       {
-        if (((TimeSpan)(DateTime.Now - t)).TotalSeconds > device.RefreshTime(Device.DataType.GSMModemTest))
+        if ((DateTime.Now - t).TotalSeconds > device.RefreshTime(Device.DataType.GSMModemTest))
           break;
 
         Status status = new Status(device.GetStatus((byte)Status.StatusType.GsmModemTest));
-        listViewState.Items.Find(Device.DataType.GSMModemTest.ToString() + 'i', false)[0].SubItems[1].Text = string.Format("{0} ({1:0.0}s)", device.FormatValue, ((double)(DateTime.Now - t).TotalMilliseconds) / 1000.0);
+        listViewState.Items.Find(Device.DataType.GSMModemTest.ToString() + 'i', false)[0].SubItems[1].Text = string.Format("{0} ({1:0.0}s)", device.FormatValue, (DateTime.Now - t).TotalMilliseconds / 1000.0);
         if (status != null && status.Active)
           break;
       }

@@ -409,7 +409,7 @@ namespace MelreLor
           int position = arrayOffset;
           while (position < header.length + arrayOffset)
           {
-            int fragmentLength = (int)Math.Min(gsmUpdateUpdateDataFragmentMaxLength, header.length + arrayOffset - position);
+            int fragmentLength = Math.Min(gsmUpdateUpdateDataFragmentMaxLength, header.length + arrayOffset - position);
             bw.Write(data, position, fragmentLength);
             position += fragmentLength;
           }
@@ -419,7 +419,7 @@ namespace MelreLor
 
         bool acknowledged = false;
         DateTime t = DateTime.Now;
-        while (((TimeSpan)(DateTime.Now - t)).TotalMilliseconds < packetLength)
+        while ((DateTime.Now - t).TotalMilliseconds < packetLength)
         {
           do
           {
@@ -461,7 +461,7 @@ namespace MelreLor
             }
 
             DateTime waitStart = DateTime.Now;
-            while (((TimeSpan)(DateTime.Now - waitStart)).TotalMilliseconds < packetLength)
+            while ((DateTime.Now - waitStart).TotalMilliseconds < packetLength)
             {
               answer = GetUnprocessedData();
               if (answer != null)
@@ -618,7 +618,7 @@ namespace MelreLor
           {
             answer = GetUnprocessedData();
           }
-          while (answer == null && ((TimeSpan)(DateTime.Now - t)).TotalSeconds < timeout);
+          while (answer == null && (DateTime.Now - t).TotalSeconds < timeout);
 
           if (answer != null && answer.Length != 0)
           {
