@@ -90,8 +90,7 @@ namespace MelreLor
                 }
 
                 // If one report fails to write, the rest of the data is not sent.
-                bool ret = device.Write(headerData);
-                if (!ret)
+                if (!device.Write(headerData))
                     return;
 
                 i++;
