@@ -129,8 +129,8 @@ namespace MelreLor
       timerCheckVisible.Enabled = true;
 
       // получение активных полей состояния
-      Status status0 = new Status(device.GetStatus((byte)Status.StatusType.ActualCondition));
-      activeStatus = status0.GetActiveStatus();
+      Status status = new Status(device.GetStatus((byte)Status.StatusType.ActualCondition));
+      activeStatus = status.GetActiveStatus();
     }
 
     protected virtual void Device_OnUpdateData(Device sender, Device.DataType dataType, Device.DataLocation dataLocation, object value, bool remove)
@@ -261,11 +261,11 @@ namespace MelreLor
           DateTime lastTS;
           // A type is read when it has no timestamp or its timestamp is older than RefreshTime
           // seconds; with RefreshTime 5 and a last read 7 s ago, it is read.
-          bool lastValue;
+          bool stale;
           lock (lastDataTypeTimestamp)
-            lastValue = !lastDataTypeTimestamp.TryGetValue(dataType, out lastTS);
-          if (!lastValue) lastValue = ((DateTime.Now - lastTS).TotalSeconds > device.RefreshTime(dataType));
-          if (lastValue)
+            stale = !lastDataTypeTimestamp.TryGetValue(dataType, out lastTS);
+          if (!stale) stale = ((DateTime.Now - lastTS).TotalSeconds > device.RefreshTime(dataType));
+          if (stale)
             device.ReadValue(dataType);
         }
       }
@@ -445,10 +445,10 @@ namespace MelreLor
       device.WriteInternalCommand("GpsReset");
     }
 
-    public void LoadStates(StateInfo states, bool fullStates)
+    public void LoadStates(StateInfo states, bool control)
     {
       ListView lView;
-      if (fullStates)
+      if (control)
         lView = this.listViewState;
       else
         lView = this.listViewFullState;
@@ -456,7 +456,7 @@ namespace MelreLor
       {
         // Only states whose Control equals the flag are loaded, and a true flag fills
         // listViewState.
-        if (fullStates != state.Control)
+        if (control != state.Control)
           continue;
         // Radio states from external sources are skipped.
         if (state is RadioState && state.Source == Source.Type_E)
@@ -545,8 +545,8 @@ namespace MelreLor
         // j = 0 and 1.
         for (int j = 0; j < (bitViewerKeys.Count - 1) / 2; ++j)
         {
-          var arr = bitViewerKeys[2 * j].Split(';');
-          foreach (var item in arr) 
+          var items = bitViewerKeys[2 * j].Split(';');
+          foreach (var item in items) 
           {
             if (device.Version3Plus)
             {
@@ -579,7 +579,7 @@ namespace MelreLor
               int id = bitViewerKeys[2 * j].Split(';').ToList().IndexOf(item);
               // The last item in a group writes the group's paired label from the odd entry; any
               // other set item writes its own name.
-              int k = id == arr.Length - 1 ? 1 : 0;
+              int k = id == items.Length - 1 ? 1 : 0;
               bitViewerData[2 * j] = k == 0 ? item : bitViewerKeys[2 * j + 1];
             }
           }
@@ -587,8 +587,8 @@ namespace MelreLor
 
         // The "bitFlag0" and "bitFlag1" markers are removed, and an odd-length result gets "0"
         // appended: "abc" becomes "abc0".
-        var ss = string.Join("", bitViewerData.ToArray()).Replace("bitFlag0", "").Replace("bitFlag1", "");
-        return ss.Length % 2 != 0 ? ss + "0" : ss;
+        var flags = string.Join("", bitViewerData.ToArray()).Replace("bitFlag0", "").Replace("bitFlag1", "");
+        return flags.Length % 2 != 0 ? flags + "0" : flags;
       }
     }
 
