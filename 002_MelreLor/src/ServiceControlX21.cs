@@ -93,7 +93,7 @@ namespace MelreLor
         private wyDay.Controls.SplitButton splitButtonControlModule_Stop;
         private Label labelControlAllowWarning;
         private Button buttonControlModule_Execute;
-        private Label label6;
+        private Label labelControlModule_Command;
         private ComboBox comboBoxControlModule_Execute;
         private Button buttonControlModuleClear;
         private Panel panelControlArrow5;
@@ -116,14 +116,14 @@ namespace MelreLor
         {
             checkBoxControlAllow = new CheckBox();
             labelControlAllowWarning = new Label();
-            label6 = new Label();
+            labelControlModule_Command = new Label();
             comboBoxControlModule_Execute = new ComboBox();
             buttonControlModule_Execute = new Button();
             splitButtonControlModule_Stop = new wyDay.Controls.SplitButton();
             buttonControlModuleClear = new Button();
             buttonControlLearnRPM = new Button();
             controlCheckBoxes = new Dictionary<CheckBox, int> { { checkBoxControlOutDVR = new CheckBox { Text = "DVR" }, 0 }, { checkBoxControlOutSIREN = new CheckBox { Text = "Сирена" }, 1 } };
-            InitializeModuleControl(typeof(ControlCommands), checkBoxControlAllow, labelControlAllowWarning, label6, comboBoxControlModule_Execute, buttonControlModule_Execute,
+            InitializeModuleControl(typeof(ControlCommands), checkBoxControlAllow, labelControlAllowWarning, labelControlModule_Command, comboBoxControlModule_Execute, buttonControlModule_Execute,
                 splitButtonControlModule_Stop, buttonControlModuleClear, buttonControlLearnRPM, controlCheckBoxes);
             Name = "X21TM_ServiceControl_ModuleControl";
         }
@@ -192,7 +192,7 @@ namespace MelreLor
         private CheckBox checkBoxControlOutIndication;
         private Label labelControlAllowWarning;
         private Button buttonControlModule_Execute;
-        private Label label6;
+        private Label labelControlModule_Command;
         private ComboBox comboBoxControlModule_Execute;
         private Button buttonControlModuleClear;
         private Panel panelControlArrow10;
@@ -235,7 +235,7 @@ namespace MelreLor
         {
             checkBoxControlAllow = new CheckBox();
             labelControlAllowWarning = new Label();
-            label6 = new Label();
+            labelControlModule_Command = new Label();
             comboBoxControlModule_Execute = new ComboBox();
             buttonControlModule_Execute = new Button();
             splitButtonControlModule_Stop = new wyDay.Controls.SplitButton();
@@ -253,7 +253,7 @@ namespace MelreLor
                 checkBoxControlGPSPwr = new CheckBox { Text = "Питание GPS" },
             };
             controlCheckBoxes = boxes.Select((x, i) => new { x, i }).ToDictionary(x => x.x, x => x.i);
-            InitializeModuleControl(typeof(ControlCommands), checkBoxControlAllow, labelControlAllowWarning, label6, comboBoxControlModule_Execute, buttonControlModule_Execute,
+            InitializeModuleControl(typeof(ControlCommands), checkBoxControlAllow, labelControlAllowWarning, labelControlModule_Command, comboBoxControlModule_Execute, buttonControlModule_Execute,
                 splitButtonControlModule_Stop, buttonControlModuleClear, buttonControlLearnRPM, controlCheckBoxes);
             Name = "X21NG_ServiceControl_ModuleControl";
         }
