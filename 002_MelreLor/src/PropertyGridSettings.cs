@@ -116,10 +116,10 @@ namespace MelreLor
         {
             valueStr = "";
             if (propertyStr == "") return true;
-            String[] tmp = propertyStr.Split(new char[] { '=' });
-            if (tmp.Length != 2) return false;
-            if (tmp[0].Trim() != name) return false;
-            valueStr = tmp[1].Trim();
+            String[] pair = propertyStr.Split(new char[] { '=' });
+            if (pair.Length != 2) return false;
+            if (pair[0].Trim() != name) return false;
+            valueStr = pair[1].Trim();
             try
             {
                 SetValue(valueStr);
