@@ -278,10 +278,10 @@ namespace MelreLor
         {
             List<byte> exch_data = new List<byte>();
             exch_data.Add(0x0A);
-            byte byte_Array = 0;
-            ushort num = Device.GetMinDataChunkSize(device.Type);
+            byte checkByte = 0;
+            ushort chunkSize = Device.GetMinDataChunkSize(device.Type);
             // Only the low byte of the chunk size is sent, so sizes above 255 wrap.
-            exch_data.Add((byte)num);
+            exch_data.Add((byte)chunkSize);
             exch_data.Add((byte)ESMCommands.Stop);
             ushort exch_impulse = 500;
             exch_data.Add((byte)Device.GetLowByte(exch_impulse));
@@ -301,18 +301,18 @@ namespace MelreLor
             // the header therefore changes the padding too.
             for (int i = 0; i < exch_data.Count; i++)
             {
-                byte_Array ^= exch_data[i];
+                checkByte ^= exch_data[i];
             }
-            if (exch_data.Count < num)
+            if (exch_data.Count < chunkSize)
             {
-                for (int i = exch_data.Count; i < num; i++)
+                for (int i = exch_data.Count; i < chunkSize; i++)
                 {
-                    exch_data.Add(byte_Array);
+                    exch_data.Add(checkByte);
                 }
             }
             else
             {
-                exch_data.Add(byte_Array);
+                exch_data.Add(checkByte);
             }
             return exch_data.ToArray();
         }
