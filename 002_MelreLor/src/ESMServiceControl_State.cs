@@ -175,17 +175,17 @@ namespace MelreLor
         /// </summary>
         private void splitButtonControlModule_Stop_Click(object sender, EventArgs e)
         {
-            ushort exch_impulse = 500;
+            ushort impulse = 500;
             byte[] arr = new byte[7];
             arr[0] = (byte)ESMCommands.Stop;
-            arr[1] = (byte)Device.GetLowByte(exch_impulse);
-            arr[2] = (byte)Device.GetHighByte(exch_impulse);
-            CurrentValuesG1 exch_currentValuesG1 = device.GeneralParameters.CurrentValuesG1;
-            arr[3] = (byte)Device.GetLowByte(exch_currentValuesG1.StopRunningCondition);
-            arr[4] = (byte)Device.GetHighByte(exch_currentValuesG1.StopRunningCondition);
-            StopRunningConditionEx exch_stopRunningConditionEx = device.GeneralParameters.StopRunningConditionEx;
-            arr[5] = (byte)Device.GetLowByte(exch_stopRunningConditionEx.Value??0);
-            arr[6] = (byte)Device.GetHighByte(exch_stopRunningConditionEx.Value ?? 0);
+            arr[1] = (byte)Device.GetLowByte(impulse);
+            arr[2] = (byte)Device.GetHighByte(impulse);
+            CurrentValuesG1 currentValuesG1 = device.GeneralParameters.CurrentValuesG1;
+            arr[3] = (byte)Device.GetLowByte(currentValuesG1.StopRunningCondition);
+            arr[4] = (byte)Device.GetHighByte(currentValuesG1.StopRunningCondition);
+            StopRunningConditionEx stopRunningConditionEx = device.GeneralParameters.StopRunningConditionEx;
+            arr[5] = (byte)Device.GetLowByte(stopRunningConditionEx.Value??0);
+            arr[6] = (byte)Device.GetHighByte(stopRunningConditionEx.Value ?? 0);
             device.Exec(arr);
         }
         /// <summary>
@@ -194,22 +194,22 @@ namespace MelreLor
         /// </summary>
         private void rebootModuleToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            DeviceSettings exch_deviceSettings = device.StoredDeviceSettings;
+            DeviceSettings deviceSettings = device.StoredDeviceSettings;
             // Boxed as object because SetParameterValue takes the value by ref object.
-            object exch_value = 0;
-            exch_deviceSettings.SetParameterValue(ProtocolHelper.GetParameter("in1_function"), ref exch_value);
+            object value = 0;
+            deviceSettings.SetParameterValue(ProtocolHelper.GetParameter("in1_function"), ref value);
             device.WriteSettings(false, true);
-            ushort exch_impulse = 0;
+            ushort impulse = 0;
             byte[] arr = new byte[7];
             arr[0] = (byte)ESMCommands.Stop;
-            arr[1] = (byte)Device.GetLowByte(exch_impulse);
-            arr[2] = (byte)Device.GetHighByte(exch_impulse);
-            CurrentValuesG1 exch_currentValuesG1 = device.GeneralParameters.CurrentValuesG1;
-            arr[3] = (byte)Device.GetLowByte(exch_currentValuesG1.StopRunningCondition);
-            arr[4] = (byte)Device.GetHighByte(exch_currentValuesG1.StopRunningCondition);
-            StopRunningConditionEx exch_stopRunningConditionEx = device.GeneralParameters.StopRunningConditionEx;
-            arr[5] = (byte)Device.GetLowByte(exch_stopRunningConditionEx.Value ?? 0);
-            arr[6] = (byte)Device.GetHighByte(exch_stopRunningConditionEx.Value ?? 0);
+            arr[1] = (byte)Device.GetLowByte(impulse);
+            arr[2] = (byte)Device.GetHighByte(impulse);
+            CurrentValuesG1 currentValuesG1 = device.GeneralParameters.CurrentValuesG1;
+            arr[3] = (byte)Device.GetLowByte(currentValuesG1.StopRunningCondition);
+            arr[4] = (byte)Device.GetHighByte(currentValuesG1.StopRunningCondition);
+            StopRunningConditionEx stopRunningConditionEx = device.GeneralParameters.StopRunningConditionEx;
+            arr[5] = (byte)Device.GetLowByte(stopRunningConditionEx.Value ?? 0);
+            arr[6] = (byte)Device.GetHighByte(stopRunningConditionEx.Value ?? 0);
             device.Exec(arr);
         }
         /// <summary>
@@ -276,54 +276,54 @@ namespace MelreLor
         /// </summary>
         private byte[] CreateStatusRequest(ushort cmdValue, ushort cmdIndex)
         {
-            List<byte> exch_data = new List<byte>();
-            exch_data.Add(0x0A);
+            List<byte> data = new List<byte>();
+            data.Add(0x0A);
             byte checkByte = 0;
             ushort chunkSize = Device.GetMinDataChunkSize(device.Type);
             // Only the low byte of the chunk size is sent, so sizes above 255 wrap.
-            exch_data.Add((byte)chunkSize);
-            exch_data.Add((byte)ESMCommands.Stop);
-            ushort exch_impulse = 500;
-            exch_data.Add((byte)Device.GetLowByte(exch_impulse));
-            exch_data.Add((byte)Device.GetHighByte(exch_impulse));
-            CurrentValuesG1 exch_currentValuesG1 = device.GeneralParameters.CurrentValuesG1;
-            exch_data.Add((byte)Device.GetLowByte(exch_currentValuesG1.StopRunningCondition));
-            exch_data.Add((byte)Device.GetHighByte(exch_currentValuesG1.StopRunningCondition));
-            StopRunningConditionEx exch_stopRunningConditionEx = device.GeneralParameters.StopRunningConditionEx;
-            exch_data.Add((byte)Device.GetLowByte(exch_stopRunningConditionEx.Value ?? 0));
-            exch_data.Add((byte)Device.GetHighByte(exch_stopRunningConditionEx.Value ?? 0));
+            data.Add((byte)chunkSize);
+            data.Add((byte)ESMCommands.Stop);
+            ushort impulse = 500;
+            data.Add((byte)Device.GetLowByte(impulse));
+            data.Add((byte)Device.GetHighByte(impulse));
+            CurrentValuesG1 currentValuesG1 = device.GeneralParameters.CurrentValuesG1;
+            data.Add((byte)Device.GetLowByte(currentValuesG1.StopRunningCondition));
+            data.Add((byte)Device.GetHighByte(currentValuesG1.StopRunningCondition));
+            StopRunningConditionEx stopRunningConditionEx = device.GeneralParameters.StopRunningConditionEx;
+            data.Add((byte)Device.GetLowByte(stopRunningConditionEx.Value ?? 0));
+            data.Add((byte)Device.GetHighByte(stopRunningConditionEx.Value ?? 0));
             // The index goes before the value, each low byte first.
-            exch_data.Add((byte)Device.GetLowByte(cmdIndex));
-            exch_data.Add((byte)Device.GetHighByte(cmdIndex));
-            exch_data.Add((byte)Device.GetLowByte(cmdValue));
-            exch_data.Add((byte)Device.GetHighByte(cmdValue));
+            data.Add((byte)Device.GetLowByte(cmdIndex));
+            data.Add((byte)Device.GetHighByte(cmdIndex));
+            data.Add((byte)Device.GetLowByte(cmdValue));
+            data.Add((byte)Device.GetHighByte(cmdValue));
             // The XOR covers every byte added so far, including 0x0A and the size byte. Changing
             // the header therefore changes the padding too.
-            for (int i = 0; i < exch_data.Count; i++)
+            for (int i = 0; i < data.Count; i++)
             {
-                checkByte ^= exch_data[i];
+                checkByte ^= data[i];
             }
-            if (exch_data.Count < chunkSize)
+            if (data.Count < chunkSize)
             {
-                for (int i = exch_data.Count; i < chunkSize; i++)
+                for (int i = data.Count; i < chunkSize; i++)
                 {
-                    exch_data.Add(checkByte);
+                    data.Add(checkByte);
                 }
             }
             else
             {
-                exch_data.Add(checkByte);
+                data.Add(checkByte);
             }
-            return exch_data.ToArray();
+            return data.ToArray();
         }
         /// <summary>
         /// A cancel is just the single 0x0A byte, with no size, check byte or padding.
         /// </summary>
         private byte[] CreateCancelStatusRequest()
         {
-            List<byte> exch_data = new List<byte>();
-            exch_data.Add(0x0A);
-            return exch_data.ToArray();
+            List<byte> data = new List<byte>();
+            data.Add(0x0A);
+            return data.ToArray();
         }
         /// <summary>
         /// data must hold at least two bytes (low byte first), and the names array at least four
@@ -334,23 +334,23 @@ namespace MelreLor
         {
             EnumItem[] controlByUshortStateNames = ModuleController.GetControlByUshortStateNames(device.Type);
             int value = data[0] + data[1] * 256;
-            string exch_result = null;
+            string result = null;
             if (Device.GetBitValue(value, 7))
             {
                 if (Device.GetBitValue(value, 6))
                 {
-                    exch_result = controlByUshortStateNames[3].DisplayedString;
+                    result = controlByUshortStateNames[3].DisplayedString;
                 }
                 else
                 {
-                    exch_result = controlByUshortStateNames[2].DisplayedString;
+                    result = controlByUshortStateNames[2].DisplayedString;
                 }
             }
             else
             {
-                exch_result = controlByUshortStateNames[0].DisplayedString;
+                result = controlByUshortStateNames[0].DisplayedString;
             }
-            return exch_result;
+            return result;
         }
         /// <summary>
         /// Checks bits in the order 14, 15, 13, so 0xC000 (bits 14 and 15 set) shows entry 5. None
@@ -360,24 +360,24 @@ namespace MelreLor
         {
             EnumItem[] controlByUshortStateNames = ModuleController.GetControlByUshortStateNames(device.Type);
             int value = data[0] + data[1] * 256;
-            string exch_result = null;
+            string result = null;
             if (Device.GetBitValue(value, 14))
             {
-                exch_result = controlByUshortStateNames[5].DisplayedString;
+                result = controlByUshortStateNames[5].DisplayedString;
             }
             else if (Device.GetBitValue(value, 15))
             {
-                exch_result = controlByUshortStateNames[4].DisplayedString;
+                result = controlByUshortStateNames[4].DisplayedString;
             }
             else if (Device.GetBitValue(value, 13))
             {
-                exch_result = controlByUshortStateNames[3].DisplayedString;
+                result = controlByUshortStateNames[3].DisplayedString;
             }
             else
             {
-                exch_result = controlByUshortStateNames[0].DisplayedString;
+                result = controlByUshortStateNames[0].DisplayedString;
             }
-            return exch_result;
+            return result;
         }
         /// <summary>
         /// Returns space-separated tokens in a fixed order, or an empty string when nothing is set.
@@ -388,34 +388,34 @@ namespace MelreLor
             int value = data[0] + data[1] * 256;
 
 
-            StringBuilder exch_stringBuilder = new StringBuilder();
+            StringBuilder stringBuilder = new StringBuilder();
             if (Device.GetBitValue(value, 15))
             {
-                exch_stringBuilder.Append("STOP1 ");
+                stringBuilder.Append("STOP1 ");
             }
             if ((value & 0x7E00) != 0)
             {
-                exch_stringBuilder.Append("STOP2 ");
+                stringBuilder.Append("STOP2 ");
             }
             if (Device.GetBitValue(value, 8))
             {
-                exch_stringBuilder.Append("T_ALM ");
+                stringBuilder.Append("T_ALM ");
             }
             if (Device.GetBitValue(value, 7))
             {
-                exch_stringBuilder.Append("ADC ");
+                stringBuilder.Append("ADC ");
             }
             if (Device.GetBitValue(value, 6))
             {
-                exch_stringBuilder.Append("SLVL ");
+                stringBuilder.Append("SLVL ");
             }
             if (Device.GetBitValue(value, 5))
             {
-                exch_stringBuilder.Append("FLVL ");
+                stringBuilder.Append("FLVL ");
             }
             if (Device.GetBitValue(value, 4))
             {
-                exch_stringBuilder.Append("RTC ");
+                stringBuilder.Append("RTC ");
             }
 
             // The loop is bounded by alarmFlagsNames.Length but indexes alarmFlagsOffsets and
@@ -428,22 +428,22 @@ namespace MelreLor
                 // 0xFF marks an input with no flag. For the others, bit 7 appends '*' to the name.
                 if (bit != 0xFF)
                 {
-                    exch_stringBuilder.Append(alarmInputsNames[i]);
+                    stringBuilder.Append(alarmInputsNames[i]);
                     if (Device.GetBitValue(bit, 7))
                     {
-                        exch_stringBuilder.Append("*");
+                        stringBuilder.Append("*");
                     }
-                    exch_stringBuilder.Append(" ");
+                    stringBuilder.Append(" ");
                 }
             }
 
             // Removes the trailing space. The guard keeps an empty builder from going to length
             // -1.
-            if (exch_stringBuilder.Length > 0)
+            if (stringBuilder.Length > 0)
             {
-                exch_stringBuilder.Length--;
+                stringBuilder.Length--;
             }
-            return exch_stringBuilder.ToString();
+            return stringBuilder.ToString();
         }
         /// <summary>
         /// Bit 13 wins over bit 15 here, unlike the lock converter, which checks bit 14 first.
@@ -451,20 +451,20 @@ namespace MelreLor
         private string ImmoStateConverter(byte[] data, object tag)
         {
             int value = data[0] + data[1] * 256;
-            string exch_result = null;
+            string result = null;
             if (Device.GetBitValue(value, 13))
             {
-                exch_result = ModuleController.GetControlByUshortStateNames(device.Type)[3].DisplayedString;
+                result = ModuleController.GetControlByUshortStateNames(device.Type)[3].DisplayedString;
             }
             else if (Device.GetBitValue(value, 15))
             {
-                exch_result = ModuleController.GetControlByUshortStateNames(device.Type)[4].DisplayedString;
+                result = ModuleController.GetControlByUshortStateNames(device.Type)[4].DisplayedString;
             }
             else
             {
-                exch_result = ModuleController.GetControlByUshortStateNames(device.Type)[0].DisplayedString;
+                result = ModuleController.GetControlByUshortStateNames(device.Type)[0].DisplayedString;
             }
-            return exch_result;
+            return result;
         }
         /// <summary>
         /// Keeps bits 4 to 9 of the reported word and ORs in lastStopRunningConditionEx. For data
