@@ -176,17 +176,17 @@ namespace MelreLor
         private void splitButtonControlModule_Stop_Click(object sender, EventArgs e)
         {
             ushort impulse = 500;
-            byte[] arr = new byte[7];
-            arr[0] = (byte)ESMCommands.Stop;
-            arr[1] = (byte)Device.GetLowByte(impulse);
-            arr[2] = (byte)Device.GetHighByte(impulse);
+            byte[] frame = new byte[7];
+            frame[0] = (byte)ESMCommands.Stop;
+            frame[1] = (byte)Device.GetLowByte(impulse);
+            frame[2] = (byte)Device.GetHighByte(impulse);
             CurrentValuesG1 currentValuesG1 = device.GeneralParameters.CurrentValuesG1;
-            arr[3] = (byte)Device.GetLowByte(currentValuesG1.StopRunningCondition);
-            arr[4] = (byte)Device.GetHighByte(currentValuesG1.StopRunningCondition);
+            frame[3] = (byte)Device.GetLowByte(currentValuesG1.StopRunningCondition);
+            frame[4] = (byte)Device.GetHighByte(currentValuesG1.StopRunningCondition);
             StopRunningConditionEx stopRunningConditionEx = device.GeneralParameters.StopRunningConditionEx;
-            arr[5] = (byte)Device.GetLowByte(stopRunningConditionEx.Value??0);
-            arr[6] = (byte)Device.GetHighByte(stopRunningConditionEx.Value ?? 0);
-            device.Exec(arr);
+            frame[5] = (byte)Device.GetLowByte(stopRunningConditionEx.Value??0);
+            frame[6] = (byte)Device.GetHighByte(stopRunningConditionEx.Value ?? 0);
+            device.Exec(frame);
         }
         /// <summary>
         /// Sets in1_function to 0 and writes the settings before anything else. It then sends the
@@ -200,17 +200,17 @@ namespace MelreLor
             deviceSettings.SetParameterValue(ProtocolHelper.GetParameter("in1_function"), ref value);
             device.WriteSettings(false, true);
             ushort impulse = 0;
-            byte[] arr = new byte[7];
-            arr[0] = (byte)ESMCommands.Stop;
-            arr[1] = (byte)Device.GetLowByte(impulse);
-            arr[2] = (byte)Device.GetHighByte(impulse);
+            byte[] frame = new byte[7];
+            frame[0] = (byte)ESMCommands.Stop;
+            frame[1] = (byte)Device.GetLowByte(impulse);
+            frame[2] = (byte)Device.GetHighByte(impulse);
             CurrentValuesG1 currentValuesG1 = device.GeneralParameters.CurrentValuesG1;
-            arr[3] = (byte)Device.GetLowByte(currentValuesG1.StopRunningCondition);
-            arr[4] = (byte)Device.GetHighByte(currentValuesG1.StopRunningCondition);
+            frame[3] = (byte)Device.GetLowByte(currentValuesG1.StopRunningCondition);
+            frame[4] = (byte)Device.GetHighByte(currentValuesG1.StopRunningCondition);
             StopRunningConditionEx stopRunningConditionEx = device.GeneralParameters.StopRunningConditionEx;
-            arr[5] = (byte)Device.GetLowByte(stopRunningConditionEx.Value ?? 0);
-            arr[6] = (byte)Device.GetHighByte(stopRunningConditionEx.Value ?? 0);
-            device.Exec(arr);
+            frame[5] = (byte)Device.GetLowByte(stopRunningConditionEx.Value ?? 0);
+            frame[6] = (byte)Device.GetHighByte(stopRunningConditionEx.Value ?? 0);
+            device.Exec(frame);
         }
         /// <summary>
         /// While the panel is visible, a status request with the pending command goes out each
