@@ -12,16 +12,16 @@ namespace MelreLor
         /// </summary>
         public static string GetControlsInfo(Control control, string offset = "")
         {
-            var temp = $"{offset}Type='{control.GetType().Name}', Name='{control.Name}', Text='{control.Text}', Size='{control.Size}', Location='{control.Location}', ClientSize='{control.ClientSize}'{(control.Dock != DockStyle.None ? $", Dock={control.Dock}" : "")}{(control.Anchor != (AnchorStyles.Left | AnchorStyles.Top) ? $", Anchor={control.Anchor}" : "")}{(control.Visible ? "" : $", Visible={control.Visible}")}{Environment.NewLine}";
+            var info = $"{offset}Type='{control.GetType().Name}', Name='{control.Name}', Text='{control.Text}', Size='{control.Size}', Location='{control.Location}', ClientSize='{control.ClientSize}'{(control.Dock != DockStyle.None ? $", Dock={control.Dock}" : "")}{(control.Anchor != (AnchorStyles.Left | AnchorStyles.Top) ? $", Anchor={control.Anchor}" : "")}{(control.Visible ? "" : $", Visible={control.Visible}")}{Environment.NewLine}";
             if (control.HasChildren)
             {
                 offset += "    ";
                 foreach (Control child in control.Controls)
                 {
-                    temp += GetControlsInfo(child, offset);
+                    info += GetControlsInfo(child, offset);
                 }
             }
-            return temp;
+            return info;
         }
     }
 }
