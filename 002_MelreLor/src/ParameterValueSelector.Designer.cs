@@ -441,11 +441,11 @@ namespace MelreLor
         {
             if (onOK != null && onOK(new EventArgs(), parameters.Param[parameterIndex])) return;
             if (parameters == null) { Visible = false; return; }
-            foreach (RadioButton rb1 in this.panelValues.Controls.OfType<RadioButton>())
+            foreach (RadioButton rb in this.panelValues.Controls.OfType<RadioButton>())
             {
-                if (rb1.Checked)
+                if (rb.Checked)
                 {
-                    Option opt = rb1.Tag as Option;
+                    Option opt = rb.Tag as Option;
                     if (opt.TextBoxAssociated) opt.Value = Utils.X2UInt32(opt.SplitListValue);
                 }
             }
