@@ -104,7 +104,7 @@ namespace MelreLor
             InitializeComponent();
         }
 
-        private void LoadConnectionString(string connectionString)
+        private void LoadRegDeviceSettings(string connectionString)
         {
             string path = Program.AppPath + "\\" + @"MelreLor.dat";
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None);
@@ -137,7 +137,7 @@ namespace MelreLor
         {
             Device = device;
 
-            LoadConnectionString(textBoxConnectionString.Text);
+            LoadRegDeviceSettings(textBoxConnectionString.Text);
 
             string str = CheckDeviceSettings(device);
             if (str != "")
