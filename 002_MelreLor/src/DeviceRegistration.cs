@@ -139,13 +139,13 @@ namespace MelreLor
 
             LoadRegDeviceSettings(textBoxConnectionString.Text);
 
-            string str = CheckDeviceSettings(device);
-            if (str != "")
+            string warning = CheckDeviceSettings(device);
+            if (warning != "")
             {
                 linkLabelIMSI.Visible = false;
                 linkLabelDevice.Visible = true;
                 ClearDeviceInfo();
-                AddWarningText(str);
+                AddWarningText(warning);
                 return false;
             }
 
@@ -242,8 +242,8 @@ namespace MelreLor
             try
             {
                 var json = System.Text.Encoding.Default.GetString(e.Result);
-                var r = JsonConvert.DeserializeObject<Response>(json);
-                string message = r.Status;
+                var response = JsonConvert.DeserializeObject<Response>(json);
+                string message = response.Status;
                 if (message == "OK")
                 {
                     if (labelFormat != null)
@@ -270,9 +270,9 @@ namespace MelreLor
             {
                 AddWarningText(ex.Message);
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
-                AddWarningText((e2.InnerException ?? e2).Message);
+                AddWarningText((ex.InnerException ?? ex).Message);
             }
         }
 
@@ -350,9 +350,9 @@ namespace MelreLor
             return null;
         }
 
-        private void AddWarningText(string str)
+        private void AddWarningText(string text)
         {
-            richTextBoxInfo.AppendText("\r\n\r\n" + str);
+            richTextBoxInfo.AppendText("\r\n\r\n" + text);
             richTextBoxInfo.ScrollToCaret();
         }
 
@@ -371,8 +371,8 @@ namespace MelreLor
                 RegisterIMEI(Device.Serial, IMEI, IMSI, true);
             else if (buttonAction.Text == "5. พิมพ์ป้ายโทรศัพท์")
             {
-                string str = CreateDeviceLabel(true);
-                if (str != null)
+                string labelPath = CreateDeviceLabel(true);
+                if (labelPath != null)
                 {
                     AddWarningText("อุปกรณ์ถูกส่งไปพิมพ์ป้าย เรียบร้อยแล้ว โปรดรอรับป้าย เดี๋ยวนี้");
 
