@@ -248,7 +248,7 @@ namespace MelreLor
                 {
                     if (labelFormat != null)
                     {
-                        Seagull.BarTender.Print.Result result = labelFormat.Print();
+                        labelFormat.Print();
 
                         AddWarningText("ลงทะเบียน และ ทำการพิมพ์ป้าย เรียบร้อยแล้ว" + "\r\n" + "แกะพลาสติกกันกระแทก แล้วเสียบซิมการ์ดกลับเข้าเครื่อง ไปเรื่อยๆ จนกว่าจะพออย่างน้อย ยูเซอร์ชุดเดิมนี้ ได้รับโทรเข้าไปที่โทรศัพท์มือถือ");
 
@@ -293,8 +293,7 @@ namespace MelreLor
                 stringBuilder.Append(hashBytes[i].ToString("x2"));
 
             // Return the hexadecimal string representation of the hash
-            string hash = stringBuilder.ToString();
-            return hash;
+            return stringBuilder.ToString();
         }
 
         private void ClearDeviceInfo()
