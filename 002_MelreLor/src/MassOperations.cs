@@ -145,7 +145,7 @@ namespace MelreLor
             return files;
         }
 
-        private void AddItem(string key, string name, int value)
+        private void AddItem(string key, string name, int modification)
         {
             // A key that is already listed is ignored, so adding the same files again creates no
             // duplicate rows.
@@ -163,7 +163,7 @@ namespace MelreLor
             // Subitem order is fixed: [1] holds the info text written by UpdateItemInfo, [2] sits
             // under the progress bar, and [3] holds the state text written by UpdateItemState.
             // Reordering these breaks both methods.
-            item.SubItems.Add((Device.Modification)value + " Id:" + key).Tag = key;
+            item.SubItems.Add((Device.Modification)modification + " Id:" + key).Tag = key;
 
             var progressBar = new ProgressBar();
             // Embedded column indexes 2, 4 and 5 must match the designer's column order: Progress,
@@ -211,9 +211,9 @@ namespace MelreLor
 
             // ProgressBar.Value throws unless the value is within Minimum..Maximum (0..100 by
             // default), so callers must pass 0..100.
-            var p = listViewNFObjects.Controls.OfType<ProgressBar>().Where(q => (string)q.Tag == key).FirstOrDefault();
-            if (p != null)
-                p.Value = progress;
+            var progressBar = listViewNFObjects.Controls.OfType<ProgressBar>().Where(q => (string)q.Tag == key).FirstOrDefault();
+            if (progressBar != null)
+                progressBar.Value = progress;
         }
 
         private CheckBox GetUpdateFWCheckBox(string key)
@@ -420,12 +420,12 @@ namespace MelreLor
                     }
                 }
 
-                if (device.Data.TryGetValue(Device.DataType.Settings, out var mm))
+                if (device.Data.TryGetValue(Device.DataType.Settings, out var settingsObj))
                 {
                     var checkbox = GetUpdateSettingsCheckBox(device.id);
                     if (checkbox != null)
                     {
-                        var tooltip = "Тип настроек :" + (Device.SettingsType)mm;
+                        var tooltip = "Тип настроек :" + (Device.SettingsType)settingsObj;
 
                         SetUpdateSettingsTooltip(device.id, tooltip);
                         checkbox.Enabled = true;
