@@ -141,8 +141,7 @@ namespace MelreLor
             if (raw == null)
                 return null;
 
-            string[] files = (string[])raw;
-            return files;
+            return (string[])raw;
         }
 
         private void AddItem(string key, string name, int modification)
@@ -171,8 +170,7 @@ namespace MelreLor
             listViewNFObjects.AddEmbeddedControl(progressBar, 2, item.Index);
             progressBar.Tag = key;
 
-            var subitem = item.SubItems.Add("");
-            subitem.Tag = key;
+            item.SubItems.Add("").Tag = key;
 
             var checkbox = new CheckBox();
             // Firmware update is pre-selected for every new row. Settings update starts unchecked.
