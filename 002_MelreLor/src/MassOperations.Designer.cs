@@ -6,11 +6,11 @@ namespace MelreLor
         private System.Windows.Forms.Button buttonAddObjects;
         private ListViewNF listViewNFObjects;
         private System.Windows.Forms.ColumnHeader Object;
-        private System.Windows.Forms.ColumnHeader Value;
-        private System.Windows.Forms.ColumnHeader Progress;
-        private System.Windows.Forms.ColumnHeader Key;
-        private System.Windows.Forms.ColumnHeader UpdateFW;
         private System.Windows.Forms.ColumnHeader Info;
+        private System.Windows.Forms.ColumnHeader Progress;
+        private System.Windows.Forms.ColumnHeader State;
+        private System.Windows.Forms.ColumnHeader UpdateFW;
+        private System.Windows.Forms.ColumnHeader Note;
         private System.Windows.Forms.Button buttonStartExecution;
         private System.Windows.Forms.ColumnHeader UpdateSettings;
         private System.Windows.Forms.Timer timerCheckTasks;
@@ -31,12 +31,12 @@ namespace MelreLor
             this.buttonAddObjects = new System.Windows.Forms.Button();
             this.listViewNFObjects = new MelreLor.ListViewNF();
             this.Object = new System.Windows.Forms.ColumnHeader();
-            this.Value = new System.Windows.Forms.ColumnHeader();
+            this.Info = new System.Windows.Forms.ColumnHeader();
             this.Progress = new System.Windows.Forms.ColumnHeader();
-            this.Key = new System.Windows.Forms.ColumnHeader();
+            this.State = new System.Windows.Forms.ColumnHeader();
             this.UpdateFW = new System.Windows.Forms.ColumnHeader();
             this.UpdateSettings = new System.Windows.Forms.ColumnHeader();
-            this.Info = new System.Windows.Forms.ColumnHeader();
+            this.Note = new System.Windows.Forms.ColumnHeader();
             this.buttonStartExecution = new System.Windows.Forms.Button();
             this.timerCheckTasks = new System.Windows.Forms.Timer(this.components);
             this.toolTipObjects = new System.Windows.Forms.ToolTip(this.components);
@@ -59,12 +59,12 @@ namespace MelreLor
             | System.Windows.Forms.AnchorStyles.Right)));
             this.listViewNFObjects.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.Object,
-            this.Value,
+            this.Info,
             this.Progress,
-            this.Key,
+            this.State,
             this.UpdateFW,
             this.UpdateSettings,
-            this.Info});
+            this.Note});
             this.listViewNFObjects.FullRowSelect = true;
             this.listViewNFObjects.Location = new System.Drawing.Point(12, 41);
             this.listViewNFObjects.Name = "listViewNFObjects";
@@ -78,20 +78,20 @@ namespace MelreLor
             this.Object.Text = "Объект";
             this.Object.Width = 120;
             // 
-            // Value
+            // Info
             // 
-            this.Value.Text = "Информация";
-            this.Value.Width = 180;
+            this.Info.Text = "Информация";
+            this.Info.Width = 180;
             // 
             // Progress
             // 
             this.Progress.Text = "Прогресс";
             this.Progress.Width = 100;
             // 
-            // Key
+            // State
             // 
-            this.Key.Text = "Состояние";
-            this.Key.Width = 100;
+            this.State.Text = "Состояние";
+            this.State.Width = 100;
             // 
             // UpdateFW
             // 
@@ -103,10 +103,10 @@ namespace MelreLor
             this.UpdateSettings.Text = "Настройки";
             this.UpdateSettings.Width = 70;
             // 
-            // Info
+            // Note
             // 
-            this.Info.Text = "Примечание";
-            this.Info.Width = 110;
+            this.Note.Text = "Примечание";
+            this.Note.Width = 110;
             // 
             // buttonStartExecution
             // 
