@@ -120,7 +120,7 @@ namespace MelreLor
 
         /// <summary>
         /// Chooses a loader by extension: .xmldata is binary, .can and .log are text lines, and
-        /// anything else goes through LoggerStorage.BadLogHead. A file that can't be read or parsed
+        /// anything else goes through LoggerStorage.FromFile. A file that can't be read or parsed
         /// shows its error.
         /// </summary>
         private void buttonLoadLog_Click(object sender, EventArgs e)
@@ -164,10 +164,10 @@ namespace MelreLor
                             }
                             else
                             {
-                                var handle = LoggerStorage.BadLogHead(openFileDialogLog.FileName);
-                                if (handle != null)
+                                var storage = LoggerStorage.FromFile(openFileDialogLog.FileName);
+                                if (storage != null)
                                 {
-                                    LoadData(Application.StartupPath + "/" + openFileDialogLog.FileName, handle);
+                                    LoadData(Application.StartupPath + "/" + openFileDialogLog.FileName, storage);
                                 }
                             }
                         }
@@ -276,9 +276,9 @@ namespace MelreLor
         {
             if (storage != null)
             {
-                if (storage.Handle != null)
+                if (storage.XmlData != null)
                 {
-                    LoadData(description, storage.Handle);
+                    LoadData(description, storage.XmlData);
                 }
             }
         }

@@ -39,7 +39,7 @@ namespace MelreLor
         /// The CAN frames of the log (timestamps in seconds) in the .xmldata layout; null when its
         /// blocks can't be read. Read through a cursor of its own, so this log's cursor stays.
         /// </summary>
-        public byte[] Handle
+        public byte[] XmlData
         {
             get
             {
@@ -190,16 +190,16 @@ namespace MelreLor
 
         //--------------------------------------------------------------------------------
         /// <summary>
-        /// Opens an exported file for the CAN analyzer (its frames are in Handle). Returns null
+        /// Opens an exported file for the CAN analyzer (its frames are in XmlData). Returns null
         /// when the file or its blocks can't be read.
         /// </summary>
-        public static LoggerStorage BadLogHead(string filePath)
+        public static LoggerStorage FromFile(string filePath)
         {
             try
             {
                 var log = new LoggerStorage();
                 log.ImportFromFile(filePath);
-                return log.Handle != null ? log : null;
+                return log.XmlData != null ? log : null;
             }
             catch
             {

@@ -103,7 +103,7 @@ namespace MelreLor.Tests
         }
 
         [Fact]
-        public void LoggerStorageExportOpensThroughBadLogHead()
+        public void LoggerStorageExportOpensFromFile()
         {
             var storage = new LoggerStorage();
             bool lin1 = false, lin2 = false, can = false;
@@ -116,7 +116,7 @@ namespace MelreLor.Tests
             storage.ExportToFile(file);
 
             var form = Open();
-            foreach (LoggerStorage log in new[] { storage, LoggerStorage.BadLogHead(file) })
+            foreach (LoggerStorage log in new[] { storage, LoggerStorage.FromFile(file) })
             {
                 form.LoadData(file, log);
                 Assert.Equal(new[] { "123 x2" }, Ids(form));
@@ -124,7 +124,7 @@ namespace MelreLor.Tests
             }
 
             File.WriteAllText(file, "not a log");
-            Assert.Null(LoggerStorage.BadLogHead(file));
+            Assert.Null(LoggerStorage.FromFile(file));
         }
 
         [Fact]
