@@ -208,15 +208,15 @@ namespace MelreLor
                 }
                 else
                 {
-                    string[] t1 = rows[i].Split(' ');
-                    if (t1.Length >= 5)
+                    string[] fields = rows[i].Split(' ');
+                    if (fields.Length >= 5)
                     {
                         Row newRow = new Row();
                         // The timestamp parses invariant, as Filter writes it, and throws on bad text.
-                        newRow.timestamp = Convert.ToDouble(t1[0], CultureInfo.InvariantCulture);
-                        newRow.chIndex = Convert.ToByte(t1[1]);
-                        newRow.id = Convert.ToUInt32(t1[2], 16);
-                        newRow.length = Convert.ToInt32(t1[3], 16);
+                        newRow.timestamp = Convert.ToDouble(fields[0], CultureInfo.InvariantCulture);
+                        newRow.chIndex = Convert.ToByte(fields[1]);
+                        newRow.id = Convert.ToUInt32(fields[2], 16);
+                        newRow.length = Convert.ToInt32(fields[3], 16);
                         if ((newRow.length >= 0) && (newRow.length <= 8))
                         {
                             newRow.data = new byte[newRow.length];
@@ -225,7 +225,7 @@ namespace MelreLor
                             {
                                 try
                                 {
-                                    newRow.data[j] = Convert.ToByte(t1[4 + j], 16);
+                                    newRow.data[j] = Convert.ToByte(fields[4 + j], 16);
                                 }
                                 catch
                                 {
@@ -236,9 +236,9 @@ namespace MelreLor
                             if (!haveInvalidData)
                             {
                                 //compatibility conversion for CanHacker 4.0
-                                if (t1.Length > 4 + newRow.length)
+                                if (fields.Length > 4 + newRow.length)
                                 {
-                                    if ((t1[4 + newRow.length] == "R") || (t1[4 + newRow.length] == "T"))
+                                    if ((fields[4 + newRow.length] == "R") || (fields[4 + newRow.length] == "T"))
                                     {
                                         CanHacker.CanHacker4_0 = true;
 
@@ -250,7 +250,7 @@ namespace MelreLor
                                         {
                                             try
                                             {
-                                                newRow.data[j] = Convert.ToByte(t1[4 + j], 16);
+                                                newRow.data[j] = Convert.ToByte(fields[4 + j], 16);
                                             }
                                             catch
                                             {
@@ -824,9 +824,9 @@ namespace MelreLor
                 for (int i = 0; i < filterResult.lines.Count; i++)
                 {
                     var row = filterResult.lines[i];
-                    var rows = row.Split(' ');
+                    var fields = row.Split(' ');
 
-                    if (double.TryParse(rows[0], NumberStyles.Float, CultureInfo.InvariantCulture, out timestampMax))
+                    if (double.TryParse(fields[0], NumberStyles.Float, CultureInfo.InvariantCulture, out timestampMax))
                     {
                         max++;
                     }
@@ -1028,12 +1028,12 @@ namespace MelreLor
                     var lastItem = string.Empty;
                     foreach (var t in result.lines)
                     {
-                        var rows = t.Split(' ');
-                        if (rows.Length > 0)
+                        var fields = t.Split(' ');
+                        if (fields.Length > 0)
                         {
-                            if (lastItem != rows[4])
+                            if (lastItem != fields[4])
                             {
-                                lastItem = rows[4];
+                                lastItem = fields[4];
                                 lines.Add(t);
                             }
                         }
@@ -1052,14 +1052,14 @@ namespace MelreLor
                     var lines = new List<string>();
                     foreach (var line in result.lines)
                     {
-                        var rows = line.Split(' ');
-                        if (rows.Length > 4)
+                        var fields = line.Split(' ');
+                        if (fields.Length > 4)
                         {
                             // A line that raises while its bytes are paired is left out by the
                             // empty catch.
                             try
                             {
-                                var bytes = new List<byte>(Utils.StringToByteArray(string.Join("", rows, 4, rows.Length - 4)));
+                                var bytes = new List<byte>(Utils.StringToByteArray(string.Join("", fields, 4, fields.Length - 4)));
                                 if (((bytes.Count & 1) == 1) || (bytes.Count <= 3))
                                 {
                                     bytes.Add(0);
@@ -1073,7 +1073,7 @@ namespace MelreLor
                                     bytesModified[p++] = bytes[j + 1];
                                 }
 
-                                var modifiedLine = rows[0] + " " + rows[1] + " " + rows[2] + " " + rows[3] + " " + Utils.ByteArrayToString(bytesModified);
+                                var modifiedLine = fields[0] + " " + fields[1] + " " + fields[2] + " " + fields[3] + " " + Utils.ByteArrayToString(bytesModified);
                                 lines.Add(modifiedLine);
                             }
                             catch
@@ -1095,16 +1095,16 @@ namespace MelreLor
             for (int i = 0; i < result.lines.Count; i++)
             {
                 var row = result.lines[i];
-                var rows = row.Split(' ');
+                var fields = row.Split(' ');
 
                 double timestamp = 0;
                 // A timestamp that fails to parse stays 0 for that line.
-                if (double.TryParse(rows[0], NumberStyles.Float, CultureInfo.InvariantCulture, out timestamp))
+                if (double.TryParse(fields[0], NumberStyles.Float, CultureInfo.InvariantCulture, out timestamp))
                 {
                     result.timestamp[i] = timestamp;
                 }
 
-                byte[] bytes = Utils.StringToByteArray(string.Join("", rows, 4, rows.Length - 4));
+                byte[] bytes = Utils.StringToByteArray(string.Join("", fields, 4, fields.Length - 4));
 
                 for (int k = 0; k < result.packetLength; k++)
                 {
