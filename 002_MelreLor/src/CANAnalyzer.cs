@@ -157,8 +157,8 @@ namespace MelreLor
                         }
                         else
                         {
-                            var description = openFileDialogLog.FileName.ToLower();
-                            if ((description.EndsWith(".can")) || (description.EndsWith(".log")))
+                            var fileName = openFileDialogLog.FileName.ToLower();
+                            if ((fileName.EndsWith(".can")) || (fileName.EndsWith(".log")))
                             {
                                 LoadData(Application.StartupPath + "/" + openFileDialogLog.FileName, File.ReadAllLines(openFileDialogLog.FileName));
                             }
@@ -726,21 +726,21 @@ namespace MelreLor
         {
             if (sender is CheckBox)
             {
-                var obj = (CheckBox)sender;
+                var checkBox = (CheckBox)sender;
                 if (e.KeyCode == Keys.Left)
                 {
                     e.IsInputKey = true;
-                    if (byteSelectors.IndexOf(obj) > 0)
+                    if (byteSelectors.IndexOf(checkBox) > 0)
                     {
-                        byteSelectors[byteSelectors.IndexOf(obj) - 1].Select();
+                        byteSelectors[byteSelectors.IndexOf(checkBox) - 1].Select();
                     }
                 }
                 if (e.KeyCode == Keys.Right)
                 {
                     e.IsInputKey = true;
-                    if (byteSelectors.IndexOf(obj) < byteSelectors.Count - 1)
+                    if (byteSelectors.IndexOf(checkBox) < byteSelectors.Count - 1)
                     {
-                        byteSelectors[byteSelectors.IndexOf(obj) + 1].Select();
+                        byteSelectors[byteSelectors.IndexOf(checkBox) + 1].Select();
                     }
                 }
                 if (e.KeyCode == Keys.Down)
@@ -899,18 +899,18 @@ namespace MelreLor
 
                     // Colours come from a time-seeded generator, each channel kept below 0xCF, and
                     // change on every redraw.
-                    Random seed = new Random(DateTime.Now.Millisecond);
+                    Random random = new Random(DateTime.Now.Millisecond);
                     for (int j = 0; j < filterResult.values.Count; j++)
                     {
-                        double[] values1 = new double[max];
-                        PointPairList list2 = new PointPairList();
+                        double[] curveValues = new double[max];
+                        PointPairList points = new PointPairList();
                         for (int i = 0; i < max; i++)
                         {
-                            values1[i] = filterResult.values[j][i];
-                            list2.Add(timestamps[i], values1[i]);
+                            curveValues[i] = filterResult.values[j][i];
+                            points.Add(timestamps[i], curveValues[i]);
                         }
 
-                        LineItem myCurve = myPane.AddCurve("var #" + (j + 1), list2, Color.FromArgb(seed.Next(0x00, 0xFF - 0x30), seed.Next(0x00, 0xFF - 0x30), seed.Next(0x00, 0xFF - 0x30)), SymbolType.None);
+                        LineItem myCurve = myPane.AddCurve("var #" + (j + 1), points, Color.FromArgb(random.Next(0x00, 0xFF - 0x30), random.Next(0x00, 0xFF - 0x30), random.Next(0x00, 0xFF - 0x30)), SymbolType.None);
                         // The tooltip handler reads this index back to find the curve's value row.
                         myCurve.Tag = j;
                     }
@@ -1264,17 +1264,17 @@ namespace MelreLor
             SizeF sz = e.Graphics.MeasureString(Title, e.Font);
             e.Graphics.DrawString(Title, e.Font, Brushes.Black, e.Bounds.Left + 6, e.Bounds.Top + (e.Bounds.Height - sz.Height) / 2 + 1);
 
-            Rectangle rR;
-            rR = e.Bounds;
-            rR.Offset(e.Bounds.Width - 15, 2);
-            rR.Width = 12;
-            rR.Height = 12;
-            using (Pen pen = new Pen(Color.FromArgb(255, 180, 180, 180))) e.Graphics.DrawRectangle(pen, rR);
-            using (Pen pen = new Pen(Color.FromArgb(255, 220, 220, 220))) e.Graphics.DrawLine(pen, rR.Left + 1, rR.Top + 1, rR.Right - 2, rR.Bottom - 2);
-            if (rR.Contains(tabControlPages.PointToClient(Cursor.Position)))
+            Rectangle closeRect;
+            closeRect = e.Bounds;
+            closeRect.Offset(e.Bounds.Width - 15, 2);
+            closeRect.Width = 12;
+            closeRect.Height = 12;
+            using (Pen pen = new Pen(Color.FromArgb(255, 180, 180, 180))) e.Graphics.DrawRectangle(pen, closeRect);
+            using (Pen pen = new Pen(Color.FromArgb(255, 220, 220, 220))) e.Graphics.DrawLine(pen, closeRect.Left + 1, closeRect.Top + 1, closeRect.Right - 2, closeRect.Bottom - 2);
+            if (closeRect.Contains(tabControlPages.PointToClient(Cursor.Position)))
             {
-                using (Pen pen = new Pen(Color.FromArgb(255, 220, 0, 0))) e.Graphics.DrawLine(pen, rR.Right - 4 - (3 * 0) - (2 * 0), rR.Top + 3 + 2 * 0, rR.Right - 8 - (3 * 0) - (2 * 0), rR.Bottom - 3 - 2 * 0);
-                using (Pen pen = new Pen(Color.FromArgb(255, 220, 0, 0))) e.Graphics.DrawLine(pen, rR.Right - 8 - (3 * 0) - (2 * 0), rR.Top + 3 + 2 * 0, rR.Right - 4 - (3 * 0) - (2 * 0), rR.Bottom - 3 - 2 * 0);
+                using (Pen pen = new Pen(Color.FromArgb(255, 220, 0, 0))) e.Graphics.DrawLine(pen, closeRect.Right - 4 - (3 * 0) - (2 * 0), closeRect.Top + 3 + 2 * 0, closeRect.Right - 8 - (3 * 0) - (2 * 0), closeRect.Bottom - 3 - 2 * 0);
+                using (Pen pen = new Pen(Color.FromArgb(255, 220, 0, 0))) e.Graphics.DrawLine(pen, closeRect.Right - 8 - (3 * 0) - (2 * 0), closeRect.Top + 3 + 2 * 0, closeRect.Right - 4 - (3 * 0) - (2 * 0), closeRect.Bottom - 3 - 2 * 0);
             }
         }
 
@@ -1373,8 +1373,8 @@ namespace MelreLor
             //number
             for (int i = 0; i < comboBoxMath.Items.Count; i++)
             {
-                var ss1 = comboBoxMath.Items[i].ToString().Split(new char[] { '.' }, 2);
-                comboBoxMath.Items[i] = (i + 1).ToString() + ". " + (ss1.Length == 1 ? ss1[0] : ss1[1].Substring(1, ss1[1].Length - 1));
+                var entryParts = comboBoxMath.Items[i].ToString().Split(new char[] { '.' }, 2);
+                comboBoxMath.Items[i] = (i + 1).ToString() + ". " + (entryParts.Length == 1 ? entryParts[0] : entryParts[1].Substring(1, entryParts[1].Length - 1));
             }
 
             if (comboBoxMath.Text == string.Empty)
