@@ -1576,8 +1576,8 @@ namespace MelreLor
         string DecodeISOTP(UInt16[] ids)
         {
             int len = 2555;
-            int len1 = len;
-            int len2 = 0;
+            int initialLen = len;
+            int totalLen = 0;
 
             bool write_cmd_already = false;
 
@@ -1587,109 +1587,109 @@ namespace MelreLor
                 // with '0' to a multiple of four characters and read back two hex characters per
                 // entry, so every entry then holds 0..255. Example: a remainder of "ABC" becomes
                 // "ABC0", read as {0xAB, 0xC0}.
-                var deviceIdle_text = Utils.UshortArrayToString(ids);
-                deviceIdle_text = deviceIdle_text.Replace("7A6 23 ", "").Replace("7A6 ", "").Replace("FFFFFFFFFFFFFFF816", "").Replace("FFFFFFFFFFFFFFF8", "").Replace(" ", "");
-                RobokitPatches.ProcessPatched(deviceIdle_text, out startAddress);
-                while (deviceIdle_text.Length % 4 != 0)
+                var hexText = Utils.UshortArrayToString(ids);
+                hexText = hexText.Replace("7A6 23 ", "").Replace("7A6 ", "").Replace("FFFFFFFFFFFFFFF816", "").Replace("FFFFFFFFFFFFFFF8", "").Replace(" ", "");
+                RobokitPatches.ProcessPatched(hexText, out startAddress);
+                while (hexText.Length % 4 != 0)
                 {
-                    deviceIdle_text += "0";
+                    hexText += "0";
                 }
-                ids = Utils.StringToUshortArray(deviceIdle_text);
+                ids = Utils.StringToUshortArray(hexText);
             }
 
-            // Walks the leading run of consecutive values. DEVICE_START ends on the last value of
-            // that run and DEVICE_END on the first value that breaks it. Example: {5, 6, 9, ...}
+            // Walks the leading run of consecutive values. rangeStart ends on the last value of
+            // that run and rangeEnd on the first value that breaks it. Example: {5, 6, 9, ...}
             // gives START 6 and END 9. With a fully consecutive list both end on the last value.
-            var DEVICE_START = ids[0];
-            var DEVICE_END = DEVICE_START;
+            var rangeStart = ids[0];
+            var rangeEnd = rangeStart;
             for (int i = 1; i < ids.Length; i++)
             {
-                DEVICE_END = ids[i];
-                if (DEVICE_START + 1 != DEVICE_END)
+                rangeEnd = ids[i];
+                if (rangeStart + 1 != rangeEnd)
                 {
                     break;
                 }
-                DEVICE_START = ids[i];
+                rangeStart = ids[i];
             }
 
-            var simplifyingRom = ids.ToList();
+            var data = ids.ToList();
             {
-                // Positions holding values outside DEVICE_START..DEVICE_END are collected first
+                // Positions holding values outside rangeStart..rangeEnd are collected first
                 // and removed back to front, so earlier removals don't shift the later indices.
-                var elementary = new List<int>();
-                for (int i = 0; i < simplifyingRom.Count; i++)
+                var outOfRange = new List<int>();
+                for (int i = 0; i < data.Count; i++)
                 {
-                    if (simplifyingRom[i] < DEVICE_START || simplifyingRom[i] > DEVICE_END)
+                    if (data[i] < rangeStart || data[i] > rangeEnd)
                     {
-                        elementary.Add(i);
+                        outOfRange.Add(i);
                     }
                 }
-                for (int i = elementary.Count - 1; i >= 0; i--)
+                for (int i = outOfRange.Count - 1; i >= 0; i--)
                 {
-                    simplifyingRom.RemoveAt(elementary[i]);
+                    data.RemoveAt(outOfRange[i]);
                 }
             }
             // Repeats until a full pass neither removes an adjacent duplicate nor inserts a value.
             while (true)
             {
-                var attempts = false;
-                for (int i = simplifyingRom.Count - 2; i >= 0; i--)
+                var changed = false;
+                for (int i = data.Count - 2; i >= 0; i--)
                 {
-                    if (simplifyingRom[i] == simplifyingRom[i + 1])
+                    if (data[i] == data[i + 1])
                     {
-                        simplifyingRom.RemoveAt(i + 1);
-                        attempts = true;
+                        data.RemoveAt(i + 1);
+                        changed = true;
                     }
                 }
-                for (int i = simplifyingRom.Count - 2; i >= 0; i--)
+                for (int i = data.Count - 2; i >= 0; i--)
                 {
-                    if (simplifyingRom[i] >= simplifyingRom[i + 1] - 1)
+                    if (data[i] >= data[i + 1] - 1)
                     {
                         continue;
                     }
-                    if (simplifyingRom[i] - 1 < DEVICE_START)
+                    if (data[i] - 1 < rangeStart)
                     {
                         continue;
                     }
-                    if (simplifyingRom[i + 1] + 1 > DEVICE_END)
+                    if (data[i + 1] + 1 > rangeEnd)
                     {
                         continue;
                     }
-                    simplifyingRom.Insert(i + 1, (ushort)(simplifyingRom[i + 1] + 1));
-                    attempts = true;
+                    data.Insert(i + 1, (ushort)(data[i + 1] + 1));
+                    changed = true;
                 }
-                if (!attempts)
+                if (!changed)
                 {
                     break;
                 }
             }
-            for (int i = simplifyingRom.Count - 2; i >= 0; i--)
+            for (int i = data.Count - 2; i >= 0; i--)
             {
-                if (simplifyingRom[i] == simplifyingRom[i + 1] - 1)
+                if (data[i] == data[i + 1] - 1)
                 {
                     continue;
                 }
                 while (true)
                 {
-                    if (++simplifyingRom[i] >= simplifyingRom[i + 1])
+                    if (++data[i] >= data[i + 1])
                     {
                         break;
                     }
                     while (true)
                     {
-                        if (simplifyingRom[i] >= simplifyingRom[i + 1])
+                        if (data[i] >= data[i + 1])
                         {
                             break;
                         }
-                        if (simplifyingRom[i] < DEVICE_START || simplifyingRom[i] > DEVICE_END)
+                        if (data[i] < rangeStart || data[i] > rangeEnd)
                         {
                             continue;
                         }
                         int p = 0, p1 = i + 1, p2;
-                        while (p <= simplifyingRom[i] - DEVICE_START)
+                        while (p <= data[i] - rangeStart)
                         {
                             p2 = p;
-                            if (simplifyingRom[p1] == DEVICE_END)
+                            if (data[p1] == rangeEnd)
                             {
                                 p1 = i + 1 - 1;
                             }
@@ -1702,11 +1702,11 @@ namespace MelreLor
                             {
                                 if (p2 == 0)
                                 {
-                                    simplifyingRom.Insert(i + 1, DEVICE_END);
+                                    data.Insert(i + 1, rangeEnd);
                                 }
                                 else
                                 {
-                                    simplifyingRom.Insert(i + 1, simplifyingRom[p2]);
+                                    data.Insert(i + 1, data[p2]);
                                 }
                             }
                         }
@@ -1716,7 +1716,7 @@ namespace MelreLor
 
             var sb = new StringBuilder();
 
-            len2 = simplifyingRom.Count;
+            totalLen = data.Count;
             int line1 = 0;
             int line = 0;
             while (true)
@@ -1730,24 +1730,24 @@ namespace MelreLor
 
                 bool isLastFrame = false;
                 {
-                    // If any of the next eight positions from line would pass DEVICE_END, the list
+                    // If any of the next eight positions from line would pass rangeEnd, the list
                     // is rebuilt from the tail of ids with a fixed first entry. line restarts at 0
                     // and this frame is the last one written.
                     for (int i = 0; i < 8; i++)
                     {
-                        if (simplifyingRom[line] + i + 1 > DEVICE_END)
+                        if (data[line] + i + 1 > rangeEnd)
                         {
-                            int dataLen = (simplifyingRom.Count - 1) - line - 1 + 1;
-                            simplifyingRom.Clear();
+                            int dataLen = (data.Count - 1) - line - 1 + 1;
+                            data.Clear();
                             for (int j = 0; j < dataLen; j++)
                             {
                                 if (j == 0)
                                 {
-                                    simplifyingRom.Add(0x0210); //filled
+                                    data.Add(0x0210); //filled
                                 }
                                 else
                                 {
-                                    simplifyingRom.Add(ids[ids.Length - dataLen + j]);
+                                    data.Add(ids[ids.Length - dataLen + j]);
                                 }
                             }
 
@@ -1761,8 +1761,8 @@ namespace MelreLor
                 }
 
                 //if higher changed to lower need to send 0 first byte
-                var type = ((simplifyingRom[line + 4] & 0xF0) >> 4);
-                if (len == len1) //first pack
+                var type = ((data[line + 4] & 0xF0) >> 4);
+                if (len == initialLen) //first pack
                 {
                     if (type == 0x0) //specialized pack
                     {
@@ -1775,7 +1775,7 @@ namespace MelreLor
                     case 0x1:
                         {
                             {
-                                len = len2;
+                                len = totalLen;
                             }
                             break;
                         }
@@ -1786,12 +1786,12 @@ namespace MelreLor
                                 case false:
                                     {
                                         type = 0x1; //first pack in a sequence
-                                        len = len2;
+                                        len = totalLen;
                                         break;
                                     }
                                 case true:
                                     {
-                                        if (write_cmd_already && len1 > 8)
+                                        if (write_cmd_already && initialLen > 8)
                                         {
                                             line1 = line;
                                         }
@@ -1807,19 +1807,19 @@ namespace MelreLor
                     // The high nibble of packet[0] is type. For type 1 the low nibble carries bits
                     // 8..11 of len and packet[1] carries the low 8 bits. Example: len 0x123 gives
                     // 0x11 0x23.
-                    var _type = (byte)(type << 4);
+                    var typeNibble = (byte)(type << 4);
                     switch (type)
                     {
                         case 0x0:
                         case 0x2:
                             {
-                                var b = (byte)(((type == 0x0) ? simplifyingRom[line + 5] & 0x0F : 0) | _type);
+                                var b = (byte)(((type == 0x0) ? data[line + 5] & 0x0F : 0) | typeNibble);
                                 packet[0] = b;
                                 break;
                             }
                         case 0x1:
                             {
-                                packet[0] = (byte)((((len >> 8) & 0x0F) | ((byte)(_type))));
+                                packet[0] = (byte)((((len >> 8) & 0x0F) | ((byte)(typeNibble))));
                                 break;
                             }
                         default:
@@ -1832,9 +1832,9 @@ namespace MelreLor
                     case 0x1:
                         {
                             //move line1 to last 3 bytes
-                            simplifyingRom[line1 + 6 + 2 - 2] = simplifyingRom[line + 6 + 2 - 0];
-                            simplifyingRom[line1 + 7 + 2 - 2] = simplifyingRom[line + 7 + 2 - 0];
-                            simplifyingRom[line1 + 8 + 2 - 2] = simplifyingRom[line + 8 + 2 - 0];
+                            data[line1 + 6 + 2 - 2] = data[line + 6 + 2 - 0];
+                            data[line1 + 7 + 2 - 2] = data[line + 7 + 2 - 0];
+                            data[line1 + 8 + 2 - 2] = data[line + 8 + 2 - 0];
                             break;
                         }
                 }
@@ -1844,28 +1844,28 @@ namespace MelreLor
                     case 0x1:
                         {
                             packet[1] = (byte)(len & 0xFF);
-                            packet[2] = (byte)((type == 0x1) ? simplifyingRom[line1 + 4 + 2 - 2] : simplifyingRom[line + 4 + 2 - 0]);
-                            packet[3] = (byte)((type == 0x1) ? simplifyingRom[line1 + 5 + 2 - 2] : simplifyingRom[line + 5 + 2 - 0]);
-                            packet[4] = (byte)((type == 0x1) ? simplifyingRom[line1 + 6 + 2 - 2] : simplifyingRom[line + 6 + 2 - 0]);
-                            packet[5] = (byte)(((type == 0x1) ? simplifyingRom[line1 + 7 + 2 - 2] : simplifyingRom[line + 7 + 2 - 0]) & 0xFF);
-                            packet[6] = (byte)(((type == 0x1) ? simplifyingRom[line1 + 8 + 2 - 2] : simplifyingRom[line + 8 + 2 - 0]) & 0xFF);
-                            packet[7] = (byte)(((type == 0x1) ? simplifyingRom[line1 + 9 + 2 - 2] : simplifyingRom[line + 9 + 2 - 0]) & 0xFF);
+                            packet[2] = (byte)((type == 0x1) ? data[line1 + 4 + 2 - 2] : data[line + 4 + 2 - 0]);
+                            packet[3] = (byte)((type == 0x1) ? data[line1 + 5 + 2 - 2] : data[line + 5 + 2 - 0]);
+                            packet[4] = (byte)((type == 0x1) ? data[line1 + 6 + 2 - 2] : data[line + 6 + 2 - 0]);
+                            packet[5] = (byte)(((type == 0x1) ? data[line1 + 7 + 2 - 2] : data[line + 7 + 2 - 0]) & 0xFF);
+                            packet[6] = (byte)(((type == 0x1) ? data[line1 + 8 + 2 - 2] : data[line + 8 + 2 - 0]) & 0xFF);
+                            packet[7] = (byte)(((type == 0x1) ? data[line1 + 9 + 2 - 2] : data[line + 9 + 2 - 0]) & 0xFF);
                             break;
                         }
                     case 0x0:
                     case 0x2:
                         {
-                            packet[1] = (byte)((type == 0x0) ? Math.Min((byte)8, len) : simplifyingRom[line + 5] >> 4);
-                            if (len1 > 8)
+                            packet[1] = (byte)((type == 0x0) ? Math.Min((byte)8, len) : data[line + 5] >> 4);
+                            if (initialLen > 8)
                             {
                                 packet[2] = (byte)Math.Min((byte)7, len);
                             }
-                            packet[(len1 <= 8) ? 2 : 3] = (byte)((type == 0x0) ? simplifyingRom[line + 6 + 2 - 0] : simplifyingRom[line + 4 + 2 - 0]);
-                            packet[(len1 <= 8) ? 3 : 4] = (byte)((type == 0x0) ? simplifyingRom[line + 7 + 2 - 0] : simplifyingRom[line + 5 + 2 - 0]);
-                            packet[(len1 <= 8) ? 4 : 5] = (byte)((type == 0x0) ? simplifyingRom[line + 8 + 2 - 0] : simplifyingRom[line + 6 + 2 - 0]);
-                            packet[(len1 <= 8) ? 5 : 6] = (byte)(((type == 0x0) ? simplifyingRom[line + 9 + 2 - 0] : simplifyingRom[line + 7 + 2 - 0]) & 0xFF);
-                            packet[(len1 <= 8) ? 6 : 7] = (byte)(((type == 0x0) ? simplifyingRom[line + 10 + 2 - 0] : simplifyingRom[line + 8 + 2 - 0]) & 0xFF);
-                            packet[(len1 <= 8) ? 7 : 7] = (byte)(((type == 0x0) ? simplifyingRom[line + 11 + 2 - 0] : simplifyingRom[line + 9 + 2 - 0]) & 0xFF);
+                            packet[(initialLen <= 8) ? 2 : 3] = (byte)((type == 0x0) ? data[line + 6 + 2 - 0] : data[line + 4 + 2 - 0]);
+                            packet[(initialLen <= 8) ? 3 : 4] = (byte)((type == 0x0) ? data[line + 7 + 2 - 0] : data[line + 5 + 2 - 0]);
+                            packet[(initialLen <= 8) ? 4 : 5] = (byte)((type == 0x0) ? data[line + 8 + 2 - 0] : data[line + 6 + 2 - 0]);
+                            packet[(initialLen <= 8) ? 5 : 6] = (byte)(((type == 0x0) ? data[line + 9 + 2 - 0] : data[line + 7 + 2 - 0]) & 0xFF);
+                            packet[(initialLen <= 8) ? 6 : 7] = (byte)(((type == 0x0) ? data[line + 10 + 2 - 0] : data[line + 8 + 2 - 0]) & 0xFF);
+                            packet[(initialLen <= 8) ? 7 : 7] = (byte)(((type == 0x0) ? data[line + 11 + 2 - 0] : data[line + 9 + 2 - 0]) & 0xFF);
                             break;
                         }
 
@@ -1880,7 +1880,7 @@ namespace MelreLor
                         case 0x2E:
                         case 0x3B:
                             {
-                                if (len1 < 8)
+                                if (initialLen < 8)
                                 {
                                     packet[4] = 0xFF;
                                     packet[5] = 0xFF;
@@ -1963,7 +1963,7 @@ namespace MelreLor
                     {
                         case 0x1:
                             {
-                                switch (len2 > 8)
+                                switch (totalLen > 8)
                                 {
                                     case true:
                                         {
@@ -1972,7 +1972,7 @@ namespace MelreLor
                                         }
                                     case false:
                                         {
-                                            len -= len2;
+                                            len -= totalLen;
                                             if (write_cmd_already) //firmware used (0x2E 0x77 0x02)
                                             {
                                                 line1 += 2;
