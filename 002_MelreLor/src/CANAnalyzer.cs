@@ -1130,8 +1130,8 @@ namespace MelreLor
                             UInt16 t = (UInt16)(result.values[k][i] + result.values[k + 1][i] * 256);
                             t = Utils.SwapBytes(t);
                             t = (UInt16)(t - 32768);
-                            result.values[k][i] = (UInt16)t % 256;
-                            result.values[k + 1][i] = (UInt16)t / 256;
+                            result.values[k][i] = t % 256;
+                            result.values[k + 1][i] = t / 256;
                         }
 
                         for (int i = 0; i < result.lines.Count; i++)
@@ -1250,7 +1250,7 @@ namespace MelreLor
             Rectangle r = e.Bounds;
 
             // Get the corresponding tab-header text
-            string Title = (string)page.Text;
+            string Title = page.Text;
 
             // If true, this is the selected page
             if (tabControlPages.SelectedTab.Equals(page))
@@ -1819,7 +1819,7 @@ namespace MelreLor
                             }
                         case 0x1:
                             {
-                                packet[0] = (byte)((((len >> 8) & 0x0F) | ((byte)(typeNibble))));
+                                packet[0] = (byte)(((len >> 8) & 0x0F) | typeNibble);
                                 break;
                             }
                         default:
@@ -1855,10 +1855,10 @@ namespace MelreLor
                     case 0x0:
                     case 0x2:
                         {
-                            packet[1] = (byte)((type == 0x0) ? Math.Min((byte)8, len) : data[line + 5] >> 4);
+                            packet[1] = (byte)((type == 0x0) ? Math.Min(8, len) : data[line + 5] >> 4);
                             if (initialLen > 8)
                             {
-                                packet[2] = (byte)Math.Min((byte)7, len);
+                                packet[2] = (byte)Math.Min(7, len);
                             }
                             packet[(initialLen <= 8) ? 2 : 3] = (byte)((type == 0x0) ? data[line + 6 + 2 - 0] : data[line + 4 + 2 - 0]);
                             packet[(initialLen <= 8) ? 3 : 4] = (byte)((type == 0x0) ? data[line + 7 + 2 - 0] : data[line + 5 + 2 - 0]);
