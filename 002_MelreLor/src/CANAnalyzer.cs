@@ -823,8 +823,7 @@ namespace MelreLor
             {
                 for (int i = 0; i < filterResult.lines.Count; i++)
                 {
-                    var row = filterResult.lines[i];
-                    var fields = row.Split(' ');
+                    var fields = filterResult.lines[i].Split(' ');
 
                     if (double.TryParse(fields[0], NumberStyles.Float, CultureInfo.InvariantCulture, out timestampMax))
                     {
@@ -958,8 +957,7 @@ namespace MelreLor
                     bool foundFilter = false;
                     for (int j = 0; j < filters.Length; j++)
                     {
-                        var curID = currentItems[i].id;
-                        if (curID == filters[j])
+                        if (currentItems[i].id == filters[j])
                         {
                             foundFilter = true;
                             break;
@@ -1073,8 +1071,7 @@ namespace MelreLor
                                     bytesModified[p++] = bytes[j + 1];
                                 }
 
-                                var modifiedLine = fields[0] + " " + fields[1] + " " + fields[2] + " " + fields[3] + " " + Utils.ByteArrayToString(bytesModified);
-                                lines.Add(modifiedLine);
+                                lines.Add(fields[0] + " " + fields[1] + " " + fields[2] + " " + fields[3] + " " + Utils.ByteArrayToString(bytesModified));
                             }
                             catch
                             {
@@ -1094,8 +1091,7 @@ namespace MelreLor
             }
             for (int i = 0; i < result.lines.Count; i++)
             {
-                var row = result.lines[i];
-                var fields = row.Split(' ');
+                var fields = result.lines[i].Split(' ');
 
                 double timestamp = 0;
                 // A timestamp that fails to parse stays 0 for that line.
@@ -1165,8 +1161,7 @@ namespace MelreLor
 
         public static string ByteArrayToString(byte[] ba)
         {
-            string hex = BitConverter.ToString(ba);
-            return hex.Replace("-", " ");
+            return BitConverter.ToString(ba).Replace("-", " ");
         }
 
         private void comboBoxFilter_KeyDown(object sender, KeyEventArgs e)
@@ -1188,8 +1183,7 @@ namespace MelreLor
                             var s = FoundIDs(currentItems).Keys.ToList()[index].ToString("X") + " x" + FoundIDs(currentItems)[FoundIDs(currentItems).Keys.ToList()[index]].ToString();
                             foreach (ComboBoxIDItem item in comboBoxFilter.Items)
                             {
-                                var itemText = item.ToString();
-                                if (itemText.StartsWith(s))
+                                if (item.ToString().StartsWith(s))
                                 {
                                     comboBoxFilter.SelectedIndex = comboBoxFilter.Items.IndexOf(item);
                                     break;
@@ -1213,8 +1207,7 @@ namespace MelreLor
                             var s = FoundIDs(currentItems).Keys.ToList()[index].ToString("X") + " x" + FoundIDs(currentItems)[FoundIDs(currentItems).Keys.ToList()[index]].ToString();
                             foreach (ComboBoxIDItem item in comboBoxFilter.Items)
                             {
-                                var itemText = item.ToString();
-                                if (itemText.StartsWith(s))
+                                if (item.ToString().StartsWith(s))
                                 {
                                     comboBoxFilter.SelectedIndex = comboBoxFilter.Items.IndexOf(item);
                                     break;
@@ -1247,7 +1240,6 @@ namespace MelreLor
         private void tabControlPages_DrawItem(object sender, DrawItemEventArgs e)
         {
             TabPage page = tabControlPages.TabPages[e.Index];
-            Rectangle r = e.Bounds;
 
             // Get the corresponding tab-header text
             string Title = page.Text;
@@ -1813,8 +1805,7 @@ namespace MelreLor
                         case 0x0:
                         case 0x2:
                             {
-                                var b = (byte)(((type == 0x0) ? data[line + 5] & 0x0F : 0) | typeNibble);
-                                packet[0] = b;
+                                packet[0] = (byte)(((type == 0x0) ? data[line + 5] & 0x0F : 0) | typeNibble);
                                 break;
                             }
                         case 0x1:
