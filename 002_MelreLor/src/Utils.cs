@@ -135,15 +135,15 @@ namespace MelreLor
             return outputArray;
         }
 
-        public static bool IsArraysEqual(byte[] array0, byte[] array1)
+        public static bool IsArraysEqual(byte[] first, byte[] second)
         {
-            if (array0.Length != array1.Length)
+            if (first.Length != second.Length)
             {
                 return false;
             }
-            for (int i = 0; i < array0.Length; i++)
+            for (int i = 0; i < first.Length; i++)
             {
-                if (array0[i] != array1[i])
+                if (first[i] != second[i])
                 {
                     return false;
                 }
