@@ -119,8 +119,7 @@ namespace MelreLor
         /// </summary>
         public static string UshortArrayToString(ushort[] ba)
         {
-            var ret = ba.Select(x => x.ToString("X2")).Aggregate((x, y) => $"{x} {y.Replace(" ", "")}");
-            return ret;
+            return ba.Select(x => x.ToString("X2")).Aggregate((x, y) => $"{x} {y.Replace(" ", "")}");
         }
 
         public static T[] ConcatArrays<T>(params T[][] p)
