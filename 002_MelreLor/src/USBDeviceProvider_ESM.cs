@@ -141,10 +141,10 @@ namespace MelreLor
         /// </summary>
         private Device GetDeviceInfo(PortAPILib.CoSiDevice siDevice)
         {
-            ESMDevice exch_device = new ESMDevice();
-            if (UpdateDeviceInfo(exch_device, siDevice.ObjectID))
+            ESMDevice device = new ESMDevice();
+            if (UpdateDeviceInfo(device, siDevice.ObjectID))
             {
-                return exch_device;
+                return device;
             }
             else
             {
@@ -182,10 +182,10 @@ namespace MelreLor
             if (siDevice.SendData((ushort)cmd, data) != 0)
                 return null;
             List<byte> reply = new List<byte>();
-            byte[] exch_data = new byte[Device.GetMinDataChunkSize(Device.DeviceType.ESM)];
+            byte[] part = new byte[Device.GetMinDataChunkSize(Device.DeviceType.ESM)];
             int dataLength;
-            while ((dataLength = siDevice.ReceiveData((ushort)(0xE05Au + reply.Count), exch_data)) > 0)
-                reply.AddRange(exch_data.Take(dataLength));
+            while ((dataLength = siDevice.ReceiveData((ushort)(0xE05Au + reply.Count), part)) > 0)
+                reply.AddRange(part.Take(dataLength));
             return reply.Count > 0 ? reply.ToArray() : null;
         }
 
@@ -342,21 +342,21 @@ namespace MelreLor
         /// </summary>
         private byte[] ReadFullFlash(PortAPILib.CoSiDevice siDevice)
         {
-            byte[] exch_data90 = new byte[90];
-            byte[] exch_data256 = new byte[256];
-            byte[] exch_part = new byte[256];
+            byte[] data90 = new byte[90];
+            byte[] data256 = new byte[256];
+            byte[] part = new byte[256];
             byte[] flash = new byte[4096];
 
             for (int step = 0; step < 4096; step += 128)
             {
                 for (int i = 0; i < 90; i++)
                 {
-                    exch_data90[i] = 0;
+                    data90[i] = 0;
                 }
-                int state = siDevice.SendData((ushort)(0xE160u + step), exch_data90);
+                int state = siDevice.SendData((ushort)(0xE160u + step), data90);
                 if (state == 0)
                 {
-                    state = siDevice.ReceiveData((ushort)0xE05Au, exch_data256);
+                    state = siDevice.ReceiveData((ushort)0xE05Au, data256);
                     if (state <= 0)
                     {
                         return null;
@@ -368,15 +368,15 @@ namespace MelreLor
                         // 256 are in.
                         while (state < 256)
                         {
-                            int dataLength = siDevice.ReceiveData((ushort)(0xE05Au + state), exch_part);
+                            int dataLength = siDevice.ReceiveData((ushort)(0xE05Au + state), part);
                             if (dataLength <= 0)
                             {
                                 return null;
                             }
-                            Array.Copy(exch_part, 0, exch_data256, state, dataLength);
+                            Array.Copy(part, 0, data256, state, dataLength);
                             state += dataLength;
                         }
-                        Array.Copy(exch_data256, 0, flash, step, 128);
+                        Array.Copy(data256, 0, flash, step, 128);
                     }
                 }
                 else
@@ -395,25 +395,25 @@ namespace MelreLor
         /// </summary>
         private bool WriteFlash(PortAPILib.CoSiDevice siDevice, byte[] data)
         {
-            byte[] exch_data128 = new byte[128];
-            byte[] exch_writeData = new byte[130];
+            byte[] data128 = new byte[128];
+            byte[] writeData = new byte[130];
 
             for (int address = 0; address < data.Length; address += 128)
             {
-                Array.Copy(data, address, exch_data128, 0, 128);
-                Array.Copy(data, address, exch_writeData, 0, 128);
+                Array.Copy(data, address, data128, 0, 128);
+                Array.Copy(data, address, writeData, 0, 128);
 
-                exch_writeData[128] = address + 128 < data.Length ? data[address + 128] : (byte)0;
-                exch_writeData[129] = address + 129 < data.Length ? data[address + 129] : (byte)0;
+                writeData[128] = address + 128 < data.Length ? data[address + 128] : (byte)0;
+                writeData[129] = address + 129 < data.Length ? data[address + 129] : (byte)0;
 
-                int state = siDevice.SendData((ushort)(address + 0x0100 + 1056), exch_writeData);
+                int state = siDevice.SendData((ushort)(address + 0x0100 + 1056), writeData);
                 // Waits 35 ms after each send before polling for the reply.
                 Thread.Sleep(35);
 
                 int timeoutCounter = state == 0 ? (int)(2000 / USBDeviceProvider_ESM.usbReadTimeout) : 0;
                 while (timeoutCounter > 0)
                 {
-                    state = siDevice.ReceiveData((ushort)0xE05Au, exch_data128);
+                    state = siDevice.ReceiveData((ushort)0xE05Au, data128);
                     if (state > 0)
                     {
                         break;
