@@ -1144,7 +1144,7 @@ namespace MelreLor
         private bool LoadParameters(Device device, Modification modification, Adapter adapter, Mode mode, Adapter generalAdapter, Mode generalMode)
         {
             // Merge general and device adapters (mode) parameters
-            Params parameters = (generalMode.Parameters != null) ? generalMode.Parameters.MergeWidthMainParams(mode.Parameters, false, false) : mode.Parameters;
+            Params parameters = (generalMode.Parameters != null) ? generalMode.Parameters.MergeWithMainParams(mode.Parameters, false, false) : mode.Parameters;
             if (parameters != null)
             {
                 Params additionalParameters = new Params();

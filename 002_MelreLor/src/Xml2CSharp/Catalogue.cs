@@ -194,7 +194,7 @@ namespace Xml2CSharp
 		/// These (general) params after the main ones; a main param overrides a general one of
 		/// the same name unless keepOverridden, and generalFirst puts these first.
 		/// </summary>
-		public Params MergeWidthMainParams(Params main, bool generalFirst, bool keepOverridden) {
+		public Params MergeWithMainParams(Params main, bool generalFirst, bool keepOverridden) {
 			Param[] mainList = main != null ? main.ParamList : new Param[0];
 			Param[] general = keepOverridden ? ParamList : ParamList.Where(x => !mainList.Any(m => m.Name == x.Name)).ToArray();
 			return new Params { ParamList = generalFirst ? general.Concat(mainList).ToArray() : mainList.Concat(general).ToArray() };
