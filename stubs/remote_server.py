@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the remote-device server of the configurator (002_MelreLor), which cannot be had here.
+"""Stand-in for the remote-device server of the configurator (MelreLor), which cannot be had here.
 
 A local HTTP server on 127.0.0.1 that holds accounts, their remote units and update jobs, and answers
 the WEB device provider (WebDeviceProvider.cs). Every request is a POST of a JSON object that carries
