@@ -23,7 +23,7 @@ namespace MotorLoader2_online
             this.faq3 = new System.Windows.Forms.Label();
             this.faq2 = new System.Windows.Forms.Label();
             this.faq1 = new System.Windows.Forms.Label();
-            this.faq11 = new System.Windows.Forms.Label();
+            this.faq_header = new System.Windows.Forms.Label();
             this.label1 = new System.Windows.Forms.Label();
             this.connect_view = new System.Windows.Forms.Label();
             this.con_header = new System.Windows.Forms.Label();
@@ -57,7 +57,7 @@ namespace MotorLoader2_online
             this.splitContainer1.Panel1.Controls.Add(this.faq3);
             this.splitContainer1.Panel1.Controls.Add(this.faq2);
             this.splitContainer1.Panel1.Controls.Add(this.faq1);
-            this.splitContainer1.Panel1.Controls.Add(this.faq11);
+            this.splitContainer1.Panel1.Controls.Add(this.faq_header);
             this.splitContainer1.Panel1.Controls.Add(this.label1);
             // 
             // splitContainer1.Panel2
@@ -179,23 +179,23 @@ namespace MotorLoader2_online
             this.faq1.MouseLeave += new System.EventHandler(this.faq1_MouseLeave);
             this.faq1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.faq1_MouseMove);
             // 
-            // faq11
+            // faq_header
             // 
-            this.faq11.AccessibleDescription = "";
-            this.faq11.BackColor = System.Drawing.Color.Transparent;
-            this.faq11.Cursor = System.Windows.Forms.Cursors.Hand;
-            this.faq11.Dock = System.Windows.Forms.DockStyle.Top;
-            this.faq11.Font = new System.Drawing.Font("Montserrat Medium", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
-            this.faq11.Location = new System.Drawing.Point(0, 0);
-            this.faq11.Name = "faq11";
-            this.faq11.Padding = new System.Windows.Forms.Padding(8, 0, 0, 0);
-            this.faq11.Size = new System.Drawing.Size(327, 40);
-            this.faq11.TabIndex = 1;
-            this.faq11.Tag = "0";
-            this.faq11.Text = "Частые вопросы";
-            this.faq11.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-            this.faq11.MouseLeave += new System.EventHandler(this.faq1_MouseLeave);
-            this.faq11.MouseMove += new System.Windows.Forms.MouseEventHandler(this.faq1_MouseMove);
+            this.faq_header.AccessibleDescription = "";
+            this.faq_header.BackColor = System.Drawing.Color.Transparent;
+            this.faq_header.Cursor = System.Windows.Forms.Cursors.Hand;
+            this.faq_header.Dock = System.Windows.Forms.DockStyle.Top;
+            this.faq_header.Font = new System.Drawing.Font("Montserrat Medium", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
+            this.faq_header.Location = new System.Drawing.Point(0, 0);
+            this.faq_header.Name = "faq_header";
+            this.faq_header.Padding = new System.Windows.Forms.Padding(8, 0, 0, 0);
+            this.faq_header.Size = new System.Drawing.Size(327, 40);
+            this.faq_header.TabIndex = 1;
+            this.faq_header.Tag = "0";
+            this.faq_header.Text = "Частые вопросы";
+            this.faq_header.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.faq_header.MouseLeave += new System.EventHandler(this.faq1_MouseLeave);
+            this.faq_header.MouseMove += new System.Windows.Forms.MouseEventHandler(this.faq1_MouseMove);
             // 
             // label1
             // 
@@ -337,7 +337,7 @@ namespace MotorLoader2_online
 
         private System.Windows.Forms.SplitContainer splitContainer1;
         private System.Windows.Forms.Label label1;
-        private System.Windows.Forms.Label faq11;
+        private System.Windows.Forms.Label faq_header;
         private System.Windows.Forms.Button btn_send;
         private System.IO.FileSystemWatcher fileSystemWatcher1;
         private System.Windows.Forms.Panel panel_message;

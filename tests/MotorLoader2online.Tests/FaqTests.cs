@@ -190,7 +190,7 @@ namespace MotorLoader2online.Tests
 
             // The header "Частые вопросы" is no question: clicking it shows and counts nothing.
             int shown = Messages(faq).Count;
-            Invoke(Get<Label>(faq, "faq11"), "OnClick", EventArgs.Empty);
+            Invoke(Get<Label>(faq, "faq_header"), "OnClick", EventArgs.Empty);
             Assert.Equal(shown, Messages(faq).Count);
             Assert.Equal(one, Count("one", "support_faq_stat", 0));
         }
