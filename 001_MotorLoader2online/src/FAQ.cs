@@ -16,7 +16,7 @@ namespace MotorLoader2_online
 {
     public partial class FAQ : Form
     {
-        private string Out;
+        private string response;
         private string url_web;
         private string result_web;
         /// <summary>
@@ -33,7 +33,7 @@ namespace MotorLoader2_online
         /// </summary>
         private List<string> faq_stat = new List<string> { "one", "two", "three", "four", "five", "six" };
         private int que_autoheight;
-        private bool rate = false;
+        private bool rated = false;
 
         public FAQ()
         {
@@ -213,11 +213,11 @@ namespace MotorLoader2_online
                 result_web = GetUrl(url_web);
 
                 // Блок кодировки
-                String[] cha = { "<textarea>", "</textarea>" };
+                String[] textarea_tags = { "<textarea>", "</textarea>" };
                 // Expects text before the first textarea, so divide[1] is the body of the first
                 // textarea. If the page has no such tag, indexing throws and the export counts as
                 // failed.
-                String[] divide = result_web.Split(cha, StringSplitOptions.RemoveEmptyEntries);
+                String[] divide = result_web.Split(textarea_tags, StringSplitOptions.RemoveEmptyEntries);
 
                 XmlDocument myXml = new XmlDocument();
                 // With a null resolver, external entities and DTDs are not fetched while parsing.
@@ -225,8 +225,8 @@ namespace MotorLoader2_online
 
                 // Assumes the page body is UTF-8 that was decoded with the system code page. The
                 // text is turned back into bytes and decoded again as UTF-8.
-                byte[] dec = Encoding.Default.GetBytes(divide[1]);
-                divide[1] = Encoding.UTF8.GetString(dec);
+                byte[] page_bytes = Encoding.Default.GetBytes(divide[1]);
+                divide[1] = Encoding.UTF8.GetString(page_bytes);
 
 
                 myXml.LoadXml(divide[1].Trim());
@@ -352,13 +352,13 @@ namespace MotorLoader2_online
                 System.IO.Stream ioStr = System.Net.WebRequest.Create(url_web + "?msg=" + Uri.EscapeDataString(que_text.Text.Trim().ToLower())).GetResponse().GetResponseStream();
                 System.IO.StreamReader sReader = new System.IO.StreamReader(ioStr);
 
-                Out = sReader.ReadToEnd();
+                response = sReader.ReadToEnd();
                 sReader.Close();
 
-                Console.WriteLine(Out);
+                Console.WriteLine(response);
 
                 // Обработка JSON
-                JObject joResponse = JObject.Parse(Out);
+                JObject joResponse = JObject.Parse(response);
                 Console.WriteLine(joResponse);
                 
                 string answer = (string)joResponse["Answer"];
@@ -397,7 +397,7 @@ namespace MotorLoader2_online
                     // Отправка и получение ответа на вопрос
                     if (que_text.Text.Trim() == "1" || que_text.Text.Trim() == "2" || que_text.Text.Trim() == "3" || que_text.Text.Trim() == "4" || que_text.Text.Trim() == "5")
                     {
-                        if (rate == true)
+                        if (rated == true)
                         {
                             msg_builder("Вы уже поставили оценку нашего приложения NORSAVIA-support.");
                         }
@@ -405,7 +405,7 @@ namespace MotorLoader2_online
                         {
                             // The flag is set before sending, so a rating that fails to send still
                             // blocks a second one in this window.
-                            rate = true;
+                            rated = true;
                             Send_msg();
                         }
                     }
