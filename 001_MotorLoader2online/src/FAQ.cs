@@ -319,8 +319,8 @@ namespace MotorLoader2_online
                     // order, so the answer index matches a label's Tag only if the nodes run from
                     // id 1 to 6 in order.
                     int id = int.Parse(xnode["id"].InnerText);
-                    string question = Convert.ToString(xnode["question"].InnerText);
-                    string answer = Convert.ToString(xnode["sentence"].InnerText);
+                    string question = xnode["question"].InnerText;
+                    string answer = xnode["sentence"].InnerText;
 
                     faq_list[id - 1].Text = question;
                     // The answers list is only appended to, and each send click while offline
@@ -346,46 +346,43 @@ namespace MotorLoader2_online
             // Получение ответа от сервиса
             string url_web = Properties.Settings.Default.AnswerUrl;
             
-            using (WebClient wc = new WebClient())
+            // The query is trimmed and lowercased, then escaped for use in the query string.
+            System.IO.Stream ioStr = System.Net.WebRequest.Create(url_web + "?msg=" + Uri.EscapeDataString(que_text.Text.Trim().ToLower())).GetResponse().GetResponseStream();
+            System.IO.StreamReader sReader = new System.IO.StreamReader(ioStr);
+
+            response = sReader.ReadToEnd();
+            sReader.Close();
+
+            Console.WriteLine(response);
+
+            // Обработка JSON
+            JObject joResponse = JObject.Parse(response);
+            Console.WriteLine(joResponse);
+            
+            string answer = (string)joResponse["Answer"];
+            if ((string)joResponse["Status"] == "wrong") 
             {
-                // The query is trimmed and lowercased, then escaped for use in the query string.
-                System.IO.Stream ioStr = System.Net.WebRequest.Create(url_web + "?msg=" + Uri.EscapeDataString(que_text.Text.Trim().ToLower())).GetResponse().GetResponseStream();
-                System.IO.StreamReader sReader = new System.IO.StreamReader(ioStr);
-
-                response = sReader.ReadToEnd();
-                sReader.Close();
-
-                Console.WriteLine(response);
-
-                // Обработка JSON
-                JObject joResponse = JObject.Parse(response);
-                Console.WriteLine(joResponse);
-                
-                string answer = (string)joResponse["Answer"];
-                if ((string)joResponse["Status"] == "wrong") 
-                {
-                    // The question goes in as a parameter because it is raw user text.
-                    Connect_db("INSERT INTO `support_que_wrong` (`id`, `question`) VALUES (NULL, @question)",
-                        new MySqlConnector.MySqlParameter("@question", que_text.Text.Trim()));
-                    Connect_db("UPDATE support_app_rating SET `ans_wrong` = `ans_wrong` + 1 WHERE id = 1");
-                }
-                else
-                {
-                    Connect_db("UPDATE support_app_rating SET `ans_right` = `ans_right` + 1 WHERE id = 1");
-                }
-
-                questions.Add(que_text.Text);
-                msg_builder(que_text.Text + "\n\n" + Convert.ToString(answer));
-
-
-                // A successful database read here is what returns the status to online after an
-                // earlier failure.
-                Faq_load();
-                con_header.Text = "Онлайн";
-                connect_view.ForeColor = System.Drawing.Color.LimeGreen;
-                
-
+                // The question goes in as a parameter because it is raw user text.
+                Connect_db("INSERT INTO `support_que_wrong` (`id`, `question`) VALUES (NULL, @question)",
+                    new MySqlConnector.MySqlParameter("@question", que_text.Text.Trim()));
+                Connect_db("UPDATE support_app_rating SET `ans_wrong` = `ans_wrong` + 1 WHERE id = 1");
             }
+            else
+            {
+                Connect_db("UPDATE support_app_rating SET `ans_right` = `ans_right` + 1 WHERE id = 1");
+            }
+
+            questions.Add(que_text.Text);
+            msg_builder(que_text.Text + "\n\n" + answer);
+
+
+            // A successful database read here is what returns the status to online after an
+            // earlier failure.
+            Faq_load();
+            con_header.Text = "Онлайн";
+            connect_view.ForeColor = System.Drawing.Color.LimeGreen;
+            
+
         }
         private void Get_send()
         {
