@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the servers of the support program (001_MotorLoader2online), which cannot be had here.
+"""Stand-in for the servers of the support program (MotorLoader2online), which cannot be had here.
 
 One local HTTP server on 127.0.0.1 that answers:
   GET  /xml-data               the support site's XML page: a line of text, then <textarea>, the FAQ

@@ -18,7 +18,7 @@ namespace MotorLoader2online.Tests
 {
     /// <summary>
     /// Starts the local stand-in (stubs/faq_server.py) on port 18381; the database is the local
-    /// MariaDB that .ci/run starts and seeds with 001_MotorLoader2online/faq_schema.sql.
+    /// MariaDB that .ci/run starts and seeds with MotorLoader2online/faq_schema.sql.
     /// </summary>
     public class StandIn : IDisposable
     {
@@ -284,7 +284,7 @@ namespace MotorLoader2online.Tests
             {
                 File.Copy(file, Path.Combine(bin, Path.GetFileName(file)), true);
             }
-            XDocument config = XDocument.Load(Path.Combine(standIn.Root, "001_MotorLoader2online", "App.config"));
+            XDocument config = XDocument.Load(Path.Combine(standIn.Root, "MotorLoader2online", "App.config"));
             config.Descendants("setting").Single(s => (string)s.Attribute("name") == "XmlDataUrl").Element("value").Value = xmlDataUrl;
             config.Save(exe + ".config");
 
